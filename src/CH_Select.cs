@@ -1,4 +1,3 @@
-using DeviceConfig;
 
 namespace BeldeRio
 {

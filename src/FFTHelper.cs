@@ -2,8 +2,6 @@ using Abt.Controls.SciChart.Visuals;
 using Abt.Controls.SciChart.Model.DataSeries;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.Axes;
-using Abt.Controls.SciChart.Visuals.Modifiers;
-using Abt.Controls.SciChart.Visuals.Renderableseries;
 using Microsoft.Win32;
 using System.Data.SqlTypes;
 using System.Windows;
@@ -18,7 +16,6 @@ using System.Net.Sockets;
 using System.Drawing;
 using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;
-using Abt.Controls.SciChart.Visuals.PointMarkers;
 
 namespace BeldeRio
 {

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using BeldeRio.Comnunication;
 using BeldeRio.ParameterManage;
 using System.Data;
-using BeldeRio.MonitorControl;
 
 
 namespace BeldeRio

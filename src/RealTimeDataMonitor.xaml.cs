@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Conncection;
 using System.Data.SqlClient;
 using System.Data.Common;
 

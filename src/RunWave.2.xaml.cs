@@ -11,10 +11,8 @@ using Abt.Controls.SciChart;
 using System.Drawing;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
-using Abt.Controls.SciChart.Visuals.Tooltips;
 using Abt.Controls.SciChart.Model.DataSeries;
 using Abt.Controls.SciChart.Visuals.Axes;
-using Abt.Controls.SciChart.Visuals.PointMarkers;
 
 namespace BeldeRio
 {

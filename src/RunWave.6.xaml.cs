@@ -13,7 +13,6 @@ using Microsoft.Win32;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.Axes;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
-using Abt.Controls.SciChart.Visuals.TooltipModifiers;
 using Abt.Controls.SciChart.Visuals;
 using Abt.Controls.SciChart;
 using Abt.Controls.SciChart.Model.DataSeries;

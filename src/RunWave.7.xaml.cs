@@ -4,7 +4,6 @@ using Abt.Controls.SciChart.Visuals;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.Axes;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
-using DeviceConfig;
 using System;
 using System.Windows;
 using System.Windows.Controls;

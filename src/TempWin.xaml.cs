@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;//Debug
 using System.Xml.Serialization;//Debug
-using BeldeRio.CommunicationSetting;
 
 namespace BeldeRio
 {

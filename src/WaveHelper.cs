@@ -2,7 +2,6 @@ using Abt.Controls.SciChart.ChartModifiers;
 using Abt.Controls.SciChart.Model.DataSeries;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.Axes;
-using DeviceConfig;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

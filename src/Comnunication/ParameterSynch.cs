@@ -14,15 +14,6 @@ namespace BeldeRio.Comnunication
 
 namespace BeldeRio
 {
-    /// <summary>
-    /// The order matters: the device type is stored as an int and compared with these values.
-    /// </summary>
-    public enum MachineTypeOpt
-    {
-        SERVO,
-        INVERTER
-    }
-
     public enum ParaOpt
     {
         READ,

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.IO;
-using PELVITEC_Monitor.Assist;
 using System.Reflection;
 
 namespace BeldeRio.ParameterManage

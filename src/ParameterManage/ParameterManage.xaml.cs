@@ -5,10 +5,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using PELVITEC_Monitor.Assist;
 using System.Windows.Threading;
 using System.Data;
-using BeldeRio.SCUDP;
 
 using System.Reflection;
 

@@ -11,7 +11,6 @@ using System.Windows.Markup;
 using System.Reflection;
 using System.Xml.Serialization;
 using System.Data;
-using BeldeRio.CommunicationSetting;
 using BeldeRio.ParameterManage;
 using BeldeRio.Comnunication;
 namespace BeldeRio.TestRun

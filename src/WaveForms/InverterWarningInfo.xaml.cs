@@ -150,14 +150,14 @@ namespace BeldeRio.WaveForms
 
             // The database file is chosen per device: deviceType 0 appends " - S.mdb", deviceType
             // 1 appends " - I.mdb", and any other type leaves the path without an extension.
-            BeldeRio.ParameterManage.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strSerial + "\\" + strAddress; //讀取文件的設備參數信息；
+            BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strSerial + "\\" + strAddress; //讀取文件的設備參數信息；
             if (MainWindow.curConfigData.deviceType == 0)
             {
-                BeldeRio.ParameterManage.ParaManageDB.DBRoute += " - S.mdb";
+                BeldeRio.ParaManageDB.DBRoute += " - S.mdb";
             }
             else if (MainWindow.curConfigData.deviceType == 1)
             {
-                BeldeRio.ParameterManage.ParaManageDB.DBRoute += " - I.mdb";
+                BeldeRio.ParaManageDB.DBRoute += " - I.mdb";
             }
 
             // SelectedIndex is used directly as an index into deviceID. This only works while the
@@ -172,7 +172,7 @@ namespace BeldeRio.WaveForms
 
         public void loadData()
         {
-            DataTable dt = BeldeRio.ParameterManage.ParaManageDB.GetTabData("Parameter");
+            DataTable dt = BeldeRio.ParaManageDB.GetTabData("Parameter");
             last1fPara = Get("F26.00", dt);
             last2fPara = Get("F26.01", dt);
             last3fPara = Get("F26.02", dt);
