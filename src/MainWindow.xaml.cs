@@ -69,6 +69,8 @@ namespace BeldeRio
             InitializeComponent();
             //窗体多语言
             LanguageInit();
+            //波特率列表
+            GetBaudRateList();
             //弹出网络配置窗口，获取工程信息
             System.Windows.Window win = new NetConfig();
             win.ShowDialog();
