@@ -56,6 +56,8 @@ namespace BeldeRio
         public AddDevice()
         {
             InitializeComponent();
+            //单个添加为默认，tbEndAddress 创建后再选中
+            rbAddOne.IsChecked = true;
             // Runs before InitWin so the no-port warning that InitWin can raise is already
             // localized.
             OnSetLanguage();

@@ -418,7 +418,7 @@ namespace BeldeRio
                     msg = MsgTip.SelectWareType;
                     System.Windows.MessageBox.Show(msg);
                 }
-                else if ("" == cmbWareType.Text)
+                else if ("" == cmbUpdateRate.Text)
                 {
                     msg = MsgTip.SelectUpdateRate;
                     System.Windows.MessageBox.Show(msg);

@@ -522,7 +522,7 @@ namespace BeldeRio
             {
                 // The display holds the ratio in units of 0.01, so 2.35 is written as 235,
                 // matching the scale used by state.
-                ushort val = (ushort)(res * 100);
+                ushort val = (ushort)Math.Round(res * 100);
                 getState = null;
                 setValue = new sendCmd()
                 {

@@ -182,6 +182,7 @@ namespace BeldeRio
             {
                 tempWave.Close();
                 tempPara.Close();
+                tempWave = tempPara = null;
                 MainWin.Children.Clear();
                 MainWin.Background = System.Windows.Media.Brushes.White;
                 MainWin.Children.Add(ParaPage);
@@ -304,7 +305,7 @@ namespace BeldeRio
         {
             // Replies that arrive after the device list was emptied or shrank are ignored, and the
             // index is left unchanged.
-            if (curConfigData.deviceNum == 0 || curDeviceIndex > curConfigData.deviceNum)
+            if (curConfigData.deviceNum == 0 || curDeviceIndex >= curConfigData.deviceNum)
             {
                 return;
             }
@@ -326,7 +327,7 @@ namespace BeldeRio
         private void ackStateSERVO(int state, int regAddr, byte[] data)
         {
             ushort machCondition;
-            if (curConfigData.deviceNum == 0 || curDeviceIndex > curConfigData.deviceNum)
+            if (curConfigData.deviceNum == 0 || curDeviceIndex >= curConfigData.deviceNum)
             {
                 return;
             }
@@ -373,7 +374,7 @@ namespace BeldeRio
         /// </summary>
         private void ackStateINVERTER(int state, int regAddr, byte[] data)
         {
-            if (curConfigData.deviceNum == 0 || curDeviceIndex > curConfigData.deviceNum)
+            if (curConfigData.deviceNum == 0 || curDeviceIndex >= curConfigData.deviceNum)
             {
                 return;
             }
@@ -568,6 +569,9 @@ namespace BeldeRio
                             // It is renamed only if it exists.
                             File.Move(oldfile, newfile);
                         }
+                        //副本记录自己的名称和路径
+                        Ini.IniWriteValue("NetConfigInfo.name", filename, newfile);
+                        Ini.IniWriteValue("NetConfigInfo.path", Path.GetDirectoryName(sfd.FileName), newfile);
                         System.Windows.MessageBox.Show(saveConfigYes);
                     }
                     else
@@ -706,6 +710,7 @@ namespace BeldeRio
             {
                 tempPara.Close();
                 tempWave.Close();
+                tempWave = tempPara = null;
             }
             MainWin.Children.Add(ParaPage);
             // The oscilloscope axis timer runs only while the wave page is on show.
@@ -1095,6 +1100,7 @@ namespace BeldeRio
             {
                 tempPara.Close();
                 tempWave.Close();
+                tempWave = tempPara = null;
             }
             MainWin.Children.Add(wavePage);
             wavePage.cbCurDevice_DropDownOpened(null, null);

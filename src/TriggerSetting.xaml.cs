@@ -63,6 +63,7 @@ namespace BeldeRio
             int cmbIndex2 = this.cmbtrCondition2.SelectedIndex;
             int cmbSelIndex = this.cmbtrCondSelect.SelectedIndex;
             this.Title = LanguageHelper.GetText(className + ".TriggerSetting");//Set title
+            MsgTip.PositiveEven = LanguageHelper.GetText(className + ".PositiveEven");
             LanguageHelper.SetLanguage(TriggerSetting.ListTrCondition, className);
             LanguageHelper.SetLanguage(TriggerSetting.ListtrCondSelect, className);
             this.cmbtrCondition1.ItemsSource = TriggerSetting.ListTrCondition;

@@ -78,8 +78,8 @@ namespace BeldeRio.TestRun
         public void OnSetLanguage()
         {
             //参数设定-->通讯运行
-            MsgTip.ValueOutOfRange = LanguageHelper.GetText("INPUTSeting.ValueOutOfRange");
-            MsgTip.ErrorInput = LanguageHelper.GetText("INPUTSeting.ErrorInput");
+            MsgTip.ValOutOfRange = LanguageHelper.GetText("INPUTSeting.ValueOutOfRange");
+            MsgTip.ErrorParaInput = LanguageHelper.GetText("INPUTSeting.ErrorInput");
             MsgTip.SettingSuccess = LanguageHelper.GetText("INPUTSeting.SettingSuccess");
             online = LanguageHelper.GetText("ParaManage.online");
             offline = LanguageHelper.GetText("ParaManage.offline");
