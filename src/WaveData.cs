@@ -155,7 +155,8 @@ namespace BeldeRio.Communication
                 int myRun = run;
                 CH_Select[] ch = channels;
                 int w = width(ch[0]) + width(ch[1]) + width(ch[2]) + width(ch[3]);
-                ret = ModbusCommand.read((result, regAddr, buffer) => getResult(myRun, ch, result, buffer), WAVE_DATA_ADDR, (ushort)(1 + perRead(w) * w));
+                int len = 1 + perRead(w) * w;
+                ret = ModbusCommand.read((result, regAddr, buffer) => getResult(myRun, ch, result, regAddr, buffer, len), WAVE_DATA_ADDR, (ushort)len);
             }
             else
             {
@@ -175,12 +176,13 @@ namespace BeldeRio.Communication
         }
 
         /// <summary>
-        /// Runs on the serial thread. Decodes the samples of one buffer read.
+        /// Runs on the serial thread. Decodes the samples of one buffer read of len registers; a
+        /// reply to another window's request can arrive here too, and is dropped.
         /// </summary>
-        private void getResult(int myRun, CH_Select[] ch, int result, byte[] buffer)
+        private void getResult(int myRun, CH_Select[] ch, int result, int regAddr, byte[] buffer, int len)
         {
             busy = false;
-            if (result != 0 || buffer == null || buffer.Length < 2)
+            if (result != 0 || regAddr != WAVE_DATA_ADDR || buffer == null || buffer.Length != 2 * len)
             {
                 return;
             }
@@ -233,7 +235,8 @@ namespace BeldeRio.Communication
 
         /// <summary>
         /// Raw value (decoded as parameters are, by ValueConversion) times coefficient. The sign
-        /// column is taken as signed when it reads "1", "true" or starts with "s".
+        /// column is taken as signed when it reads "1", "true" or starts with "s", and so is a
+        /// channel whose min is below 0.
         /// </summary>
         private static double value(CH_Select ch, byte[] buf, ref int p)
         {
@@ -243,7 +246,7 @@ namespace BeldeRio.Communication
                 return 0;
             }
             string s = (ch.sign ?? "").Trim().ToLower();
-            bool signed = s == "1" || s == "true" || s.StartsWith("s");
+            bool signed = s == "1" || s == "true" || s.StartsWith("s") || ch.min < 0;
             byte[] raw = new byte[2 * w];
             Array.Copy(buf, p, raw, 0, raw.Length);
             p += raw.Length;

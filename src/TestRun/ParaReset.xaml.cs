@@ -16,8 +16,8 @@ namespace BeldeRio.TestRun
         /// </summary>
         private const ushort SERVO_PARA_RESET_REG = 0x0C02;      // 伺服驱动器寄存器: 恢复出厂参数
         private const ushort SERVO_PARA_RESET_VALUE = 0x0001;
-        private const ushort INVERTER_PARA_RESET_REG = 0x1E01;   // 变频器寄存器: 恢复出厂参数
-        private const ushort INVERTER_PARA_RESET_VALUE = 0x0001;
+        private const ushort INVERTER_PARA_RESET_REG = 0x1E00;   // 变频器命令寄存器 (5-8 运行, 9 故障复位)
+        private const ushort INVERTER_PARA_RESET_VALUE = 0x000A; // 命令: 恢复出厂参数
 
         #region
         /// <summary>
