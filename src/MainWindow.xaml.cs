@@ -524,6 +524,8 @@ namespace BeldeRio
                 {
                     return;
                 }
+                // The scan reopens the port, so a changed port name or frame takes effect.
+                DisconnectAll();
                 System.Windows.Window win2 = new DeviceScan();
                 win2.ShowDialog();
                 ParaPage.cbCurDevice_DropDownOpened(null, null);
@@ -1508,7 +1510,9 @@ namespace BeldeRio
         private void SelectDB_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             ParaPage.OpenDbSelect();
-            wavePage.UpdateWaveChannel();
+            // The wave channels follow the selected device, and a project without one has none.
+            if (curConfigData.deviceNum > 0)
+                wavePage.UpdateWaveChannel();
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace BeldeRio
             }
         }
 
-       private void newConfig()
+       private bool newConfig()
         {
             try
             {
@@ -205,7 +205,7 @@ namespace BeldeRio
                 if (tbConfigName.Text == "" || tbConfigName.Text == "NULL")
                 {
                     MessageBox.Show(configNameErr, "Error");
-                    return;
+                    return false;
                 }
                 configData.configName = tbConfigName.Text;
                 configData.configPath = tbConfigPath.Text;
@@ -220,7 +220,7 @@ namespace BeldeRio
                 {
                         if (MessageBox.Show(configIsReset, "Warning", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                         {
-                            return;
+                            return false;
                         }
                         else
                         {
@@ -236,7 +236,7 @@ namespace BeldeRio
                     // The half-created folder is removed so that a failed project leaves nothing
                     // behind.
                     configDir.Delete(true);
-                    return;
+                    return false;
                 }
                 // These keys record the new project as the current one, and
                 // MainWindow.curConfigData is pointed at it below.
@@ -289,19 +289,22 @@ namespace BeldeRio
                 Ini.IniWriteValue("TriggerSetting.lbltrMin2", "0", configFile);
 
                 configDir = null;
+                return true;
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
                 Ini.WriteLog("NewNetConfig.btOK_Click：" + e.Message + "\t" + DateTime.Now.ToString());
-                return;
+                return false;
             }
 
         }
 
         private void btOK_Click(object sender, RoutedEventArgs e)
         {
-            newConfig();
+            // The window stays open when the project was not made.
+            if (!newConfig())
+                return;
             // isOK is set before Close so the Closing handler skips newConfig.
             isOK = true;
             base.Close();

@@ -117,8 +117,13 @@ namespace BeldeRio.Comnunication
                     Timer.Stop();
                 }
             }else if (++overtime > currentCmd.overTime){
+                // A callback that accepts the timeout has dataProcess send the next command
+                // already; only a command still standing is moved on from here.
+                CommandBuf timedOut = currentCmd;
                 dataProcess();
-                commandSend();
+                if (currentCmd == timedOut){
+                    commandSend();
+                }
             }
         }
 
