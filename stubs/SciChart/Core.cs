@@ -26,10 +26,6 @@ namespace Abt.Controls.SciChart
 
     public class DoubleRange : IRange
     {
-        public DoubleRange()
-        {
-        }
-
         public DoubleRange(double min, double max)
         {
             Min = min;
