@@ -11,7 +11,8 @@ namespace BeldeRio
     {
         /// <summary>
         /// y sampled at freq Hz. fx[k] = k*freq/N and fy[k] = |X_k|*2/N for k = 0..N/2, except the
-        /// DC term fy[0] = |X_0|/N. x and y are not changed; fx and fy are new lists.
+        /// DC term fy[0] and, for an even N, the Nyquist term fy[N/2], which are |X_k|/N. x and y
+        /// are not changed; fx and fy are new lists.
         /// </summary>
         public static void trans(double freq, List<double> x, List<double> y, out List<double> fx, out List<double> fy)
         {
@@ -26,7 +27,7 @@ namespace BeldeRio
             {
                 double amp = Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n;
                 fx.Add(k * freq / n);
-                fy.Add(k == 0 ? amp : amp * 2);
+                fy.Add(k == 0 || 2 * k == n ? amp : amp * 2);
             }
         }
 
