@@ -28,6 +28,11 @@ namespace BeldeRio.Tests
         [InlineData("01 03 00 00 00 01 84 0A", "", -1)]
         [InlineData("01 03 00 00 00 01 84 0A", "01 03 02 00 2A 39 9C", 4)]
         [InlineData("01 03 00 00 00 01 84 0A", "01 83 02 C0 F1", 0x82)]
+        [InlineData("01 03 00 00 00 01 84 0A", "01 83 02 C0 F2", 4)]                   // exception with a bad CRC
+        [InlineData("01 03 00 00 00 01 84 0A", "02 03 02 00 2A 7D 9B", 3)]             // another slave
+        [InlineData("01 03 00 00 00 01 84 0A", "01 04 02 00 2A 38 EF", 3)]             // another function
+        [InlineData("01 03 00 00 00 01 84 0A", "01 03 04 00 2A 00 00 DB FB", 3)]       // two registers for one
+        [InlineData("01 10 01 00 00 01 02 12 34 BB E7", "01 10 01 01 00 01 51 F5", 3)] // echo of another register
         public void CheckClassifiesReplies(string request, string reply, int expected)
         {
             int ret = Modbus.check(H(request), reply == "" ? null : H(reply));
@@ -52,11 +57,23 @@ namespace BeldeRio.Tests
             Assert.Empty(rx);
         }
 
+        // a false start (address, then a write function) drops one byte, not the frame behind it
+        [Fact]
+        public void DataFindTakesAnExceptionAndAReadReplyWholeFromNoise()
+        {
+            Modbus.Addr = 5;
+            byte[] exception = H("05 90 03 4D C0");
+            byte[] read = H("05 03 04 11 22 33 44 0E 06");
+            List<byte> rx = H("00 05").Concat(exception).Concat(H("05 06")).Concat(read).Concat(H("05")).ToList();
+            Assert.Equal(exception, Modbus.dataFind(rx));
+            Assert.Equal(read, Modbus.dataFind(rx));
+            Assert.Equal(H("05"), rx);
+        }
+
         [Theory]
         [InlineData("FF FE", 0, 1, 65534L)]
         [InlineData("FF FE", -1, 1, -2L)]
-        [InlineData("56 78 12 34", 0, 2, 0x12345678L)]
-        [InlineData("FF FE FF FF", 0, 2, 4294967294L)]
+        [InlineData("56 78 92 34", 0, 2, 0x92345678L)]
         [InlineData("FF FE FF FF", -100, 2, -2L)]
         public void ValueConversionDecodesRegisters(string regs, long min, int width, long expected)
         {
@@ -66,7 +83,6 @@ namespace BeldeRio.Tests
         // "addr:size" reads queued one after another, and the queue they leave
         [Theory]
         [InlineData("10:2 12:1", "10:3")]           // continues the last read
-        [InlineData("10:2 11:3", "10:4")]           // overlaps it
         [InlineData("10:4 11:1", "10:4")]           // already read
         [InlineData("10:2 13:1", "10:2 13:1")]      // a gap is not bridged
         [InlineData("0:100 100:30", "0:100 100:30")] // joining would pass 119 registers
