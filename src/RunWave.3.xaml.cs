@@ -181,12 +181,6 @@ namespace BeldeRio
             // breaks the toggle.
             if (waveCursor.BorderBrush.ToString() == (new SolidColorBrush(Color.FromArgb(0, 255, 255, 255))).ToString()) { 
             sciChart.MouseMove += SciChart_MouseMove;
-            cursorform = new WaveCursorForm();
-            cursorform.Owner = win;
-            cursorform.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-           
-            cursorform.OnChangeSlice += waveCursorChange;
-            cursorform.Show();
             waveCursor.Background = new SolidColorBrush(Color.FromArgb(0xff, 0xc2, 0xe0, 0xff));
             waveCursor.BorderBrush = new SolidColorBrush(Color.FromArgb(0xff, 0x33, 0x99, 0xff));
             // A vertical cursor outside the visible X range is moved to one third from the left.
@@ -202,6 +196,13 @@ namespace BeldeRio
             }
             slice1.Show();
             slice2.Show();
+            // The cursor window reads slice1's place, so it opens once the lines are placed.
+            cursorform = new WaveCursorForm();
+            cursorform.Owner = win;
+            cursorform.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+           
+            cursorform.OnChangeSlice += waveCursorChange;
+            cursorform.Show();
             // Open and compare are disabled while cursors are shown, so the series under the
             // cursors cannot be replaced.
             btnOpen.IsEnabled = false;
