@@ -55,38 +55,7 @@ namespace BeldeRio {
         }
 
         private void cbCurDevice_DropDownOpened(object sender, EventArgs e) {
-            if (MainWindow.curConfigData.deviceNum == 0) {//如果没有设备
-                cbCurDevice.Items.Clear();//清空下拉框
-                return;
-            }
-
-            cbCurDevice.SelectionChanged -= cbCurDevice_SelectionChanged;
-            string tmp = "";
-            string tmp2 = "";
-            if (cbCurDevice.SelectedItem != null) {
-                tmp2 = cbCurDevice.SelectedItem.ToString();//获得当前选中的下拉框里的字符串
-            }
-            cbCurDevice.Items.Clear();
-            for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++) {
-                tmp = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
-                if (MainWindow.curConfigData.deviceID[i].deviceIsConnect) {//连接
-                    tmp += online;
-                    cbCurDevice.Items.Add(tmp);
-                } else {
-                    tmp += offline;
-                    cbCurDevice.Items.Add(tmp);
-                }
-                if (tmp == tmp2) {
-                    cbCurDevice.SelectedItem = tmp;
-                }
-            }
-            if (cbCurDevice.SelectedItem == null) {
-                cbCurDevice.SelectedIndex = 0;
-            }
-            cbCurDevice.SelectionChanged += cbCurDevice_SelectionChanged;
-            if (sender == null) {
-                cbCurDevice_SelectionChanged(null, null);
-            }
+            TestRun.FaultReset.FillDevices(cbCurDevice, online, offline, cbCurDevice_SelectionChanged, sender);
         }
 
         private void cbCurDevice_SelectionChanged(object sender, SelectionChangedEventArgs e) {

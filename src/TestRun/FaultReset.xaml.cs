@@ -55,6 +55,15 @@ namespace BeldeRio.TestRun
         }
         private void cbCurDevice_DropDownOpened(object sender, System.EventArgs e)
         {
+            FillDevices(cbCurDevice, online, offline, cbCurDevice_SelectionChanged, sender);
+        }
+
+        /// <summary>
+        /// Lists the project's devices in cbCurDevice for this dialog, SoftReset, ParaReset and
+        /// WaveJogRun; a null sender applies the selection through changed at once.
+        /// </summary>
+        internal static void FillDevices(ComboBox cbCurDevice, string online, string offline, SelectionChangedEventHandler changed, object sender)
+        {
             // With no configured devices the list is emptied, and curDeviceAddress keeps its
             // previous value.
             if (MainWindow.curConfigData.deviceNum == 0)
@@ -65,7 +74,7 @@ namespace BeldeRio.TestRun
 
             // Detached while rebuilding the list so that Clear and re-selection do not overwrite
             // the stored device in the middle of the rebuild.
-            cbCurDevice.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
+            cbCurDevice.SelectionChanged -= changed;
             string star = "";
             string selectItem = "";
             if (cbCurDevice.SelectedItem != null)
@@ -100,10 +109,10 @@ namespace BeldeRio.TestRun
             {
                 cbCurDevice.SelectedIndex = 0;
             }
-            cbCurDevice.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
+            cbCurDevice.SelectionChanged += changed;
             if (sender == null)
             {
-                cbCurDevice_SelectionChanged(null, null);
+                changed(null, null);
             }
         }
 

@@ -60,56 +60,7 @@ namespace BeldeRio.TestRun
         }
         private void cbCurDevice_DropDownOpened(object sender, System.EventArgs e)
         {
-            // With no configured devices the list is emptied, and curDeviceAddress keeps its
-            // previous value.
-            if (MainWindow.curConfigData.deviceNum == 0)
-            {
-                cbCurDevice.Items.Clear();
-                return;
-            }
-
-            // Detached while rebuilding the list so that Clear and re-selection do not overwrite
-            // the stored device in the middle of the rebuild.
-            cbCurDevice.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
-            string star = "";
-            string selectItem = "";
-            if (cbCurDevice.SelectedItem != null)
-            {
-                selectItem = cbCurDevice.SelectedItem.ToString();
-            }
-            cbCurDevice.Items.Clear();
-            // Entries are added in deviceID order, so SelectedIndex maps directly to
-            // deviceID[index] in SelectionChanged.
-            for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
-            {
-                star = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
-                if (MainWindow.curConfigData.deviceID[i].deviceIsConnect)
-                {
-                    star += online;
-                    cbCurDevice.Items.Add(star);
-                }
-                else
-                {
-                    star += offline;
-                    cbCurDevice.Items.Add(star);
-                }
-                // The previous choice is restored only if its full text matches, including the
-                // online or offline suffix; if the status has changed, the selection falls back to
-                // index 0.
-                if (star == selectItem)
-                {
-                    cbCurDevice.SelectedItem = star;
-                }
-            }
-            if (cbCurDevice.SelectedItem == null)
-            {
-                cbCurDevice.SelectedIndex = 0;
-            }
-            cbCurDevice.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
-            if (sender == null)
-            {
-                cbCurDevice_SelectionChanged(null, null);
-            }
+            FaultReset.FillDevices(cbCurDevice, online, offline, cbCurDevice_SelectionChanged, sender);
         }
 
         private void cbCurDevice_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
