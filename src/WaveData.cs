@@ -188,10 +188,6 @@ namespace BeldeRio.Communication
             }
             int w = width(ch[0]) + width(ch[1]) + width(ch[2]) + width(ch[3]);
             int count = Math.Min((buffer[0] << 8) | buffer[1], perRead(w));
-            if (w > 0)
-            {
-                count = Math.Min(count, (buffer.Length - 2) / (2 * w));
-            }
             lock (sync)
             {
                 if (myRun != run)
