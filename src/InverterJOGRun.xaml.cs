@@ -94,10 +94,9 @@ namespace BeldeRio {
                     tmp += offline;
                     cbCurDevice.Items.Add(tmp);
                 }
-                // The previous selection is kept only if its whole text still matches, including
-                // the online or offline suffix. A drive whose status changed falls back to the
-                // first entry.
-                if (tmp == tmp2) {
+                // The previous selection is kept when the same drive ("model-address：") is still
+                // listed, whatever its online or offline suffix.
+                if (tmp2.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1))) {
                     cbCurDevice.SelectedItem = tmp;
                 }
             }
@@ -153,6 +152,12 @@ namespace BeldeRio {
             JOGRunTab.Add(new JOGRunItem { writeFlag = false, item = Get("F01.29", dt), input = dectime });//jogf减速时间          
             JOGRunTab.Add(new JOGRunItem { writeFlag = false, item = Get("F01.25", dt), input = jogfreq });//jogf默认频率  
             dt.Clear(); dt = null;
+            // Get has already reported a parameter it could not load; nothing is loaded or read
+            // for this drive then.
+            if (JOGRunTab.Exists(i => i.item == null)) {
+                JOGRunTab.Clear();
+                return;
+            }
             foreach (JOGRunItem i in JOGRunTab) {
                 if (i.select == null) {
                     i.input.Text = "";
@@ -245,14 +250,15 @@ namespace BeldeRio {
 
         private void tick(object sender, EventArgs e) {
             // The timer is stopped first so that only one Modbus request is ever in flight. The
-            // read and write callbacks restart it, and a "Wait" reply restarts it here to retry on
-            // the next 50 ms tick.
+            // read and write callbacks restart it, a shown message restarts it here, and a "Wait"
+            // reply restarts it here to retry on the next 50 ms tick.
             Timer.Stop();
             // A pending message is shown before any more traffic. Queued reads go before queued
             // writes, and the inputs are re-enabled only once both queues are empty.
             if (msg != "") {
                 MessageBox.Show(msg);
                 msg = "";
+                Timer.Start();
             } else if (getcommand.Count > 0) {
                 var c = getcommand[0];
                 ModbusCommand.addr = (byte)curDeviceAddress;
