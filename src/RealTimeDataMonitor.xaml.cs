@@ -167,10 +167,9 @@ namespace BeldeRio
                 {
                     dev = dev + offline; cbCurDevice1.Items.Add(dev);
                 }
-                // Keeps the previous choice when the same device still has the same online or
-                // offline text. A change of status counts as a new item, and the selection falls
-                // back to index 0.
-                if (dev == selected)
+                // Keeps the previous choice when the same device ("model-address：") is still
+                // listed, whatever its online or offline text.
+                if (selected.StartsWith(dev.Substring(0, dev.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice1.SelectedItem = dev;
                 }
@@ -374,7 +373,7 @@ namespace BeldeRio
                 {
                     dev = dev + offline; cbCurDevice2.Items.Add(dev);
                 }
-                if (dev == selected)
+                if (selected.StartsWith(dev.Substring(0, dev.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice2.SelectedItem = dev;
                 }
@@ -543,7 +542,7 @@ namespace BeldeRio
                 {
                     dev = dev + offline; cbCurDevice3.Items.Add(dev);
                 }
-                if (dev == selected)
+                if (selected.StartsWith(dev.Substring(0, dev.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice3.SelectedItem = dev;
                 }
@@ -722,8 +721,14 @@ namespace BeldeRio
 
                     // The register address and the width in 16-bit units both come from the
                     // parameter chosen in this panel.
-                    ModbusCommand.read(getResult, (ushort)realTimeData[offset].para.addr
+                    string ret = ModbusCommand.read(getResult, (ushort)realTimeData[offset].para.addr
                         , (ushort)realTimeData[offset].para.valSize);
+                    // An accepted read leaves the timer stopped until getResult restarts it, so
+                    // only one read is in flight. "Wait" or an error retries on the next tick.
+                    if (ret == "")
+                    {
+                        return;
+                    }
                 }
                 else
                 {
