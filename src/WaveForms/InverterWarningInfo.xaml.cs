@@ -59,8 +59,9 @@ namespace BeldeRio.WaveForms
             sendCommand.Clear();
             warningList.Clear();
             showItem.Clear();
-            // Nulling these lists makes tick skip its read and write steps after the window
-            // closes.
+            // The timer is stopped, and nulling these lists makes tick skip its read and write
+            // steps and the reply callbacks return after the window closes.
+            Timer.Stop();
             buffer = null;
             getCommand = null;
             sendCommand = null;
@@ -114,9 +115,9 @@ namespace BeldeRio.WaveForms
                     deviceName += offline;
                     this.cbCurDevice.Items.Add(deviceName);
                 }
-                // The previous selection is restored by matching its text. If the device's online
-                // status has changed, the text differs and the first item is selected instead.
-                if (deviceName == msg)
+                // The previous selection is restored when the same device ("model-address：") is
+                // still listed, whatever its online status.
+                if (msg.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
                 {
                     this.cbCurDevice.SelectedItem = deviceName;
                 }
@@ -179,8 +180,12 @@ namespace BeldeRio.WaveForms
             last4fPara = Get("F26.03", dt);
             faultResetPara = Get("F00.14", dt);
             showItem.Clear();
-            // The parameters are looked up before the connection check. If F26.00 is missing from
-            // the table, last1fPara is null and this line throws.
+            // The parameters are looked up before the connection check. Get has already reported
+            // one it could not load, and nothing is read then.
+            if (last1fPara == null || last2fPara == null || last3fPara == null || last4fPara == null || faultResetPara == null)
+            {
+                return;
+            }
             warningList = selectItem.Get(last1fPara.number);
             // When no device is selected or the device is offline, the list is left empty and
             // nothing is queued.
@@ -385,6 +390,11 @@ namespace BeldeRio.WaveForms
         }
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            // A reply that arrives after the window closed is dropped.
+            if (getCommand == null)
+            {
+                return;
+            }
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret;
@@ -415,6 +425,10 @@ namespace BeldeRio.WaveForms
         }
         private void setingResult(int ret)
         {
+            if (getCommand == null)
+            {
+                return;
+            }
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret;
@@ -432,7 +446,12 @@ namespace BeldeRio.WaveForms
         private void ResetWarning_Click(object sender, RoutedEventArgs e)
         {
             // The reset first reads F00.14. The write is only queued in getResult, once the
-            // current value is known.
+            // current value is known. Nothing is sent when F26.00 or F00.14, which getResult
+            // compares with, could not be loaded.
+            if (last1fPara == null || faultResetPara == null)
+            {
+                return;
+            }
             getCommand.Add(new GetCmd { addr = (ushort)faultResetPara.addr, size = faultResetPara.valSize });
             Timer.Start();
         }
