@@ -56,12 +56,13 @@ namespace BeldeRio.WaveForms
         }
 
         /// <summary>
-        /// The main window gets focus back, and the lists are dropped. The null lists also stop
-        /// tick from sending further commands.
+        /// The main window gets focus back, the timer is stopped and the lists are dropped. The
+        /// null lists also stop tick from sending further commands and make a late reply return.
         /// </summary>
         private void Warning_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).Focus();
+            Timer.Stop();
             getCommand.Clear();
             sendCommand.Clear();
             warningList.Clear();
@@ -127,9 +128,9 @@ namespace BeldeRio.WaveForms
                     item += offline;
                     cbCurDevice.Items.Add(item);
                 }
-                // The earlier selection is restored only if the same device still has the same
-                // online status.
-                if (item == curSelect) cbCurDevice.SelectedItem = item;
+                // The earlier selection is restored when the same device ("model-address：") is
+                // still listed, whatever its online status.
+                if (curSelect.StartsWith(item.Substring(0, item.LastIndexOf("：") + 1))) cbCurDevice.SelectedItem = item;
             }
             if (cbCurDevice.SelectedItem == null) cbCurDevice.SelectedIndex = 0;//如果cbCurDevice.SelectedItem为空，则默认使用cbCurDevice中的第一个device
             cbCurDevice.SelectionChanged += new SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
@@ -176,6 +177,9 @@ namespace BeldeRio.WaveForms
             faultResetPara = Get("F0120", dt);
             showItem.Clear();
             warningList = BeldeRio.ParameterManage.selectItem.Get("F1700");//伺服围护：查询故障信息表中的故障信息，
+            // Get has already reported a parameter it could not load; nothing is read then.
+            if (last1fPara == null || last2fPara == null || last3fPara == null || last4fPara == null
+                || last5fPara == null || last6fPara == null || faultResetPara == null) return;
 
             if (MainWindow.curConfigData.deviceNum == 0 || cbCurDevice.SelectedIndex == -1)
             {
@@ -385,7 +389,9 @@ namespace BeldeRio.WaveForms
 
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
-            // A reply, good or bad, restarts the polling loop that tick paused.
+            // A reply after the window closed is dropped. Any other reply, good or bad, restarts
+            // the polling loop that tick paused.
+            if (getCommand == null) return;
             Timer.Start();
             if (ret != 0)
             {
@@ -414,6 +420,7 @@ namespace BeldeRio.WaveForms
 
         private void setingResult(int ret)
         {
+            if (getCommand == null) return;
             Timer.Start();
             if (ret != 0)
             {
@@ -426,7 +433,8 @@ namespace BeldeRio.WaveForms
         private void ResetWarning_Click(object sender, RoutedEventArgs e)
         {
             // Writing 2 to the F0120 register resets the fault. The write is only queued, and the
-            // timer sends it.
+            // timer sends it; nothing is queued when F0120 could not be loaded.
+            if (faultResetPara == null) return;
             sendCommand.Add(new sendCmd() { addr = (ushort)faultResetPara.addr, value = 2 });//复位故障信息
             Timer.Start();
         }
