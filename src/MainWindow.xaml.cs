@@ -436,10 +436,10 @@ namespace BeldeRio
                     return;
                 }
                 // The open project is disconnected before it is replaced, so the timer and pages
-                // never poll against a half-built configuration.
+                // never poll against a half-built configuration. NewNetConfig replaces
+                // curConfigData only when the project is made; after Cancel the scan below
+                // reconnects the open one.
                 DisconnectAll();
-                curConfigData = null;
-                curConfigData = new NetConfigData();
                 System.Windows.Window win1 = new NewNetConfig();
                 win1.ShowDialog();
                 System.Windows.Window win2 = new DeviceScan();

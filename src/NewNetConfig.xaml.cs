@@ -23,33 +23,24 @@ namespace BeldeRio
 
         string configIsReset = "设备工程已存在，是否覆盖？";
         string newconfigErr = "新建设备工程失败！！！";
-        /// <summary>
-        /// Set by the OK button so that Closing does not run newConfig a second time.
-        /// </summary>
-        bool isOK;
 
         public NewNetConfig()
         {
             InitializeComponent();
             OnSetLanguage();
-            // This replaces the instance created at the field. From here on, edits go to the
-            // object shared as MainWindow.curConfigData.
-            configData = MainWindow.curConfigData;
+            // Edits go to the instance created at the field; newConfig hands it to
+            // MainWindow.curConfigData only once the project is made.
             InitWin();
             this.Closing += new System.ComponentModel.CancelEventHandler(NewNetConfig_Closing);
         }
 
         /// <summary>
-        /// Closing without OK, including through Cancel or the title bar, still attempts to create
-        /// the project. The last name, type and path are then saved for the next time the window
-        /// opens.
+        /// Closing without OK, through Cancel or the title bar, creates nothing and leaves the
+        /// current project as it is. The last name, type and path are saved for the next time the
+        /// window opens.
         /// </summary>
         void NewNetConfig_Closing(object sender, EventArgs e)
         {
-            if (!isOK)
-            {
-                newConfig();
-            }
             Ini.Write(className + "." + tbConfigName.Name, configData.configName);
             Ini.Write(className + "." + cbDeviceType.Name, configData.deviceType.ToString());
             Ini.Write(className + "." + tbConfigPath.Name, configData.configPath);
@@ -222,9 +213,10 @@ namespace BeldeRio
                         {
                             return false;
                         }
-                        else
+                        else if (!deleteDir(configPath))
                         {
-                            deleteDir(configPath);
+                            // deleteDir has shown the error; the project is not made.
+                            return false;
                         }    
                 }
 
@@ -305,8 +297,6 @@ namespace BeldeRio
             // The window stays open when the project was not made.
             if (!newConfig())
                 return;
-            // isOK is set before Close so the Closing handler skips newConfig.
-            isOK = true;
             base.Close();
             // The AddDevice window opens modally after this window has closed.
             Window device = new AddDevice();
