@@ -42,8 +42,12 @@ namespace BeldeRio
             // Persisted keys are "ClassName.ControlName" so that InitWin and DBFileLoad can
             // restore the previous choice.
             Ini.Write(className + "." + this.combox_MachineType.Name, this.combox_MachineType.SelectedIndex.ToString());
-            // Throws if no database is selected, for example when the db folder has no matching
-            // files.
+            // With no database selected, for example when the db folder has no matching files,
+            // the saved database and the device type stay as they were.
+            if (this.DBItem.SelectedItem == null)
+            {
+                return;
+            }
             Ini.Write(className + "." + this.DBItem.Name, this.DBItem.SelectedItem.ToString());
             int DBLen = this.DBItem.SelectedItem.ToString().Length;
             // Strips the 8-character " - S.mdb" or " - I.mdb" suffix. For example, "IS620N -
@@ -117,8 +121,11 @@ namespace BeldeRio
             }
             DBItem.SelectedIndex = selIndex;
 
-            // With no matching files, SelectedItem is null and this line throws.
-            MainWindow.CurDeviceType = DBItem.SelectedItem.ToString().Substring(0, DBItem.SelectedItem.ToString().Length - 8);   //__.mdb  = 8
+            // With no matching files nothing is selected, and the device type stays as it was.
+            if (DBItem.SelectedItem != null)
+            {
+                MainWindow.CurDeviceType = DBItem.SelectedItem.ToString().Substring(0, DBItem.SelectedItem.ToString().Length - 8);   //__.mdb  = 8
+            }
         }
 
         /// <summary>
