@@ -117,9 +117,9 @@ namespace BeldeRio.TestRun
                     device += offline;
                     cbCurDevice.Items.Add(device);
                 }
-                // Keeps the earlier choice selected only if both its text and its online/offline
-                // status are unchanged. Otherwise index 0 is chosen.
-                if (device == selectItem)
+                // Keeps the earlier choice selected when its "model-address：" part is unchanged,
+                // whatever its online/offline status. Otherwise index 0 is chosen.
+                if (selectItem.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = device;
                 }

@@ -97,10 +97,10 @@ namespace BeldeRio.TestRun
                         str += offline;
                         this.cbCurDevice.Items.Add(str);
                     }
-                    // The old selection is restored only when the whole text matches, including
-                    // the online/offline suffix. If the device's connection state changed, the
-                    // selection falls back to index 0.
-                    if (str == str2)
+                    // The old selection is restored when its "model-address：" part matches, even
+                    // if the device's connection state changed. Otherwise the selection falls
+                    // back to index 0.
+                    if (str2.StartsWith(str.Substring(0, str.LastIndexOf("：") + 1)))
                     {
                         this.cbCurDevice.SelectedItem = str;
                     }

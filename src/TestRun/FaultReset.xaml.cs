@@ -97,10 +97,10 @@ namespace BeldeRio.TestRun
                     star += offline;
                     cbCurDevice.Items.Add(star);
                 }
-                // The previous choice is restored only if its full text matches, including the
-                // online or offline suffix; if the status has changed, the selection falls back to
+                // The previous choice is restored when its "model-address：" part matches, even if
+                // its online or offline suffix has changed; otherwise the selection falls back to
                 // index 0.
-                if (star == selectItem)
+                if (selectItem.StartsWith(star.Substring(0, star.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = star;
                 }

@@ -133,10 +133,10 @@ namespace BeldeRio.TestRun
                     deviceName += offline;
                     cbCurDevice.Items.Add(deviceName);
                 }
-                // The old selection is restored only if its full text matches, including the
-                // online/offline suffix. If the device changed state, selection falls back to the
-                // first item.
-                if (deviceName == oldValue)
+                // The old selection is restored if its "model-address：" part matches, whatever
+                // its online/offline suffix. Otherwise the selection falls back to the first
+                // item.
+                if (oldValue.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = deviceName;
                 }
