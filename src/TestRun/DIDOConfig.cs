@@ -355,6 +355,8 @@ namespace BeldeRio.TestRun
 
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            // A reply that arrives after the window closed finds DITab released and is dropped.
+            if (DITab == null) return;
             long val;
             // A non-zero ret only records the message. The timer is still restarted below, so the
             // next tick reports the message.

@@ -86,8 +86,8 @@ namespace BeldeRio.TestRun
         private void DIDOConfig_Closing(object sender, CancelEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).Focus();
-            // The fields are cleared after close. A reply still arriving through getResult would
-            // find null collections.
+            // The fields are cleared after close. A reply still arriving through getResult or
+            // setingResult finds command null and is dropped.
             this.command = null;
             this.INPUTTab = null;
             this.OUTPUTTab = null;
@@ -375,6 +375,7 @@ namespace BeldeRio.TestRun
         /// <param name="buffer">读到的数据</param>
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            if (this.command == null) return;
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
@@ -598,6 +599,7 @@ namespace BeldeRio.TestRun
         /// <param name="ret">回调结果</param>
         private void setingResult(int ret)
         {
+            if (this.command == null) return;
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
