@@ -316,13 +316,13 @@ namespace BeldeRio.TestRun
         private void tick(object sender, EventArgs e)
         { 
             Timer.Stop();
-            // A pending error is shown, and the method returns without restarting the timer.
-            // Reading stops there, the remaining queued commands are not sent, and the grids stay
-            // disabled.
+            // A pending error is shown, and the timer is restarted so the remaining queued
+            // commands are still sent.
             if (msg != "")
             {
                 MessageBox.Show(msg);
                 msg = "";
+                Timer.Start();
                 return;
             }
             //如果队列有可操作对象

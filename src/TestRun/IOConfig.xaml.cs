@@ -319,12 +319,12 @@ namespace BeldeRio.TestRun
             // most one read.
             this.Timer.Stop();
             // A callback can only set msg, so the result of a read or write is shown here on the
-            // next tick. The return skips this round of polling, and the timer stays stopped until
-            // another call restarts it.
+            // next tick. The timer is then restarted, so the remaining reads still run.
             if (this.msg != "")
             {
                 MessageBox.Show(this.msg);
                 this.msg = "";
+                this.Timer.Start();
                 return;
             }
             if (this.command.Count > 0)
