@@ -210,6 +210,9 @@ namespace BeldeRio.TestRun
             command.Clear();
             foreach (DI d in this.DITab)
             {
+                // A parameter that Get could not find or parse (already reported there) stops the
+                // reads here, and the grids stay disabled.
+                if (d.funPara == null || d.logicPara == null || d.timePara == null) return;
                 Comnunication.Modbus.cmdManage(command, d.funPara.addr, d.funPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.logicPara.addr, d.logicPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.timePara.addr, d.timePara.valSize);
@@ -217,6 +220,7 @@ namespace BeldeRio.TestRun
 
             foreach (DO d in this.DOTab)
             {
+                if (d.funPara == null || d.logicPara == null) return;
                 Comnunication.Modbus.cmdManage(command, d.funPara.addr, d.funPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.logicPara.addr, d.logicPara.valSize);
             }

@@ -282,12 +282,16 @@ namespace BeldeRio.TestRun
                 return;
             }
 
+            // A parameter that Get could not find or parse (already reported there) stops the
+            // reads here, and the controls stay disabled.
+            if (this.inputLogicPara == null || this.inputFilterTimePara == null || this.outputLogicPara == null) return;
             // The order of these calls sets the order in which tick reads the parameters.
             Modbus.cmdManage(this.command, this.inputLogicPara.addr, this.inputLogicPara.valSize);
             Modbus.cmdManage(this.command, this.inputFilterTimePara.addr, this.inputFilterTimePara.valSize);
 
             foreach (INPUT INPUTAttr in this.INPUTTab)
             {
+                if (INPUTAttr.ontimePara == null || INPUTAttr.offtimePara == null || INPUTAttr.funPara == null) return;
                 Modbus.cmdManage(this.command, INPUTAttr.ontimePara.addr, INPUTAttr.ontimePara.valSize);
                 Modbus.cmdManage(this.command, INPUTAttr.offtimePara.addr, INPUTAttr.offtimePara.valSize);
             }
@@ -300,6 +304,7 @@ namespace BeldeRio.TestRun
 
             foreach (OUTPUT OUTPUTAttr in this.OUTPUTTab)
             {
+                if (OUTPUTAttr.funPara == null || OUTPUTAttr.ontimePara == null || OUTPUTAttr.offtimePara == null) return;
                 Modbus.cmdManage(this.command, OUTPUTAttr.funPara.addr, OUTPUTAttr.funPara.valSize);
             }
 
