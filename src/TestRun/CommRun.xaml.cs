@@ -219,13 +219,15 @@ namespace BeldeRio.TestRun
             DataTable table = ParaManageDB.GetTabData("Parameter");//参数表读数据到表Table table中
             DebugRunTab.Clear();
             // These six parameter numbers must exist in the device's Parameter table. A missing
-            // one leaves item null, and the later loops would then fail on item.item.
+            // one leaves item null (Get has reported it), so the list is emptied below and nothing
+            // is shown, read or written for this device.
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.00", table), select = cmb_mainFreqInputChanel, input = null });
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.01", table), select = null, input = tb_mainFreqSet });
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.03", table), select = cmb_auxilFreqInputChanel, input = null });
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.04", table), select = null, input = tb_auxilFreqSet });
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.06", table), select = cmb_freqSet, input = null });
             DebugRunTab.Add(new DebugRunItem() { writeFlag = false, item = Get("F01.15", table), select = cmb_cmdSelect, input = null });
+            if (DebugRunTab.Exists(i => i.item == null)) DebugRunTab.Clear();
             table.Clear();
             table = null;
         }
@@ -261,7 +263,7 @@ namespace BeldeRio.TestRun
                     {
                         //手持设备参数号：F01.000--F14.000
                         addr = (int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 |
-                            int.Parse(d["NUM"].ToString().Substring(3, 2)));
+                            int.Parse(d["NUM"].ToString().Substring(4, 2)));
                     }
                     item = new ParaTab()
                     {
@@ -395,7 +397,10 @@ namespace BeldeRio.TestRun
                 {
                     // The register is big-endian: buffer[0] is the high byte. For example bytes
                     // 0x13 0x88 give 5000.
-                    tb_commFreqSet.Text = ((UInt16)((UInt16)buffer[0] << 8 | (UInt16)buffer[1])).ToString();
+                    tb_commFreqSet.Dispatcher.Invoke(new Action(() =>
+                    {
+                        tb_commFreqSet.Text = ((UInt16)((UInt16)buffer[0] << 8 | (UInt16)buffer[1])).ToString();
+                    }));
                 }
                 if (getCommand.Count == 0)
                 {
