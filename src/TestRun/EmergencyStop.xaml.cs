@@ -48,6 +48,10 @@ namespace BeldeRio.TestRun
             // sets the address itself.
             ushort cmd = 3079;
             string retstr = ModbusCommand.write(setingResult, cmd, 1);
+            if (retstr == "Wait")
+            {
+                Stop_Click(null, null);
+            }
         }
 
         private void setingResult(int ret)
