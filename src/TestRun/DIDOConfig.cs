@@ -97,10 +97,10 @@ namespace BeldeRio.TestRun
                         str += offline;
                         this.cbCurDevice.Items.Add(str);
                     }
-                    // The old selection is restored only when the whole text matches, including
-                    // the online/offline suffix. If the device's connection state changed, the
-                    // selection falls back to index 0.
-                    if (str == str2)
+                    // The old selection is restored when its "model-address：" part matches, even
+                    // if the device's connection state changed. Otherwise the selection falls
+                    // back to index 0.
+                    if (str2.StartsWith(str.Substring(0, str.LastIndexOf("：") + 1)))
                     {
                         this.cbCurDevice.SelectedItem = str;
                     }
@@ -210,6 +210,9 @@ namespace BeldeRio.TestRun
             command.Clear();
             foreach (DI d in this.DITab)
             {
+                // A parameter that Get could not find or parse (already reported there) stops the
+                // reads here, and the grids stay disabled.
+                if (d.funPara == null || d.logicPara == null || d.timePara == null) return;
                 Comnunication.Modbus.cmdManage(command, d.funPara.addr, d.funPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.logicPara.addr, d.logicPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.timePara.addr, d.timePara.valSize);
@@ -217,6 +220,7 @@ namespace BeldeRio.TestRun
 
             foreach (DO d in this.DOTab)
             {
+                if (d.funPara == null || d.logicPara == null) return;
                 Comnunication.Modbus.cmdManage(command, d.funPara.addr, d.funPara.valSize);
                 Comnunication.Modbus.cmdManage(command, d.logicPara.addr, d.logicPara.valSize);
             }
@@ -316,13 +320,13 @@ namespace BeldeRio.TestRun
         private void tick(object sender, EventArgs e)
         { 
             Timer.Stop();
-            // A pending error is shown, and the method returns without restarting the timer.
-            // Reading stops there, the remaining queued commands are not sent, and the grids stay
-            // disabled.
+            // A pending error is shown, and the timer is restarted so the remaining queued
+            // commands are still sent.
             if (msg != "")
             {
                 MessageBox.Show(msg);
                 msg = "";
+                Timer.Start();
                 return;
             }
             //如果队列有可操作对象
@@ -355,6 +359,8 @@ namespace BeldeRio.TestRun
 
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            // A reply that arrives after the window closed finds DITab released and is dropped.
+            if (DITab == null) return;
             long val;
             // A non-zero ret only records the message. The timer is still restarted below, so the
             // next tick reports the message.

@@ -86,8 +86,8 @@ namespace BeldeRio.TestRun
         private void DIDOConfig_Closing(object sender, CancelEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).Focus();
-            // The fields are cleared after close. A reply still arriving through getResult would
-            // find null collections.
+            // The fields are cleared after close. A reply still arriving through getResult or
+            // setingResult finds command null and is dropped.
             this.command = null;
             this.INPUTTab = null;
             this.OUTPUTTab = null;
@@ -133,10 +133,10 @@ namespace BeldeRio.TestRun
                     deviceName += offline;
                     cbCurDevice.Items.Add(deviceName);
                 }
-                // The old selection is restored only if its full text matches, including the
-                // online/offline suffix. If the device changed state, selection falls back to the
-                // first item.
-                if (deviceName == oldValue)
+                // The old selection is restored if its "model-address：" part matches, whatever
+                // its online/offline suffix. Otherwise the selection falls back to the first
+                // item.
+                if (oldValue.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = deviceName;
                 }
@@ -282,12 +282,16 @@ namespace BeldeRio.TestRun
                 return;
             }
 
+            // A parameter that Get could not find or parse (already reported there) stops the
+            // reads here, and the controls stay disabled.
+            if (this.inputLogicPara == null || this.inputFilterTimePara == null || this.outputLogicPara == null) return;
             // The order of these calls sets the order in which tick reads the parameters.
             Modbus.cmdManage(this.command, this.inputLogicPara.addr, this.inputLogicPara.valSize);
             Modbus.cmdManage(this.command, this.inputFilterTimePara.addr, this.inputFilterTimePara.valSize);
 
             foreach (INPUT INPUTAttr in this.INPUTTab)
             {
+                if (INPUTAttr.ontimePara == null || INPUTAttr.offtimePara == null || INPUTAttr.funPara == null) return;
                 Modbus.cmdManage(this.command, INPUTAttr.ontimePara.addr, INPUTAttr.ontimePara.valSize);
                 Modbus.cmdManage(this.command, INPUTAttr.offtimePara.addr, INPUTAttr.offtimePara.valSize);
             }
@@ -300,6 +304,7 @@ namespace BeldeRio.TestRun
 
             foreach (OUTPUT OUTPUTAttr in this.OUTPUTTab)
             {
+                if (OUTPUTAttr.funPara == null || OUTPUTAttr.ontimePara == null || OUTPUTAttr.offtimePara == null) return;
                 Modbus.cmdManage(this.command, OUTPUTAttr.funPara.addr, OUTPUTAttr.funPara.valSize);
             }
 
@@ -319,12 +324,12 @@ namespace BeldeRio.TestRun
             // most one read.
             this.Timer.Stop();
             // A callback can only set msg, so the result of a read or write is shown here on the
-            // next tick. The return skips this round of polling, and the timer stays stopped until
-            // another call restarts it.
+            // next tick. The timer is then restarted, so the remaining reads still run.
             if (this.msg != "")
             {
                 MessageBox.Show(this.msg);
                 this.msg = "";
+                this.Timer.Start();
                 return;
             }
             if (this.command.Count > 0)
@@ -375,6 +380,7 @@ namespace BeldeRio.TestRun
         /// <param name="buffer">读到的数据</param>
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            if (this.command == null) return;
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
@@ -598,6 +604,7 @@ namespace BeldeRio.TestRun
         /// <param name="ret">回调结果</param>
         private void setingResult(int ret)
         {
+            if (this.command == null) return;
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
