@@ -481,6 +481,12 @@ namespace BeldeRio
                     {
                         short.TryParse(Ini.IniReadValue(className + "." + cmbPara4.Name, eppFile), out pre4);
                     }
+                    // The indexes are applied to the new lists, so the texts below name the chosen
+                    // channels.
+                    cmbPara1.SelectedIndex = pre1;
+                    cmbPara2.SelectedIndex = pre2;
+                    cmbPara3.SelectedIndex = pre3;
+                    cmbPara4.SelectedIndex = pre4;
 
                         //通道选择改变===> 同时 Y轴坐标改变
                         DataRow[] dataRow = dtSet.Select(Common.Name_Lang + "='" + cmbPara1.Text.Replace("'", "''") + "'");
