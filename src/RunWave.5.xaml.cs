@@ -178,7 +178,8 @@ namespace BeldeRio
                     trigger.triggeredIndex += GradCount;
                 if (grad > 0)
                 {
-                    trigger.triggeredIndex -= GradCount;
+                    if (!trSelect.IsTriggeredCondSelect)
+                        trigger.triggeredIndex -= GradCount;
                     bool IsAdd = false;
                     for (int i = 0; i < waveList[0].Count; i++)
                     {
@@ -321,7 +322,8 @@ namespace BeldeRio
                     trigger.triggeredIndex += GradCount;
                 if (grad < 0)
                 {
-                    trigger.triggeredIndex -= GradCount;
+                    if (!trSelect.IsTriggeredCondSelect)
+                        trigger.triggeredIndex -= GradCount;
                     bool IsAdd = false;
                     for (int i = 0; i < waveList[0].Count; i++)
                     {
