@@ -609,8 +609,8 @@ namespace BeldeRio
                         }
                         break;
                     }
-                // Condition 4 fires when either trigger fires, and the earlier of the two indexes
-                // is used.
+                // Condition 4 fires when either trigger fires, and the earlier index of those that
+                // fired is used.
                 case 4:
                     {
                         if (!trSelect.triggerA.Triggered)
@@ -626,10 +626,9 @@ namespace BeldeRio
                         if (trSelect.triggerA.Triggered || trSelect.triggerB.Triggered)
                         {
                             trSelect.IsTriggeredCondSelect = true;
-                            // This compares the indexes even when only one trigger has fired. If
-                            // the unfired trigger's index is lower, it is chosen instead of the
-                            // fired one.
-                            if (trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex)
+                            // The indexes are compared only when both triggers have fired;
+                            // otherwise the fired one is taken.
+                            if (trSelect.triggerB.Triggered && (!trSelect.triggerA.Triggered || trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex))
                             {
                                 trSelect.currentTriggeredIndex = trSelect.triggerB.triggeredIndex;
                                 Trigger(trSelect.triggerB, trSelect.trCondSelect, Li);
