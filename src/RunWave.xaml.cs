@@ -132,10 +132,9 @@ namespace BeldeRio
                     cbCurDevice.Items.Add(tmp);
                 }
 
-                // The previous selection is matched by its full text, online status included. If a
-                // device went online or offline, no item matches, and the selection falls back to
-                // the first device.
-                if (tmp == lastTmp)
+                // The previous selection is matched by its text up to the full-width colon, so a
+                // device that went online or offline stays selected.
+                if (lastTmp.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = tmp;
                 }
