@@ -163,8 +163,6 @@ namespace BeldeRio
             }
             //设置通道
             UpdateWaveChannel();
-            // The channels are set up before sampling starts on the new device.
-            StartSample();
 
             if (MainWindow.curConfigData.deviceType == 0)//风见鸡
             {
@@ -179,6 +177,9 @@ namespace BeldeRio
             // item. This holds because the items are added in configuration order.
             curDeviceAddress = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceAddress;
             curDeviceModel = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceModel;
+            // The channels, sample time, address and model are set before sampling starts on the
+            // new device.
+            StartSample();
         }
 
 
