@@ -339,7 +339,7 @@ namespace BeldeRio
                     // On a rejected divisor the box is reset to the minimum and the capture stays
                     // stopped. StartSample has already cleared the buffers by this point.
                     tbFreq.Text = Fre_MinValue.ToString();
-                    WaveHelper.TimeTick = Fre_MinValue;
+                    WaveHelper.TimeTick = Fre_MinValue * SampleTime;
                     MessageBox.Show(MsgTip.FreqRange + Fre_MinValue + " ~ " + 0xff + " ;");
                     return;
                 }
