@@ -364,8 +364,8 @@ namespace BeldeRio
         }
 
         /// <summary>
-        /// Single capture. Unlike continuous capture, the divisor is not range-checked before
-        /// int.Parse and Config.
+        /// Single capture. As in continuous capture, the divisor must lie between the channels'
+        /// minimum and 255.
         /// </summary>
         private void SingleSample_Click(object sender, RoutedEventArgs e)
         {
@@ -391,6 +391,18 @@ namespace BeldeRio
                 CH_Select ch2 = getCh_Select(dtSet, cmbPara2, Hide2.IsChecked == false && Hide2.IsChecked != null);
                 CH_Select ch3 = getCh_Select(dtSet, cmbPara3, Hide3.IsChecked == false && Hide3.IsChecked != null);
                 CH_Select ch4 = getCh_Select(dtSet, cmbPara4, Hide4.IsChecked == false && Hide4.IsChecked != null);
+
+                byte Wave_Fre = 0;
+                byte Fre_MinValue = WaveData.ferpMinValue(ch1, ch2, ch3, ch4);
+                if (!byte.TryParse(tbFreq.Text.Trim(), out Wave_Fre) || Wave_Fre < Fre_MinValue)
+                {
+                    // As in continuous capture, the box is reset to the minimum and the capture stays
+                    // stopped.
+                    tbFreq.Text = Fre_MinValue.ToString();
+                    WaveHelper.TimeTick = Fre_MinValue * SampleTime;
+                    MessageBox.Show(MsgTip.FreqRange + Fre_MinValue + " ~ " + 0xff + " ;");
+                    return;
+                }
 
                 WaveHelper.IsSingleSample = true;
                 OnRunWaveCount = 0;
