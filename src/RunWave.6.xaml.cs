@@ -468,8 +468,8 @@ namespace BeldeRio
                 // Steps through multiples of freq. A value is kept only if it is divisible both by
                 // 10^(len(a)-2) and by DevX. The step cc becomes the first kept value. When len(a)
                 // changes, DevX is scaled by 10^(len(a)-2), so larger ranges offer coarser
-                // choices.
-                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX; a += cc)
+                // choices. A freq of 0 or below gives no step, and no multiples are offered.
+                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX && cc > 0; a += cc)
                 {
                     if (a % (Math.Pow(10, Common.len(a) - 2)) == 0 && (a % DevX) == 0)//數位範圍
                     {
