@@ -279,8 +279,8 @@ namespace BeldeRio
                     slice2.Hide();
 
                     //关闭窗口
-                    FFTForm.Hide();
-                    // The window reference is cleared after hiding so that the next opening
+                    FFTForm.Close();
+                    // The window reference is cleared after closing so that the next opening
                     // creates a new window with a new fftClose subscription.
                     FFTForm = null;
                     return;
@@ -359,14 +359,14 @@ namespace BeldeRio
             //关闭窗口
             if (FFTForm != null)
             {
-                FFTForm.Hide();
+                FFTForm.Close();
                 FFTForm = null;
             }
         }
 
         /// <summary>
-        /// This runs when the analysis window closes itself. Unlike the right-click path, it leaves
-        /// the cursors visible.
+        /// This runs whenever the analysis window closes. When the window closes itself, unlike the
+        /// right-click path, the cursors stay visible.
         /// </summary>
         private void FFTForm_fftClose()
         {

@@ -27,8 +27,9 @@ namespace BeldeRio
             InitializeSeries();
             CreateDataSetAndSeries();
             Closed += new EventHandler(WaveFFT_Closed);
-            // The timer lives on FFTHelper and is shared. A 20 ms interval gives about fifty axis
-            // steps per second while a button is held.
+            // The timer lives on FFTHelper and is shared, so the handler is removed again when the
+            // window closes. A 20 ms interval gives about fifty axis steps per second while a
+            // button is held.
             FFTHelper.LongClickTimer.Interval = TimeSpan.FromMilliseconds(20d);
             FFTHelper.LongClickTimer.Tick += new EventHandler(LongClickTimer_Tick);
             this.Loaded += new RoutedEventHandler(WaveFFT_Loaded);
@@ -55,6 +56,7 @@ namespace BeldeRio
             FFTHelper.listY2.Clear();
             FFTHelper.listY3.Clear();
             FFTHelper.listY4.Clear();
+            FFTHelper.LongClickTimer.Tick -= new EventHandler(LongClickTimer_Tick);
             fftClose();
         }
 
