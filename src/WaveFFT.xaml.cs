@@ -387,8 +387,8 @@ namespace BeldeRio
                     // A cursor outside the visible range is moved to one third of the way across
                     // the view.
                     slice1.X1 = min + (max - min) / 3d;
-                    slice1.Show();
                 }
+                slice1.Show();
             }
             else
             {
