@@ -279,8 +279,8 @@ namespace BeldeRio
                     slice2.Hide();
 
                     //关闭窗口
-                    FFTForm.Hide();
-                    // The window reference is cleared after hiding so that the next opening
+                    FFTForm.Close();
+                    // The window reference is cleared after closing so that the next opening
                     // creates a new window with a new fftClose subscription.
                     FFTForm = null;
                     return;
@@ -359,14 +359,14 @@ namespace BeldeRio
             //关闭窗口
             if (FFTForm != null)
             {
-                FFTForm.Hide();
+                FFTForm.Close();
                 FFTForm = null;
             }
         }
 
         /// <summary>
-        /// This runs when the analysis window closes itself. Unlike the right-click path, it leaves
-        /// the cursors visible.
+        /// This runs whenever the analysis window closes. When the window closes itself, unlike the
+        /// right-click path, the cursors stay visible.
         /// </summary>
         private void FFTForm_fftClose()
         {
@@ -481,6 +481,12 @@ namespace BeldeRio
                     {
                         short.TryParse(Ini.IniReadValue(className + "." + cmbPara4.Name, eppFile), out pre4);
                     }
+                    // The indexes are applied to the new lists, so the texts below name the chosen
+                    // channels.
+                    cmbPara1.SelectedIndex = pre1;
+                    cmbPara2.SelectedIndex = pre2;
+                    cmbPara3.SelectedIndex = pre3;
+                    cmbPara4.SelectedIndex = pre4;
 
                         //通道选择改变===> 同时 Y轴坐标改变
                         DataRow[] dataRow = dtSet.Select(Common.Name_Lang + "='" + cmbPara1.Text.Replace("'", "''") + "'");
@@ -603,8 +609,8 @@ namespace BeldeRio
                         }
                         break;
                     }
-                // Condition 4 fires when either trigger fires, and the earlier of the two indexes
-                // is used.
+                // Condition 4 fires when either trigger fires, and the earlier index of those that
+                // fired is used.
                 case 4:
                     {
                         if (!trSelect.triggerA.Triggered)
@@ -620,10 +626,9 @@ namespace BeldeRio
                         if (trSelect.triggerA.Triggered || trSelect.triggerB.Triggered)
                         {
                             trSelect.IsTriggeredCondSelect = true;
-                            // This compares the indexes even when only one trigger has fired. If
-                            // the unfired trigger's index is lower, it is chosen instead of the
-                            // fired one.
-                            if (trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex)
+                            // The indexes are compared only when both triggers have fired;
+                            // otherwise the fired one is taken.
+                            if (trSelect.triggerB.Triggered && (!trSelect.triggerA.Triggered || trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex))
                             {
                                 trSelect.currentTriggeredIndex = trSelect.triggerB.triggeredIndex;
                                 Trigger(trSelect.triggerB, trSelect.trCondSelect, Li);

@@ -132,10 +132,9 @@ namespace BeldeRio
                     cbCurDevice.Items.Add(tmp);
                 }
 
-                // The previous selection is matched by its full text, online status included. If a
-                // device went online or offline, no item matches, and the selection falls back to
-                // the first device.
-                if (tmp == lastTmp)
+                // The previous selection is matched by its text up to the full-width colon, so a
+                // device that went online or offline stays selected.
+                if (lastTmp.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = tmp;
                 }
@@ -164,8 +163,6 @@ namespace BeldeRio
             }
             //设置通道
             UpdateWaveChannel();
-            // The channels are set up before sampling starts on the new device.
-            StartSample();
 
             if (MainWindow.curConfigData.deviceType == 0)//风见鸡
             {
@@ -180,6 +177,9 @@ namespace BeldeRio
             // item. This holds because the items are added in configuration order.
             curDeviceAddress = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceAddress;
             curDeviceModel = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceModel;
+            // The channels, sample time, address and model are set before sampling starts on the
+            // new device.
+            StartSample();
         }
 
 
