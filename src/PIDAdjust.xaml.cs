@@ -59,7 +59,7 @@ namespace BeldeRio
 
         /// <summary>
         /// Stops polling and closes the bus session, so no callback runs after closing. The lists
-        /// are set to null, and getResult checks PIDAdjustTab for null.
+        /// are set to null, and the result callbacks return when their queue is null.
         /// </summary>
         private void PIDAdjust_Closing(object sender, CancelEventArgs e)
         {
@@ -114,9 +114,9 @@ namespace BeldeRio
                     datastr += offline;
                     cbCurDevice.Items.Add(datastr);
                 }
-                // Reselection works by exact text, so a device whose online state changed falls
-                // back to the first item.
-                if (datastr == curSel)
+                // Reselection compares the text up to "：", so a device whose online state changed
+                // stays selected.
+                if (curSel.StartsWith(datastr.Substring(0, datastr.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = datastr;
                 }
@@ -448,6 +448,10 @@ namespace BeldeRio
         /// </summary>
         private void setingResult(int ret)
         {
+            if (sendCommand == null)
+            {
+                return;
+            }
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
@@ -466,6 +470,10 @@ namespace BeldeRio
         /// </summary>
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            if (getCommand == null)
+            {
+                return;
+            }
             if (ret == 0)
             {
                 long val = 0;
@@ -636,8 +644,8 @@ namespace BeldeRio
         }
 
         /// <summary>
-        /// Queues writes for every flagged entry. Returns false, with an empty queue, on the first
-        /// bad value.
+        /// Queues writes for every flagged entry. Returns false, with an empty queue and no flag
+        /// left set, on the first bad value.
         /// </summary>
         private bool paraCheck()
         {
@@ -663,6 +671,7 @@ namespace BeldeRio
                             else if (ushort.TryParse(cur.input.Text, out ParaVal) == false)
                             {
                                 sendCommand.Clear();
+                                PIDAdjustTab.ForEach(p => p.writeFlag = false);
                                 MessageBox.Show(cur.item.name + "：" + MsgTip.ErrorParaInput);
                                 return false;
                             }
@@ -672,6 +681,7 @@ namespace BeldeRio
                             if (ParaVal < cur.item.minVal || ParaVal > cur.item.maxVal)
                             {
                                 sendCommand.Clear();
+                                PIDAdjustTab.ForEach(p => p.writeFlag = false);
                                 MessageBox.Show(cur.item.name + "：" + MsgTip.ValOutOfRange);
                                 return false;
                             }
@@ -688,6 +698,7 @@ namespace BeldeRio
                     MessageBox.Show(MsgTip.ErrorParaInput);
                     Ini.WriteLog("paraCheck: " + ex.Message + "\t" + System.DateTime.Now.ToString());
                     sendCommand.Clear();
+                    PIDAdjustTab.ForEach(p => p.writeFlag = false);
                     return false;
                 }
             }
