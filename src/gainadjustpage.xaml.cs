@@ -137,10 +137,9 @@ namespace BeldeRio
                     devItem += offline;
                     cbCurDevice.Items.Add(devItem);
                 }
-                // The old selection is matched by its full text, including the online/offline
-                // suffix. If a device's status has changed, the match fails and selection falls
-                // back to the first device.
-                if (devItem == tempItem) { cbCurDevice.SelectedItem = devItem; };
+                // The old selection is matched by its text up to "：", so a device whose status has
+                // changed stays selected.
+                if (tempItem.StartsWith(devItem.Substring(0, devItem.LastIndexOf("：") + 1))) { cbCurDevice.SelectedItem = devItem; };
             }
             if (cbCurDevice.SelectedItem == null)
             {
@@ -449,6 +448,7 @@ namespace BeldeRio
                             if (val < item.item.minVal || val > item.item.maxVal)
                             {
                                 sendCommand.Clear();
+                                gainTab.ForEach(g => g.writeFlag = false);
                                 MessageBox.Show(MsgTip.ValOutOfRange);
                                 return false;
                             }
@@ -461,6 +461,7 @@ namespace BeldeRio
                     MessageBox.Show(MsgTip.ErrorParaInput);
                     Ini.WriteLog("paraCheck: " + ex.Message + "\t" + DateTime.Now.ToString());
                     sendCommand.Clear();
+                    gainTab.ForEach(g => g.writeFlag = false);
                     return false;
                 }
             }
@@ -468,14 +469,14 @@ namespace BeldeRio
         }
         /// <summary>
         /// Rigidity moves one step within 0..31. An empty box counts as 0. Text that is not a
-        /// number makes Convert.ToInt16 throw.
+        /// number leaves it unchanged.
         /// </summary>
         private void RigidityUpDown_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Button btn = sender as Button;
             tb_Rigidity.Text = tb_Rigidity.Text == "" ? "0" : tb_Rigidity.Text;
-            int rigidity = Convert.ToInt16(tb_Rigidity.Text);
-            if (rigidity < 0 || rigidity > 31) return;
+            int rigidity;
+            if (!int.TryParse(tb_Rigidity.Text, out rigidity) || rigidity < 0 || rigidity > 31) return;
             if (btn == btn_RigidityUp)
             {
                 if (rigidity < 31)
@@ -587,6 +588,7 @@ namespace BeldeRio
         /// </summary>
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            if (getCommand == null) return;
             Timer.Start();
             if (ret != 0)
             {
@@ -655,6 +657,7 @@ namespace BeldeRio
         /// </summary>
         private void setingResult(int ret)
         {
+            if (sendCommand == null) return;
             Timer.Start();
             if (ret != 0)
             {
@@ -791,6 +794,11 @@ namespace BeldeRio
         /// </summary>
         private void RunStart_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (cbCurDevice.SelectedIndex == -1)
+            {
+                MessageBox.Show(disConnect);
+                return;
+            }
             if (!MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].MotorState)
             {
                 sendCmd cmd = new sendCmd { addr = 5124, value = 0x06 };
