@@ -106,9 +106,8 @@ namespace BeldeRio
 
             cbCurDevice.Items.Clear();
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++){
-                // Each entry reads "model-address：status". The full text, status included, is
-                // compared to the previous selection. A device whose online state changed is
-                // therefore not reselected and falls back to index 0.
+                // Each entry reads "model-address：status". The text up to "：" is compared to the
+                // previous selection, so a device whose online state changed stays selected.
                 tmp = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                 if (MainWindow.curConfigData.deviceID[i].deviceIsConnect){
                     tmp += online;
@@ -117,7 +116,7 @@ namespace BeldeRio
                     tmp += offline;
                     cbCurDevice.Items.Add(tmp);
                 }
-                if (tmp == select){
+                if (select.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1))){
                     cbCurDevice.SelectedItem = tmp;
                 }
             }
@@ -391,6 +390,8 @@ namespace BeldeRio
         }
         private void setingResult(int ret)
         {
+            if (sendCommand == null)
+                return;
             if (ret != 0) {
                 msg = MsgTip.FailureGetPara + ret.ToString();
                 // On the first failed write the remaining writes are dropped, so a partial write
@@ -403,6 +404,8 @@ namespace BeldeRio
         }
         private void getResult(int ret, int regAddr, byte[] buffer)
         {
+            if (getCommand == null)
+                return;
             if (ret != 0) {
                 msg = MsgTip.FailureGetPara + ret.ToString();
             } else {
