@@ -138,10 +138,9 @@ namespace BeldeRio
                     cbCurDevice.Items.Add(tempStr);
                 }
 
-                // Keeps the previous choice when its text is unchanged. If the online/offline
-                // state flipped, the text differs and the selection falls back to the first
-                // device.
-                if (tempStr == oldSelectedItem)
+                // Keeps the previous choice when its text up to "：" is unchanged, so a device
+                // whose online/offline state flipped stays selected.
+                if (oldSelectedItem.StartsWith(tempStr.Substring(0, tempStr.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = tempStr;
                 }
@@ -585,10 +584,10 @@ namespace BeldeRio
 			if (fileDialog.ShowDialog() == true)
 			{
 				ParaManageDB.DBRoute = fileDialog.FileName;
-				int start = fileDialog.InitialDirectory.Length;
+				int start = fileDialog.FileName.LastIndexOf("\\") + 1;
 				// The 8 characters dropped are " - S.mdb" or " - I.mdb". For example "...\db\ABC -
 				// S.mdb" yields "ABC".
-				int end = fileDialog.FileName.Length - fileDialog.InitialDirectory.Length - 8;
+				int end = fileDialog.FileName.Length - start - 8;
 				MainWindow.CurDeviceType = fileDialog.FileName.Substring(start, end);
 			}
 			// Runs even when the dialog is cancelled, so the current database is reloaded either
@@ -828,13 +827,13 @@ namespace BeldeRio
             // nothing is shown.
             DoubleClickPara.currentVal = DoubleClickPara.get.convert(buffer);
 
-			Window win = new ParameterManage.ParameterSeting(ref DoubleClickPara);
 			Action action = () =>
 			{
+				Window win = new ParameterManage.ParameterSeting(ref DoubleClickPara);
 				win.Hide();
 			};
-			// The callback may come from a non-UI thread, so the window call is marshalled to the
-			// dispatcher.
+			// The callback may come from a non-UI thread, so the window is built on the
+			// dispatcher. It stays hidden until its own timer has filled it and shows it.
 			this.Dispatcher.Invoke(action);
 		}
 
