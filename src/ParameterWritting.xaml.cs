@@ -213,6 +213,10 @@ namespace BeldeRio
                     FileStream fs = new FileStream(dlg.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     StreamReader sw = new StreamReader(fs);
                     textPath.Text = dlg.FileName;
+                    if (saveItem != null)
+                    {
+                        saveItem.Clear();
+                    }
 
                     while ((temp = sw.ReadLine()) != null)
                     {
@@ -226,8 +230,8 @@ namespace BeldeRio
                         }
                         else if (strLine.Count() == 3)
                         {
-                            // saveItem is never cleared, so entries from an earlier file stay and
-                            // a second file's entries are added after them.
+                            // saveItem is emptied above for each file, so an earlier file's
+                            // entries do not mix with this one's.
                             if(saveItem == null)
                             {
                                 saveItem = new System.Collections.ObjectModel.ObservableCollection<FileSavedItem>();
