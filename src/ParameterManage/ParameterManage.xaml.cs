@@ -23,6 +23,7 @@ namespace BeldeRio.ParameterManage
         /// </summary>
         ObservableCollection<ParaSelect> toBeElected = new ObservableCollection<ParaSelect>();
         ObservableCollection<ParaSelect> selected = new ObservableCollection<ParaSelect>();
+        bool loaded = false;
         /// <summary>
         /// Load before hooking Closing, so the CUSTOMS table is rewritten from a fully built
         /// selected list.
@@ -82,6 +83,7 @@ namespace BeldeRio.ParameterManage
                         }
                     }
                     tabShow();
+                    loaded = true;
                 }
             }
             catch (Exception ex)
@@ -179,10 +181,11 @@ namespace BeldeRio.ParameterManage
         }
         /// <summary>
         /// The saved list is whatever is in selected when the window closes; closing is the only
-        /// save point.
+        /// save point. A failed load saves nothing, so CUSTOMS is kept.
         /// </summary>
         private void closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (!loaded) return;
             // The table is cleared first and then refilled, so an empty selection leaves CUSTOMS
             // empty.
             ParaManageDB.clear("CUSTOMS");
