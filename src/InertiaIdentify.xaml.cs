@@ -164,9 +164,9 @@ namespace BeldeRio
                     dev += offline;
                     cbCurDevice.Items.Add(dev);
                 }
-                // The previous choice is kept only if its full text, including the online or
-                // offline suffix, still matches.
-                if (dev == old)
+                // The previous choice is kept if its text up to "：" still matches, whatever its
+                // online or offline suffix.
+                if (old.StartsWith(dev.Substring(0, dev.LastIndexOf("：") + 1)))
                 {
                     cbCurDevice.SelectedItem = dev;
                 }
