@@ -566,7 +566,7 @@ namespace BeldeRio.ParameterManage
             ModbusCommand.addr = (byte)ParaManage.curDeviceAddress;
             string res = ModbusCommand.write(setingResult, (ushort)optPara.addr, val1);
             // A "Wait" reply resends at once by calling OK_Click again, which repeats every check.
-            // This recursion has no limit.
+            // ModbusCommand answers "Wait" at most five times in a row, so this recursion ends.
             if (res == "Wait")
             {
                 OK_Click(null, null);
