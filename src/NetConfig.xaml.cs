@@ -291,15 +291,16 @@ namespace BeldeRio
         {
             try
             {
-                // The previous project is dropped before this window closes; curConfigData is no
-                // longer "NULL", so the closing check lets it close.
-                configData = null;
-                MainWindow.curConfigData = null;
-                MainWindow.curConfigData = new NetConfigData();
-
-                this.Close();
+                // The new-project window opens over this one. Only a project it made replaces
+                // curConfigData and closes this window; after Cancel both stay as they were.
+                NetConfigData open = MainWindow.curConfigData;
                 Window win_newConfig = new NewNetConfig();
                 win_newConfig.ShowDialog();
+                if (MainWindow.curConfigData == open)
+                {
+                    return;
+                }
+                this.Close();
                 isReset = true;
             }
             catch (Exception ex)

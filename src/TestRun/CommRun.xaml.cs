@@ -503,8 +503,8 @@ namespace BeldeRio.TestRun
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0005);
             if (ret == "Wait")
             {
-                // This retries immediately by recursion while the port reports "Wait", with no
-                // delay or limit. That blocks the UI thread until the write is accepted.
+                // This retries immediately by recursion while the port reports "Wait"; ModbusCommand
+                // drops the pending request after five "Wait" answers, so the write is then accepted.
                 run_Click(null, null);
             }
         }

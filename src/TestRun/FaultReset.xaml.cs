@@ -142,7 +142,7 @@ namespace BeldeRio.TestRun
                 if (ret == "Wait")
                 {
                     // While the bus reports "Wait", the method calls itself again straight away;
-                    // this is a synchronous recursive retry with no delay or limit.
+                    // ModbusCommand drops the pending request after five "Wait" answers, so this ends.
                     btFaultReset_Click(null, null);
                 }
             }
