@@ -288,7 +288,10 @@ namespace BeldeRio
             }
             
             //参数设置及文件修改
-            updateConfigData();
+            if (!updateConfigData())
+            {
+                return;
+            }
 
             //关闭窗口
             this.Close();
@@ -380,14 +383,14 @@ namespace BeldeRio
             return true;
         }
 
-        private void updateConfigData()
+        private bool updateConfigData()
         {
             //获取所有串口名到数组
             string[] portS = SerialPort.GetPortNames();
             if (portS.Count() == 0)
             {
                 MessageBox.Show(noPort, "Warning");
-                return;
+                return false;
             }
             if (cbCommPort.SelectedItem != null)
             {
@@ -396,13 +399,13 @@ namespace BeldeRio
                 if (!portS.Contains(cbCommPort.SelectedItem.ToString()))
                 {
                     MessageBox.Show(selectPortErr, "Warning");
-                    return;
+                    return false;
                 }
             }
             else
             {
                 MessageBox.Show(selectPortErr, "Warning");
-                return;
+                return false;
             }
 
             //参数配置
@@ -433,6 +436,7 @@ namespace BeldeRio
             }
 
             NetConfigFile.ConfigDeviceIDWrite(configData); //更新配置文件
+            return true;
         }
 
         /// <summary>
