@@ -364,7 +364,7 @@ namespace BeldeRio {
                             // is copied into packge.tab. After IDClearn, a true UpdateID means no
                             // packet remains, so the MD5 check follows at 98 percent. Otherwise
                             // step 4 resends the remaining packets and step 6 asks again.
-                            if (this.cmdBuf.Length < this.packge.tab.Length) {
+                            if (this.cmdBuf.Length <= this.packge.tab.Length) {
                                 str = MsgTip.MarkZoneUndersize;
                                 this.status = false;
                                 break;
@@ -635,7 +635,7 @@ namespace BeldeRio {
                     this.cmdBuf = this.protocol.getAck(this.buffer);
                     if (this.cmdBuf != null) {
                         if (this.cmdBuf[0] == 0) {
-                            if (this.cmdBuf.Length < this.packge.tab.Length) {
+                            if (this.cmdBuf.Length <= this.packge.tab.Length) {
                                 str = MsgTip.MarkZoneUndersize;
                                 this.status = false;
                                 break;
