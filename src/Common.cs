@@ -164,7 +164,7 @@ namespace BeldeRio
             BitmapImage bitmapimage = new System.Windows.Media.Imaging.BitmapImage();
             using (MemoryStream memory = new System.IO.MemoryStream())
             {
-                bitmap.Save(memory, bitmap.RawFormat);
+                bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
                 bitmapimage.BeginInit();
                 bitmapimage.StreamSource = memory;
                 bitmapimage.CacheOption = BitmapCacheOption.OnLoad;
