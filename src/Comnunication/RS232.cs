@@ -80,7 +80,8 @@ namespace BeldeRio.Comnunication
         {
             if (((br != 0) && (comm.BaudRate != br)) || comm.IsOpen == false)
             {
-                comm.BaudRate = br;
+                if (br != 0)
+                    comm.BaudRate = br;
                 // Close also clears buffer and callback, so the caller must register callback
                 // again after a speed change.
                 Close();
