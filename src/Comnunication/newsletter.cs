@@ -118,10 +118,12 @@ namespace BeldeRio.Comnunication
                 }
             }else if (++overtime > currentCmd.overTime){
                 // A callback that accepts the timeout has dataProcess send the next command
-                // already; only a command still standing is moved on from here.
+                // already; only a command still standing is moved on from here, and its partial
+                // reply is dropped so the next command's callback does not see it.
                 CommandBuf timedOut = currentCmd;
                 dataProcess();
                 if (currentCmd == timedOut){
+                    com.buffer = null;
                     commandSend();
                 }
             }
