@@ -61,7 +61,7 @@ namespace BeldeRio
                 try
                 {
                     conn.Open();
-                    string sql = "update into " + tabName + "(" + itemStr + ")" + " values (?)";
+                    string sql = "update " + tabName + " set " + itemStr + " = ?";
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
                     cmd.Parameters.AddWithValue("@val", (object)valStr ?? string.Empty);
                     cmd.ExecuteNonQuery();
@@ -136,23 +136,20 @@ namespace BeldeRio
         public static bool InsertItem(string dbSrc, string tabName, string itemStr, string[] valStr)
         {
 
-            // itemStr is never used. The loop always inserts each value as its own single-column
-            // row, and the statement built on the next line is overwritten before it runs.
+            // One row is inserted: itemStr lists its columns, and each value fills the column at
+            // its position through its own "?".
             using (OleDbConnection conn = new OleDbConnection(DBStr + dbSrc))
             {
                 try
                 {
                     conn.Open();
-                    string sql = "insert into " + tabName + "(" + itemStr + ") ";
-                    // Every statement runs on the same connection without a transaction. If one
-                    // fails, the earlier rows stay inserted and the method returns false.
+                    string sql = "insert into " + tabName + "(" + itemStr + ") values (" + string.Join(",", valStr.Select(v => "?")) + ")";
+                    OleDbCommand cmd = new OleDbCommand(sql, conn);
                     foreach (string val in valStr)
                     {
-                        sql = "insert into " + tabName + " values (?)";
-                        OleDbCommand cmd = new OleDbCommand(sql, conn);
                         cmd.Parameters.AddWithValue("@val", (object)val ?? string.Empty);
-                        cmd.ExecuteNonQuery();
                     }
+                    cmd.ExecuteNonQuery();
                     conn.Close();
                     return true;
                 }
@@ -174,9 +171,8 @@ namespace BeldeRio
             //get data base file
             string dbPath = MainWindow.StartupPath + "\\Settings\\Settings.mdb";
             string dbFile = DBStr + dbPath;
-            // The existence check always reads WaveSettings, whatever dbTableName is. The update
-            // or insert then goes to dbTableName.
-            System.Data.DataTable dt = GetDataTable(dbFile, "Select Content from WaveSettings where ControlName = '" + EscapeSql(ControlName) + "';");
+            // The existence check, the update and the insert all go to dbTableName.
+            System.Data.DataTable dt = GetDataTable(dbFile, "Select Content from " + dbTableName + " where ControlName = '" + EscapeSql(ControlName) + "';");
             if (dt.Rows.Count > 0)
             {
                 // UpdateItem takes a bare path and adds the provider prefix itself. That is why
