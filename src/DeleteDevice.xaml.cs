@@ -109,16 +109,16 @@ namespace BeldeRio
         {
             try
             {
-                //去除文件夹和子文件的只读属性
-                //去除文件夹的只读属性
-                DirectoryInfo fileInfo = new DirectoryInfo(file);
-                // The AND of Normal and Directory is 0, so the attribute value is computed from
-                // that zero mask.
-                fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
-                File.SetAttributes(file, FileAttributes.Normal);
-
                 if (Directory.Exists(file))
                 {
+                    //去除文件夹和子文件的只读属性
+                    //去除文件夹的只读属性
+                    DirectoryInfo fileInfo = new DirectoryInfo(file);
+                    // The AND of Normal and Directory is 0, so the attribute value is computed from
+                    // that zero mask.
+                    fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
+                    File.SetAttributes(file, FileAttributes.Normal);
+
                     foreach (string f in Directory.GetFileSystemEntries(file))
                     {
                         // Read-only attributes are cleared before each delete, because File.Delete
@@ -139,8 +139,7 @@ namespace BeldeRio
                     // loop above ensures.
                     Directory.Delete(file);
                 }
-                // A folder that does not exist still counts as success, as long as the attribute
-                // calls above do not throw first.
+                // A folder that does not exist counts as success.
                 return true;
             }
             catch (Exception Exp)
