@@ -478,7 +478,7 @@ namespace BeldeRio
                     }
                     catch (Exception er)
                     {
-                        commPort.Close();
+                        UpdateEnd();
                         Ini.WriteLog(er.Message + "\t" + DateTime.Now.ToString());
                     }
                 }
