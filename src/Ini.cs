@@ -167,7 +167,7 @@ namespace BeldeRio
                 string temp = iniFile.ReadLine();
                 string strLine = temp == null ? string.Empty : temp.Trim();
 
-                while (strLine.Length > 0)
+                while (temp != null)
                 {
                     if (bKeyHasWritten)
                     {
@@ -197,7 +197,7 @@ namespace BeldeRio
                                 bKeyHasFound = true;
                                 bKeyHasWritten = false;
                             }
-                            else if (strLine.StartsWith(key))
+                            else if (strLine.Split('=')[0].Trim() == key)
                             {
                                 stringBuilder.Append(string.Format("\r\n{0} = {1}", KeyName, Value));
                                 bKeyHasFound = true;
@@ -259,8 +259,14 @@ namespace BeldeRio
             //Section.Key
             string[] secKey = SectionKey.Split('.');
 
-            //Section=secKey[0];Key=secKey[1]
-            WritePrivateProfileString(secKey[0], secKey[1], Value, path);
+            // Split as IniReadValue reads it: the section is everything before the last '.', and
+            // a SectionKey without '.' is not written.
+            if (secKey.Length < 2)
+            {
+                WriteLog("IniWriteValue: SectionKey: " + SectionKey + " is not integrated");
+                return;
+            }
+            WritePrivateProfileString(SectionKey.Remove(SectionKey.Length - secKey[secKey.Length - 1].Length - 1), secKey[secKey.Length - 1], Value, path);
 
             secKey = null;
         }
