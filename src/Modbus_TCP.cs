@@ -76,7 +76,7 @@ namespace BeldeRio
                 buffer.CopyTo(0,HEAD, 0, 9);
                 // A reply must match the last sent sequence number (number-1), the device address
                 // and the function code.
-                if ((number - 1 == StringHelper.ByteToU16Big(HEAD, 0)) &&
+                if (((UInt16)(number - 1) == StringHelper.ByteToU16Big(HEAD, 0)) &&
                     deviceAddr == HEAD[6] && functionCode == HEAD[7])
                 {//校验功能ID和目标设备地址：
                     // The length field counts address, function and data, so the full frame is
