@@ -222,10 +222,11 @@ namespace BeldeRio
 
         /// <summary>
         /// Rebuilt on every opening so ports attached since the last opening appear. It selects the
-        /// first port, then the stored port name if it is present.
+        /// first port, then the port chosen so far (at first the stored port name) if it is present.
         /// </summary>
         private void cbCommPort_DropDownOpened(object sender, EventArgs e)
         {
+            string portName = (cbCommPort.SelectedItem == null) ? configData.portInfo.portName : cbCommPort.SelectedItem.ToString();
             //获取所有串口名到数组
             string[] portS = SerialPort.GetPortNames();
             Array.Sort(portS);  //排序
@@ -241,7 +242,7 @@ namespace BeldeRio
             cbCommPort.SelectedIndex = 0;
             foreach (var item in cbCommPort.Items)
             {
-                if (item.ToString() == configData.portInfo.portName)
+                if (item.ToString() == portName)
                 {
                     cbCommPort.SelectedItem = item;
                 }

@@ -512,6 +512,7 @@ namespace BeldeRio
         /// <param name="e"></param>
         private void cmbPort_DropDownOpened(object sender, EventArgs e)
         {
+            string chosen = this.cmbPort.SelectedItem as string;
             //可用串口号排序
             string[] ports = SerialPort.GetPortNames();
             // Sorts the port names as strings, so COM10 comes before COM2.
@@ -525,7 +526,8 @@ namespace BeldeRio
             }
             else
             {
-                this.cmbPort.SelectedIndex = 0;
+                // The port chosen so far stays selected while it is present, else the first port.
+                this.cmbPort.SelectedIndex = Math.Max(0, Array.IndexOf(ports, chosen));
             }
         }
     }

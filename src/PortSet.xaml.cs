@@ -134,6 +134,7 @@ namespace BeldeRio
         #endregion
         private void cbCommPort_DropDownOpened(object sender, EventArgs e)
         {
+            string portName = (cbCommPort.SelectedItem == null) ? configData.portInfo.portName : cbCommPort.SelectedItem.ToString();
             string[] _pPortNames = SerialPort.GetPortNames();
             Array.Sort(_pPortNames);
             cbCommPort.ItemsSource = _pPortNames;
@@ -143,12 +144,12 @@ namespace BeldeRio
                 MessageBox.Show(noPort, "Warning");
                 return;
             }
-            // The first port is the fallback. The saved port name replaces it only when that port
-            // is still present.
+            // The first port is the fallback. The port chosen so far (at first the saved port name)
+            // replaces it only when that port is still present.
             cbCommPort.SelectedIndex = 0;
             foreach (var item in cbCommPort.Items)
             {
-                if(item.ToString() == configData.portInfo.portName)
+                if(item.ToString() == portName)
                 {
                     cbCommPort.SelectedItem = item;
                 }
