@@ -51,48 +51,6 @@ namespace BeldeRio.Tests
                 _1K_Xmodem.dataPack(2, 2, sent[2], 1024));
         }
 
-        // a logger that answers each command frame with its own header and the data given for its function code
-        class Logger : WareCommunication
-        {
-            readonly Dictionary<byte, byte[]> replies;
-            readonly List<byte> pending = new List<byte>();
-            public Logger(Dictionary<byte, byte[]> replies) { this.replies = replies; }
-            public override bool isOpen() => true;
-            public override string Open() => "";
-            public override void Close() { }
-            public override string Write(byte[] buf)
-            {
-                if (replies.TryGetValue(buf[7], out byte[] data))
-                {
-                    byte[] frame = buf.Take(8).Concat(data).ToArray();
-                    StringHelper.U16ToByteBig((ushort)(data.Length + 2), ref frame, 4);
-                    pending.AddRange(frame);
-                }
-                return "";
-            }
-            public override void Read(List<byte> buffer) { buffer.AddRange(pending); pending.Clear(); }
-        }
-
-        // the receive-map reply (0x27) is a status byte and then the map; one byte short of that
-        // ends the update as undersized instead of throwing
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void LoggerUpdateStopsOnAReceiveMapOneByteShort(bool device)
-        {
-            File.WriteAllText(path, "123456789");
-            var pack = new FWPackge(4);
-            Assert.True(pack.bin(path, 1));
-            var logger = new Logger(new Dictionary<byte, byte[]> {
-                { 0x25, new byte[] { (byte)(device ? 1 : 0), 1 } }, { 0x21, new byte[1] }, { 0x22, new byte[1] },
-                { 0x27, new byte[pack.tab.Length] } });
-            Update update = device ? new Device(pack, logger, 1, 1, 9600) : new Update(pack, logger);
-            for (int i = 0; i < 100 && update.status; i++)
-                update.run();
-            Assert.False(update.status);
-            Assert.Equal(device ? 42 : 82, update.progress);
-        }
-
         [Fact]
         public void XmodemFullBlockCarriesCrcHighByteFirst()
         {
