@@ -222,10 +222,11 @@ namespace BeldeRio
 
         /// <summary>
         /// Rebuilt on every opening so ports attached since the last opening appear. It selects the
-        /// first port, then the stored port name if it is present.
+        /// first port, then the port chosen so far (at first the stored port name) if it is present.
         /// </summary>
         private void cbCommPort_DropDownOpened(object sender, EventArgs e)
         {
+            string portName = (cbCommPort.SelectedItem == null) ? configData.portInfo.portName : cbCommPort.SelectedItem.ToString();
             //获取所有串口名到数组
             string[] portS = SerialPort.GetPortNames();
             Array.Sort(portS);  //排序
@@ -241,7 +242,7 @@ namespace BeldeRio
             cbCommPort.SelectedIndex = 0;
             foreach (var item in cbCommPort.Items)
             {
-                if (item.ToString() == configData.portInfo.portName)
+                if (item.ToString() == portName)
                 {
                     cbCommPort.SelectedItem = item;
                 }
@@ -288,7 +289,10 @@ namespace BeldeRio
             }
             
             //参数设置及文件修改
-            updateConfigData();
+            if (!updateConfigData())
+            {
+                return;
+            }
 
             //关闭窗口
             this.Close();
@@ -380,14 +384,14 @@ namespace BeldeRio
             return true;
         }
 
-        private void updateConfigData()
+        private bool updateConfigData()
         {
             //获取所有串口名到数组
             string[] portS = SerialPort.GetPortNames();
             if (portS.Count() == 0)
             {
                 MessageBox.Show(noPort, "Warning");
-                return;
+                return false;
             }
             if (cbCommPort.SelectedItem != null)
             {
@@ -396,13 +400,13 @@ namespace BeldeRio
                 if (!portS.Contains(cbCommPort.SelectedItem.ToString()))
                 {
                     MessageBox.Show(selectPortErr, "Warning");
-                    return;
+                    return false;
                 }
             }
             else
             {
                 MessageBox.Show(selectPortErr, "Warning");
-                return;
+                return false;
             }
 
             //参数配置
@@ -433,6 +437,7 @@ namespace BeldeRio
             }
 
             NetConfigFile.ConfigDeviceIDWrite(configData); //更新配置文件
+            return true;
         }
 
         /// <summary>
