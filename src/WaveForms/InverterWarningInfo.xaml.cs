@@ -234,16 +234,15 @@ namespace BeldeRio.WaveForms
                     if (MainWindow.curConfigData.deviceType == 1)
                     {
                         // The address is the group number times 256 plus the index. For example,
-                        // "F26.00" gives 26 * 256 + 0 = 6656. deviceType 1 reads the index at
-                        // character 4 and deviceType 0 at character 3, so the NUM layout differs
-                        // between the two types.
+                        // "F26.00" gives 26 * 256 + 0 = 6656. The numbers looked up here are
+                        // dotted for both device types, so both read the index at character 4.
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
                                     int.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
                     else if (MainWindow.curConfigData.deviceType == 0)
                     {
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
-                                    int.Parse(dr["NUM"].ToString().Substring(3, 2));
+                                    int.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
                     item = new ParaTab
                     {
