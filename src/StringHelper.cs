@@ -30,11 +30,9 @@ namespace BeldeRio {
         /// High byte first in lowercase, e.g. 0x12AB gives "12 ab".
         /// </summary>
         public static string UInt16ToString(ushort data) {
-            byte num = 0;
-            byte num2 = 0;
-            num = (byte)(data / 0x100);
-            num2 = (byte)(data % 0x100);
-            return (Convert.ToString(num, 0x10).PadLeft(2, '0') + " " + Convert.ToString(num2, 0x10).PadLeft(2, '0'));
+            byte high = (byte)(data / 0x100);
+            byte low = (byte)(data % 0x100);
+            return (Convert.ToString(high, 0x10).PadLeft(2, '0') + " " + Convert.ToString(low, 0x10).PadLeft(2, '0'));
         }
 
         /// <summary>
