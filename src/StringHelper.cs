@@ -42,8 +42,8 @@ namespace BeldeRio {
         public static string StringToHexString(string strData, System.Text.Encoding encode) {
             string str = string.Empty;
             byte[] bytes = encode.GetBytes(strData);
-            foreach (byte num in bytes) {
-                str = str + Convert.ToString(num, 0x10) + " ";
+            foreach (byte b in bytes) {
+                str = str + Convert.ToString(b, 0x10) + " ";
             }
             return str.Trim().ToUpper();
         }
@@ -102,8 +102,8 @@ namespace BeldeRio {
         /// </summary>
         public static string HexToString(byte[] data) {
             StringBuilder builder = new StringBuilder();
-            foreach (byte num in data) {
-                builder.Append(num.ToString("x2"));
+            foreach (byte b in data) {
+                builder.Append(b.ToString("x2"));
             }
             return builder.ToString();
         }
@@ -114,9 +114,9 @@ namespace BeldeRio {
         /// </summary>
         public static byte[] StringToByte(string str) {
             byte[] buffer = new byte[str.Length];
-            int num = 0;
+            int i = 0;
             foreach (char ch in str) {
-                buffer[num++] = (byte)ch;
+                buffer[i++] = (byte)ch;
             }
             return buffer;
         }
