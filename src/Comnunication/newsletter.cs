@@ -74,12 +74,12 @@ namespace BeldeRio.Comnunication
             ModbusCommand.close();
         }
 
-        public static bool commandAdd(byte lever, UInt32 overTime, Callback ack, byte[] send)
+        public static bool commandAdd(byte level, UInt32 overTime, Callback ack, byte[] send)
         {
             if (com.flag){
                 // Level 0 appends the command to the queue. Any other level puts it at the front,
                 // ahead of queued commands but not the one already sent.
-                if (lever == 0){
+                if (level == 0){
                     command.Add(new CommandBuf() { buffer = send, callBack = ack, overTime = overTime });
                 }else{
                     command.Insert(0, new CommandBuf() { buffer = send, callBack = ack, overTime = overTime });
