@@ -79,7 +79,7 @@ namespace BeldeRio.Comnunication
             if (com.flag){
                 // Level 0 appends the command to the queue. Any other level puts it at the front,
                 // ahead of queued commands but not the one already sent.
-                if (level == 0){
+                if (level == NewsletterType.COMMUNICATION_WITH_BRASANEX){
                     command.Add(new CommandBuf() { buffer = send, callBack = ack, overTime = overTime });
                 }else{
                     command.Insert(0, new CommandBuf() { buffer = send, callBack = ack, overTime = overTime });
