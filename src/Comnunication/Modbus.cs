@@ -95,52 +95,52 @@ namespace BeldeRio.Comnunication
         }
 
         /// <summary>
-        /// Checks the reply rcve to the request send.
-        /// 0: rcve starts with a complete valid reply; 1: a consistent beginning that is still
+        /// Checks reply, the answer to the request send.
+        /// 0: reply starts with a complete valid reply; 1: a consistent beginning that is still
         /// short; 2: no reply (null or empty); 3: wrong slave, function, length or echo;
         /// 4: CRC error; 0x80 + code: exception reply with that code.
         /// </summary>
-        public static int check(byte[] send, byte[] rcve)
+        public static int check(byte[] send, byte[] reply)
         {
-            if (rcve == null || rcve.Length == 0)
+            if (reply == null || reply.Length == 0)
                 return 2;
-            if (rcve[0] != send[0])
+            if (reply[0] != send[0])
                 return 3;
-            if (rcve.Length < 2)
+            if (reply.Length < 2)
                 return 1;
 
             int len;
-            if (rcve[1] == (send[1] | 0x80))//异常应答
+            if (reply[1] == (send[1] | 0x80))//异常应答
             {
-                if (rcve.Length < 5)
+                if (reply.Length < 5)
                     return 1;
-                if (!crcOK(rcve, 5))
+                if (!crcOK(reply, 5))
                     return 4;
-                return 0x80 + rcve[2];
+                return 0x80 + reply[2];
             }
-            if (rcve[1] != send[1])
+            if (reply[1] != send[1])
                 return 3;
             if (send[1] == 0x03 || send[1] == 0x04)//读取命令：字节数 = 2 * 寄存器数
             {
-                if (rcve.Length < 3)
+                if (reply.Length < 3)
                     return 1;
                 len = 2 * ((send[4] << 8) | send[5]);
-                if (rcve[2] != len)
+                if (reply[2] != len)
                     return 3;
                 len += 5;
             }
             else//写命令：回显寄存器地址和数量
             {
                 len = 8;
-                for (int i = 2; i < 6 && i < rcve.Length; i++)
+                for (int i = 2; i < 6 && i < reply.Length; i++)
                 {
-                    if (rcve[i] != send[i])
+                    if (reply[i] != send[i])
                         return 3;
                 }
             }
-            if (rcve.Length < len)
+            if (reply.Length < len)
                 return 1;
-            if (!crcOK(rcve, len))
+            if (!crcOK(reply, len))
                 return 4;
             return 0;
         }

@@ -107,24 +107,24 @@ namespace BeldeRio.Comnunication
         /// Reply handler. Returning false leaves the command pending for another attempt, and
         /// returning true finishes it.
         /// </summary>
-        private static bool cmdAck(byte[] send, byte[] rcve)
+        private static bool cmdAck(byte[] send, byte[] reply)
         {
             if (true)
             {
-                int ret = Modbus.check(send, rcve);
+                int ret = Modbus.check(send, reply);
                 byte[] buf = null;
                 int regAddr = 0;
                 if (ret == 0)
                 {
                     // Only read replies carry data. Byte 2 is the payload byte count, and the data
                     // starts at byte 3.
-                    if (rcve[1] == 3 || rcve[1] == 4)//读取命令
+                    if (reply[1] == 3 || reply[1] == 4)//读取命令
                     {
                         // The start register is taken from bytes 2 and 3 of the sent frame, high
                         // byte first.
                         regAddr = (send[2] << 8) | send[3];
-                        buf = new byte[rcve[2]];
-                        Array.Copy(rcve, 3, buf, 0, buf.Length);
+                        buf = new byte[reply[2]];
+                        Array.Copy(reply, 3, buf, 0, buf.Length);
                     }
                 }
                 else if (ret == 1)

@@ -9,10 +9,10 @@ namespace BeldeRio.Comnunication
     class Newsletter
     {
         /// <summary>
-        /// Returns true when rcve completes the exchange for send; the queue then moves on. It is
-        /// also called with rcve null when close aborts the current command.
+        /// Returns true when reply completes the exchange for send; the queue then moves on. It is
+        /// also called with reply null when close aborts the current command.
         /// </summary>
-        public delegate bool Callback(byte[] send, byte[] rcve);
+        public delegate bool Callback(byte[] send, byte[] reply);
 
         private static List<CommandBuf> command = new List<CommandBuf>();
         private static DispatcherTimer Timer = null;
