@@ -137,31 +137,11 @@ namespace BeldeRio.Comnunication
                 // A read callback takes priority, and only one callback is ever stored at a time.
                 if (getResult != null)
                 {
-                    Action action = null;
-                    if (action == null)
-                    {
-                        action = new Action(
-                            () =>
-                            {
-                                getResult(ret, regAddr, buf);
-                            }
-                        );
-                    }
-                    action.Invoke();
+                    getResult(ret, regAddr, buf);
                 }
                 else if(setResult != null)
                 {
-                    Action action = null;
-                    if (action == null)
-                    {
-                        action = new Action(
-                            () =>
-                            {
-                                setResult(ret);
-                            }
-                        );
-                    }
-                    action.Invoke();
+                    setResult(ret);
                 }
                 // Clearing after the callback means a request made inside the callback still sees
                 // itself as busy and gets "Wait".
