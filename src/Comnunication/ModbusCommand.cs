@@ -109,44 +109,41 @@ namespace BeldeRio.Comnunication
         /// </summary>
         private static bool cmdAck(byte[] send, byte[] reply)
         {
-            if (true)
+            int ret = Modbus.check(send, reply);
+            byte[] buf = null;
+            int regAddr = 0;
+            if (ret == 0)
             {
-                int ret = Modbus.check(send, reply);
-                byte[] buf = null;
-                int regAddr = 0;
-                if (ret == 0)
+                // Only read replies carry data. Byte 2 is the payload byte count, and the data
+                // starts at byte 3.
+                if (reply[1] == 3 || reply[1] == 4)//读取命令
                 {
-                    // Only read replies carry data. Byte 2 is the payload byte count, and the data
-                    // starts at byte 3.
-                    if (reply[1] == 3 || reply[1] == 4)//读取命令
-                    {
-                        // The start register is taken from bytes 2 and 3 of the sent frame, high
-                        // byte first.
-                        regAddr = (send[2] << 8) | send[3];
-                        buf = new byte[reply[2]];
-                        Array.Copy(reply, 3, buf, 0, buf.Length);
-                    }
+                    // The start register is taken from bytes 2 and 3 of the sent frame, high
+                    // byte first.
+                    regAddr = (send[2] << 8) | send[3];
+                    buf = new byte[reply[2]];
+                    Array.Copy(reply, 3, buf, 0, buf.Length);
                 }
-                else if (ret == 1)
-                {
-                    // A check result of 1 is retried while cnt is below 4. After that it is passed
-                    // to the callback like any other result.
-                    if (cnt++ < 4)
-                        return false;
-                }
-                // A read callback takes priority, and only one callback is ever stored at a time.
-                if (getResult != null)
-                {
-                    getResult(ret, regAddr, buf);
-                }
-                else if(setResult != null)
-                {
-                    setResult(ret);
-                }
-                // Clearing after the callback means a request made inside the callback still sees
-                // itself as busy and gets "Wait".
-                close();
             }
+            else if (ret == 1)
+            {
+                // A check result of 1 is retried while cnt is below 4. After that it is passed
+                // to the callback like any other result.
+                if (cnt++ < 4)
+                    return false;
+            }
+            // A read callback takes priority, and only one callback is ever stored at a time.
+            if (getResult != null)
+            {
+                getResult(ret, regAddr, buf);
+            }
+            else if(setResult != null)
+            {
+                setResult(ret);
+            }
+            // Clearing after the callback means a request made inside the callback still sees
+            // itself as busy and gets "Wait".
+            close();
             return true;
         }
     }
