@@ -32,44 +32,44 @@ namespace BeldeRio.Comnunication
         public delegate void Callback();
         public Callback callback;
 
-        public string Open(string str, int i)
+        public string Open(string port, int baudRate)
         {
-            return Open(str, i, 8, StopBits.One, Parity.None);
+            return Open(port, baudRate, 8, StopBits.One, Parity.None);
         }
-        public string Open(string str, int i, int dataBit, StopBits stopBit, Parity check)
+        public string Open(string port, int baudRate, int dataBit, StopBits stopBit, Parity parity)
         {
-            string temp;
+            string ret;
             if (!comm.IsOpen)
             {
                 try
                 {
-                    comm.PortName = str;
-                    comm.BaudRate = i;
+                    comm.PortName = port;
+                    comm.BaudRate = baudRate;
 
                     comm.DataBits = dataBit;
                     comm.StopBits = stopBit;
-                    comm.Parity = check;
+                    comm.Parity = parity;
 
                     // The handler is attached on every successful-path open. After a ChangeSpeed
                     // reopen the same port raises it more than once.
                     comm.DataReceived += new SerialDataReceivedEventHandler(commDataRcve);
                     comm.Open();
-                    temp = "";
+                    ret = "";
                 }
                 catch (System.Exception ex)
                 {
                     Ini.WriteLog("RS232, Open: " + ex.Message + "\t" + DateTime.Now.ToString());
-                    temp = ex.Message;
+                    ret = ex.Message;
                 }
             }
             else
             {
                 // When the port is already open, only the baud rate is applied. The other settings
                 // passed in are ignored.
-                ChangeSpeed(i);
+                ChangeSpeed(baudRate);
                 return "";
             }
-            return temp;
+            return ret;
         }
 
         /// <summary>
