@@ -45,7 +45,7 @@ namespace BeldeRio
         {
             get
             {
-                return Comnunication.Newsletter.com.flag;
+                return Comnunication.Newsletter.com.isOpen;
             }
         }
 

@@ -13,7 +13,7 @@ namespace BeldeRio.Comnunication
         SerialPort comm = new SerialPort();
         public byte[] buffer;
 
-        public bool flag
+        public bool isOpen
         {
             get
             {

@@ -22,7 +22,7 @@ namespace BeldeRio.Comnunication
         /// <summary>
         /// Reports whether the serial port is open. commandAdd refuses commands while it is false.
         /// </summary>
-        public static bool state { get { return com.flag; } }
+        public static bool state { get { return com.isOpen; } }
 
 
         public static String open(PortPara cfg)
@@ -76,7 +76,7 @@ namespace BeldeRio.Comnunication
 
         public static bool commandAdd(byte level, UInt32 overTime, Callback ack, byte[] send)
         {
-            if (com.flag){
+            if (com.isOpen){
                 // Level 0 appends the command to the queue. Any other level puts it at the front,
                 // ahead of queued commands but not the one already sent.
                 if (level == NewsletterType.COMMUNICATION_WITH_BRASANEX){
