@@ -27,8 +27,7 @@ namespace BeldeRio.Comnunication
 
         public static String open(PortPara cfg)
         {
-            String ret = "";
-            ret = com.Open(cfg.port, cfg.bandrate, cfg.dataBit, cfg.stopBit, cfg.parity);
+            String ret = com.Open(cfg.port, cfg.bandrate, cfg.dataBit, cfg.stopBit, cfg.parity);
             com.callback = new RS232.Callback(dataProcess);
             Timer = new DispatcherTimer();
             // A timeout is counted in ticks of this timer. For example, overTime 5 gives about 0.6
