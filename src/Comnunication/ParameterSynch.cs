@@ -4,7 +4,7 @@ namespace BeldeRio.Comnunication
     /// <summary>
     /// Parameter groups handled by the communication layer.
     /// </summary>
-    enum SMPFucotion
+    enum SMPFunction
     {
         CONFIG,			//配置参数.
         RUN,				//运行参数.
