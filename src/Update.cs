@@ -198,7 +198,7 @@ namespace BeldeRio {
                     // updateSpeed only ever reaches 1 here, so every call moves to the next packet
                     // without reading a reply. Progress spans 2 to 82 over the transfer; with 200
                     // packets, id 50 gives 50*80/200+2 = 22.
-                    if (1 <= ++this.updateSpeed) {
+                    if (updataWait <= ++this.updateSpeed) {
                         this.updateSpeed = 0;
                         if (this.packge.UpdateID()) {
                             this.step++;
@@ -471,7 +471,7 @@ namespace BeldeRio {
                     break;
 
                 case 5:
-                    if (1 <= ++this.updateSpeed) {
+                    if (updataWait <= ++this.updateSpeed) {
                         this.updateSpeed = 0;
                         if (this.packge.UpdateID()) {
                             this.step++;
