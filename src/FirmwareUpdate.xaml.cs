@@ -301,11 +301,11 @@ namespace BeldeRio
         /// <param name="strInfo">系统消息</param>
         private void DispSysInfo(bool state, string strInfo)
         {
-            DateTime dq = DateTime.Now;
+            DateTime now = DateTime.Now;
             // Builds HH:mm:ss with zero padding, for example 9:05:03 becomes "09:05:03".
-            string strTime = System.Convert.ToString(dq.Hour, 10).PadLeft(2, '0') + ":";
-            strTime += System.Convert.ToString(dq.Minute, 10).PadLeft(2, '0') + ":";
-            strTime += System.Convert.ToString(dq.Second, 10).PadLeft(2, '0');
+            string strTime = System.Convert.ToString(now.Hour, 10).PadLeft(2, '0') + ":";
+            strTime += System.Convert.ToString(now.Minute, 10).PadLeft(2, '0') + ":";
+            strTime += System.Convert.ToString(now.Second, 10).PadLeft(2, '0');
             this.Dispatcher.Invoke(new Action(() =>
             {
                 Update_richTextBox.AppendText("【" + MsgTip.SystemInfo + " " + strTime + "】" + strInfo + "\r\n");
