@@ -520,8 +520,7 @@ namespace BeldeRio
             this.cmbPort.ItemsSource = ports;
             if (this.cmbPort.Items.Count == 0)
             {
-                string strInfo;
-                strInfo = LanguageHelper.GetText("PortSeting.NoPort");
+                string strInfo = LanguageHelper.GetText("PortSeting.NoPort");
                 System.Windows.MessageBox.Show(strInfo);
             }
             else
