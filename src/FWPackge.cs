@@ -92,7 +92,7 @@ namespace BeldeRio
                     if ((i + packSize) > fileBin.Length)//个数常数出现
                     {
                         data = Enumerable.Repeat<byte>(255, packSize + 4).ToArray();
-                        index = (int)(fileBin.Length - i);
+                        index = fileBin.Length - i;
                     }
                     else
                     {
