@@ -109,7 +109,7 @@ namespace BeldeRio {
                         if (this.cmdBuf[1] == 0) {
                             if (this.packge.MD5.Equals(StringHelper.ByteToString(this.cmdBuf, 2, 0x20))) {
                                 this.FWState = true;
-                                str = string.Concat(new object[] { MsgTip.WareMD5, "【", this.packge.MD5, "】！！！" });
+                                str = MsgTip.WareMD5 + "【" + this.packge.MD5 + "】！！！";
                             }
                             else {
                                 str = MsgTip.WareReInput;
@@ -384,7 +384,7 @@ namespace BeldeRio {
                         if (this.cmdBuf[1] == 0) {
                             if (this.packge.MD5.Equals(StringHelper.ByteToString(this.cmdBuf, 2, 0x20))) {
                                 this.FWState = true;
-                                str = string.Concat(new object[] { MsgTip.WareMD5, "【", this.packge.MD5, "】。数采器将升级逆变器！！！" });
+                                str = MsgTip.WareMD5 + "【" + this.packge.MD5 + "】。数采器将升级逆变器！！！";
                             }
                             else {
                                 str = MsgTip.WareReInput;
