@@ -1,5 +1,6 @@
 namespace BeldeRio {
     using System;
+    using System.Linq;
 
     /// <summary>
     /// Firmware update to the data logger, run as a step machine. The caller invokes run
@@ -255,7 +256,7 @@ namespace BeldeRio {
                     // one byte per character, e.g. 36 bytes for a 32-character MD5.
                     this.cmdBuf = new byte[4];
                     StringHelper.U32ToByteBig((uint)this.packge.size, ref this.cmdBuf, 0);
-                    this.cmdBuf = System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Concat<byte>(this.cmdBuf, StringHelper.StringToByte(this.packge.MD5)));
+                    this.cmdBuf = this.cmdBuf.Concat(StringHelper.StringToByte(this.packge.MD5)).ToArray();
                     if ("" != (str = this.COMM.Write(this.protocol.dataPackge(40, this.cmdBuf)))) {
                         this.end = true;
                     }
@@ -524,7 +525,7 @@ namespace BeldeRio {
                 case 8:
                     this.cmdBuf = new byte[4];
                     StringHelper.U32ToByteBig((uint)this.packge.size, ref this.cmdBuf, 0);
-                    this.cmdBuf = System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Concat<byte>(this.cmdBuf, StringHelper.StringToByte(this.packge.MD5)));
+                    this.cmdBuf = this.cmdBuf.Concat(StringHelper.StringToByte(this.packge.MD5)).ToArray();
                     if ("" != (str = this.COMM.Write(this.protocol.dataPackge(40, this.cmdBuf)))) {
                         this.status = false;
                     }
