@@ -345,7 +345,7 @@ namespace BeldeRio {
         private int bandrate;
         private byte commAddr;
         private byte type;
-        public Device(FWPackge pack, WareCommunication comm, byte t, byte addr, int br) {
+        public Device(FWPackge pack, WareCommunication comm, byte type, byte addr, int br) {
             this.packge = pack;
             this.protocol = new Modbus_TCP();
             this.COMM = comm;
@@ -353,7 +353,7 @@ namespace BeldeRio {
             this.progress = 0;
             this.status = true;
             this.end = false;
-            this.type = t;
+            this.type = type;
             this.bandrate = br;
             this.commAddr = addr;
         }
@@ -718,7 +718,7 @@ namespace BeldeRio {
         private int trgBR;
         private byte cmdStatus;
 
-        public Xmodem(FWPackge pack, WareCommunication comm, byte t, byte addr, int br, int updateBR) {
+        public Xmodem(FWPackge pack, WareCommunication comm, byte type, byte addr, int br, int updateBR) {
             this.packge = pack;
             this.COMM = comm;
             // Addr is static on Modbus, so this sets the address for every user of that class, not
@@ -728,7 +728,7 @@ namespace BeldeRio {
             this.progress = 0;
             this.status = true;
             this.end = false;
-            this.type = t;
+            this.type = type;
             this.trgBR = updateBR;
             this.srcBR = br;
         }
