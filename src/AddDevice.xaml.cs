@@ -82,7 +82,7 @@ namespace BeldeRio
         {
             DirectoryInfo dir = new DirectoryInfo(MainWindow.StartupPath + "\\db");
             
-            if (configData.deviceType == 0)
+            if (configData.deviceType == SERVO_TYPE.SERVO)
             { 
                 cbDeviceModel.Items.Clear();
                 
@@ -94,7 +94,7 @@ namespace BeldeRio
                     cbDeviceModel.Items.Add(item);
                 }
             }
-            else if (configData.deviceType == 1)
+            else if (configData.deviceType == SERVO_TYPE.INVERTER)
             {
                 cbDeviceModel.Items.Clear();
                 
@@ -116,11 +116,11 @@ namespace BeldeRio
             // the stored values.
             if (configData.portInfo.portBaud == 0)
             {
-                if (configData.deviceType == 0)
+                if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     cbCommBaud.SelectedIndex = 6;
                 }
-                else if (configData.deviceType == 1)
+                else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     cbCommBaud.SelectedIndex = 2;
                 }
@@ -469,12 +469,12 @@ namespace BeldeRio
                 string srcDevice = "";    //目标设备地址库完整路径
                 string srcChannel = ""; //原始通道库路径
                 string srcChannel1 = "";//目标通道库完整路径
-                if (configData.deviceType == 0)
+                if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - S.mdb");  //原始路径
                     srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - S.mdb"); //设备库拷贝地址
                 }
-                else if (configData.deviceType == 1)
+                else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - I.mdb");  //原始路径
                     srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - I.mdb"); //设备库拷贝地址

@@ -61,11 +61,11 @@ namespace BeldeRio
                 e.Cancel = true;
                 return;
             }
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 MainWindow.CurMachineType = MachineTypeOpt.SERVO;
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 MainWindow.CurMachineType = MachineTypeOpt.INVERTER;
             }
@@ -269,11 +269,11 @@ namespace BeldeRio
             try
             {
                 MainWindow.curConfigData = configData;
-                if (MainWindow.curConfigData.deviceType == 0)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 {
                     MainWindow.CurMachineType = MachineTypeOpt.SERVO;
                 }
-                else if (MainWindow.curConfigData.deviceType == 1)
+                else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     MainWindow.CurMachineType = MachineTypeOpt.INVERTER;
                 }

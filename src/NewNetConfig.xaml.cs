@@ -62,7 +62,7 @@ namespace BeldeRio
             {
                 tbConfigName.Text = "NewConfigDemo";
                 tbConfigPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                configData.deviceType = 0;
+                configData.deviceType = SERVO_TYPE.SERVO;
                 
             }
             else

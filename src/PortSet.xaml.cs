@@ -49,12 +49,12 @@ namespace BeldeRio
             // device type instead of restored.
             if (configData.portInfo.portBaud == 0)
             {
-                if (configData.deviceType == 0)
+                if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     // Index 6 of baudrate is 115200, index 2 is 9600 and index 0 is 2400.
                     cbCommBaud.SelectedIndex = 6;
                 }
-                else if (configData.deviceType == 1)
+                else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     cbCommBaud.SelectedIndex = 2;
                 }
