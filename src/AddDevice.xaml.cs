@@ -34,7 +34,7 @@ namespace BeldeRio
         /// <summary>
         /// Index 1 (2 stop bits) is the default chosen in InitWin.
         /// </summary>
-        List<int> sotpBit = new List<int> { 1, 2 };
+        List<int> stopBit = new List<int> { 1, 2 };
         /// <summary>
         /// Only the first letter of each entry is stored ("N", "O", "E"), and InitWin maps it back,
         /// so every entry must start with a different letter.
@@ -108,7 +108,7 @@ namespace BeldeRio
 
             cbCommBaud.ItemsSource = baudrate;
             cbCommDataBit.ItemsSource = dataBit;
-            cbCommStopBit.ItemsSource = sotpBit;
+            cbCommStopBit.ItemsSource = stopBit;
             cbCommParity.ItemsSource = check;
 
             #region name

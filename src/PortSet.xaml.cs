@@ -35,7 +35,7 @@ namespace BeldeRio
         /// </summary>
         public static List<int> baudrate = new List<int> { 2400, 4800, 9600, 19200, 38400, 57600, 115200, 230400 };
         List<int> dataBit = new List<int> { 8, 7, 6, 5 };
-        List<int> sotpBit = new List<int> { 1, 2 };
+        List<int> stopBit = new List<int> { 1, 2 };
         List<string> check = new List<string> { "NONE", "ODD", "EVEN" };
         string noPort = "未搜索到串口！！！";
         string selectPortErr = "串口号不存在，请重新选择！！！";
@@ -43,7 +43,7 @@ namespace BeldeRio
         {
             cbCommBaud.ItemsSource = baudrate;
             cbCommDataBit.ItemsSource = dataBit;
-            cbCommStopBit.ItemsSource = sotpBit;
+            cbCommStopBit.ItemsSource = stopBit;
             cbCommParity.ItemsSource = check;
             // A baud of zero means no port setup has been saved yet, so defaults are picked by
             // device type instead of restored.
@@ -62,7 +62,7 @@ namespace BeldeRio
                 {
                     cbCommBaud.SelectedIndex = 0;
                 }
-                // The defaults are 8 data bits, 2 stop bits (index 1 of sotpBit) and no parity.
+                // The defaults are 8 data bits, 2 stop bits (index 1 of stopBit) and no parity.
                 cbCommDataBit.SelectedIndex = 0;
                 cbCommStopBit.SelectedIndex = 1;
                 cbCommParity.SelectedIndex = 0;

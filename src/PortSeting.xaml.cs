@@ -17,7 +17,7 @@ namespace BeldeRio
         public static List<int> bandrate;
         public static int baudrate;
         private List<int> dataBit = new List<int> { 8, 7, 6, 5 };
-        private List<int> sotpBit = new List<int> { 1, 2 };
+        private List<int> stopBit = new List<int> { 1, 2 };
         private List<string> check = new List<string> { "NONE", "ODD", "EVEN" };
         private string className = MethodBase.GetCurrentMethod().DeclaringType.Name;
         public PortSeting()
@@ -81,7 +81,7 @@ namespace BeldeRio
         {
             COM_BandrateCom.ItemsSource = bandrate;
             COM_DataCom.ItemsSource = dataBit;
-            COM_StopCom.ItemsSource = sotpBit;
+            COM_StopCom.ItemsSource = stopBit;
             COM_CheckCom.ItemsSource = check;
             COM_BandrateCom.SelectedIndex = 0;
             COM_DataCom.SelectedIndex = 0;
