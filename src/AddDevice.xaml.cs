@@ -466,28 +466,28 @@ namespace BeldeRio
 
                 //拷贝设备数据库
                 string srcDb = ""; //原始设备库路径
-                string srcDevice = "";    //目标设备地址库完整路径
+                string destDb = "";    //目标设备地址库完整路径
                 string srcChannel = ""; //原始通道库路径
-                string srcChannel1 = "";//目标通道库完整路径
+                string destChannel = "";//目标通道库完整路径
                 if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - S.mdb");  //原始路径
-                    srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - S.mdb"); //设备库拷贝地址
+                    destDb = (deviceDir + "\\" + deviceID.deviceModel + " - S.mdb"); //设备库拷贝地址
                 }
                 else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - I.mdb");  //原始路径
-                    srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - I.mdb"); //设备库拷贝地址
+                    destDb = (deviceDir + "\\" + deviceID.deviceModel + " - I.mdb"); //设备库拷贝地址
                 }
                 // The channel database comes from the config folder and is named
                 // "<model>-Channel.mdb", with no spaces around the dash.
                 srcChannel = (MainWindow.StartupPath + "\\config\\" + deviceID.deviceModel + "-Channel.mdb");
-                srcChannel1 = (deviceDir + "\\" + deviceID.deviceModel + "-Channel.mdb");
+                destChannel = (deviceDir + "\\" + deviceID.deviceModel + "-Channel.mdb");
 
                 FileInfo fileInfo = new FileInfo(srcDb);
                 FileInfo fileInfo1 = new FileInfo(srcChannel);
-                fileInfo.CopyTo(srcDevice, true);
-                fileInfo1.CopyTo(srcChannel1, true);
+                fileInfo.CopyTo(destDb, true);
+                fileInfo1.CopyTo(destChannel, true);
 
             }
             catch (Exception ex)
