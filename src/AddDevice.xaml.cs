@@ -323,10 +323,10 @@ namespace BeldeRio
                 }
                 else
                 {
-                    int ac = Common.ToInt(this.tbStartAddress.Text);
+                    int startAddr = Common.ToInt(this.tbStartAddress.Text);
                     for (int i = 0; i < configData.deviceNum; i++)
                     {
-                        if (ac == configData.deviceID[i].deviceAddress)
+                        if (startAddr == configData.deviceID[i].deviceAddress)
                         {
                             MessageBox.Show(this.tbStartAddress.Text + "：" + inputErr5, "Error");
                             return false;
@@ -355,13 +355,13 @@ namespace BeldeRio
                         }
                         else
                         {
-                            int ac = Common.ToInt(this.tbStartAddress.Text);
-                            int ec = Common.ToInt(this.tbEndAddress.Text);
+                            int startAddr = Common.ToInt(this.tbStartAddress.Text);
+                            int endAddr = Common.ToInt(this.tbEndAddress.Text);
                             for (int i = 0; i < configData.deviceNum; i++)
                             {
                                 // Inclusive on both ends: with address 5 in use, the range 3–7 is
                                 // rejected and 5 is named.
-                                if (configData.deviceID[i].deviceAddress >= ac && configData.deviceID[i].deviceAddress <= ec)
+                                if (configData.deviceID[i].deviceAddress >= startAddr && configData.deviceID[i].deviceAddress <= endAddr)
                                 {
                                     MessageBox.Show(configData.deviceID[i].deviceAddress.ToString() + "：" + inputErr5, "Error");
                                     return false;
