@@ -154,12 +154,12 @@ namespace BeldeRio
         /// <summary>
         /// 删除设备
         /// </summary>
-        private void deleteDevice(DeviceTab deviceID)
+        private void deleteDevice(DeviceTab device)
         {
             // The folder path is configPath\configName\model-address.
-            string fileName = configData.configPath + "\\" + configData.configName + "\\" + deviceID.model + "-" + deviceID.address;
+            string deviceDir = configData.configPath + "\\" + configData.configName + "\\" + device.model + "-" + device.address;
             //删除本地的配置文件, 再删除配置文件中的设备
-            if (deleteDir(fileName) && NetConfigData.deleteDevice(deviceID.address, configData))
+            if (deleteDir(deviceDir) && NetConfigData.deleteDevice(device.address, configData))
             {
                 return;
             }
