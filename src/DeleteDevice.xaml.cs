@@ -105,21 +105,21 @@ namespace BeldeRio
         /// <summary>
         /// 删除文件夹
         /// </summary>
-        private bool deleteDir(string file)
+        private bool deleteDir(string dirPath)
         {
             try
             {
-                if (Directory.Exists(file))
+                if (Directory.Exists(dirPath))
                 {
                     //去除文件夹和子文件的只读属性
                     //去除文件夹的只读属性
-                    DirectoryInfo fileInfo = new DirectoryInfo(file);
+                    DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
                     // The AND of Normal and Directory is 0, so the attribute value is computed from
                     // that zero mask.
-                    fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
-                    File.SetAttributes(file, FileAttributes.Normal);
+                    dirInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
+                    File.SetAttributes(dirPath, FileAttributes.Normal);
 
-                    foreach (string f in Directory.GetFileSystemEntries(file))
+                    foreach (string f in Directory.GetFileSystemEntries(dirPath))
                     {
                         // Read-only attributes are cleared before each delete, because File.Delete
                         // fails on read-only files. Entries that are not files are treated as
@@ -137,7 +137,7 @@ namespace BeldeRio
                     }
                     // Directory.Delete without recursion needs the folder to be empty, which the
                     // loop above ensures.
-                    Directory.Delete(file);
+                    Directory.Delete(dirPath);
                 }
                 // A folder that does not exist counts as success.
                 return true;

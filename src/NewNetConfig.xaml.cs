@@ -141,23 +141,23 @@ namespace BeldeRio
         /// Recursively deletes a folder after clearing read-only attributes, since Directory.Delete
         /// fails on read-only entries. Returns false after showing and logging the first exception.
         /// </summary>
-        private bool deleteDir(string file)
+        private bool deleteDir(string dirPath)
         {
             try
             {
                 //去除文件夹和子文件的只读属性 
                 //去除文件夹的只读属性 
-                System.IO.DirectoryInfo fileInfo = new DirectoryInfo(file);
+                System.IO.DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
                 // The attributes are cleared before the existence check, so a missing folder
                 // throws here and ends up in the catch.
-                fileInfo.Attributes = FileAttributes.Normal;
+                dirInfo.Attributes = FileAttributes.Normal;
                 //去除文件的只读属性 
-                System.IO.File.SetAttributes(file, System.IO.FileAttributes.Normal);
+                System.IO.File.SetAttributes(dirPath, System.IO.FileAttributes.Normal);
 
                 //判断文件夹是否还存在 
-                if (Directory.Exists(file))
+                if (Directory.Exists(dirPath))
                 {
-                    foreach (string f in Directory.GetFileSystemEntries(file))
+                    foreach (string f in Directory.GetFileSystemEntries(dirPath))
                     {
                         if (File.Exists(f))
                         {
@@ -173,7 +173,7 @@ namespace BeldeRio
                     }
 
                     //删除空文件夹 
-                    Directory.Delete(file);
+                    Directory.Delete(dirPath);
                 }
                 return true;
             }
