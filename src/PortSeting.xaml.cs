@@ -41,13 +41,13 @@ namespace BeldeRio
             Ini.Write(className + "." + COM_DataCom.Name, COM_DataCom.SelectedIndex.ToString());
             Ini.Write(className + "." + COM_StopCom.Name, COM_StopCom.SelectedIndex.ToString());
             Ini.Write(className + "." + COM_CheckCom.Name, COM_CheckCom.SelectedIndex.ToString());
-            byte num = 0;
+            byte address = 0;
             // An address that is not a whole number from 0 to 255 is saved as 1.
-            if (!byte.TryParse(MODBUS_AddrValue.Text, out num))
+            if (!byte.TryParse(MODBUS_AddrValue.Text, out address))
             {
-                num = 1;
+                address = 1;
             }
-            Ini.Write(className + "." + MODBUS_AddrValue.Name, num.ToString());
+            Ini.Write(className + "." + MODBUS_AddrValue.Name, address.ToString());
             // The chosen baud is kept in a static field, so it is still readable after the window
             // is gone.
             baudrate = Common.ToInt(COM_BandrateCom.Text);
@@ -113,10 +113,10 @@ namespace BeldeRio
         }
         private void COM_Button_Click(object sender, RoutedEventArgs e)
         {
-            byte num = 0;
+            byte address = 0;
             // The Modbus address must parse as a byte (0 to 255). Otherwise the box is cleared and
             // nothing opens.
-            if (!byte.TryParse(MODBUS_AddrValue.Text, out num))
+            if (!byte.TryParse(MODBUS_AddrValue.Text, out address))
             {
                 MODBUS_AddrValue.Text = "";
                 System.Windows.MessageBox.Show(MsgTip.InputValid);
