@@ -130,9 +130,8 @@ namespace BeldeRio
             // not there.
             DeviceConnect.ListPort.Remove(portpara.port);
             DeviceConnect.ListPort.Insert(0, portpara.port);
-            string text;
             // Only "2" gives two stop bits. Any other text gives one.
-            if ((text = COM_StopCom.Text) != null && text == "2")
+            if (COM_StopCom.Text == "2")
             {
                 portpara.stopBit = StopBits.Two;
             }
