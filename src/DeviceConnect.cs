@@ -40,13 +40,13 @@ namespace BeldeRio
         /// </summary>
         public DeviceConnect()
         {
-            windosInit();
+            windowInit();
             OnSetLanguage();
 
             getPortTab();
         }
 
-        private void windosInit()
+        private void windowInit()
         {
             InitializeComponent();
 
@@ -88,11 +88,11 @@ namespace BeldeRio
             }
             ListPort = ListPort.Distinct().ToList();
 
-            int cureBaud = Common.ToInt(Ini.Read("PortSeting." + MainWindow.CurDeviceType + "_defaultBuad"));
+            int savedBaud = Common.ToInt(Ini.Read("PortSeting." + MainWindow.CurDeviceType + "_defaultBuad"));
             // The saved baud is put in front and duplicates are dropped, so it is tried first on
             // every port. ListPort and bandrate are static, so the lists persist across windows of
             // this type.
-            PortSeting.bandrate.Insert(0, cureBaud);
+            PortSeting.bandrate.Insert(0, savedBaud);
             PortSeting.bandrate = PortSeting.bandrate.Distinct().ToList();
         }
 
@@ -143,7 +143,7 @@ namespace BeldeRio
         /// </summary>
         public DeviceConnect(PortPara cfg)
         {
-            windosInit();
+            windowInit();
 
             portCfg = new List<PortPara>();
             portCfg.Add(cfg);
@@ -162,13 +162,13 @@ namespace BeldeRio
             {
 
                 //由串口列表与支持的波特率生成配置列表
-                foreach (string field in DeviceConnect.ListPort)
+                foreach (string portName in DeviceConnect.ListPort)
                 {
                     foreach (int bandrate in PortSeting.bandrate)
                     {
                         portCfg.Add(new PortPara
                         {
-                            port = field,
+                            port = portName,
                             bandrate = bandrate,
                             dataBit = 8,
                             stopBit = System.IO.Ports.StopBits.One,
