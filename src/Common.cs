@@ -246,8 +246,7 @@ namespace BeldeRio
             double sum = 0;
             foreach (var item in Li)
             {
-                double a = (double)item;
-                sum += a * a;
+                sum += item * item;
             }
             return Math.Sqrt(sum / Li.Count);
         }
