@@ -74,7 +74,6 @@ namespace BeldeRio
 
                         if (strArr.Length >= 2 && strArr[0].Trim().ToUpper().Equals(strValue))
                         {
-                            strValue = "";
                             strValue = strArr[1].Trim();
                             return strValue;
                         }
