@@ -280,11 +280,9 @@ namespace BeldeRio
                     conn.Open();
                     cmd.Connection = conn;
                     cmd.CommandText = strOle;
-                    int nRes = 0;
                     try
                     {
-                        nRes = cmd.ExecuteNonQuery();
-                        return nRes;
+                        return cmd.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
