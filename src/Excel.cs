@@ -94,7 +94,7 @@ namespace BeldeRio
 
                 // Index 0 is the shared X list and indexes 1 to 4 are the four Y lists, which lets
                 // the loop below address them as k and k + 1.
-                List<List<double>> collisionData = new List<List<double>>() { WaveHelper.listX, WaveHelper.listY1, WaveHelper.listY2, WaveHelper.listY3, WaveHelper.listY4 };
+                List<List<double>> waveLists = new List<List<double>>() { WaveHelper.listX, WaveHelper.listY1, WaveHelper.listY2, WaveHelper.listY3, WaveHelper.listY4 };
 
                 while ((lineStr = sr.ReadLine()) != null)
                 {
@@ -152,9 +152,9 @@ namespace BeldeRio
                             // length as each Y list.
                             if(k == 0)
                             {
-                                collisionData[0].Add(Convert.ToDouble(val[k]));
+                                waveLists[0].Add(Convert.ToDouble(val[k]));
                             }
-                            collisionData[k + 1].Add(Convert.ToDouble(val[k + 1]));
+                            waveLists[k + 1].Add(Convert.ToDouble(val[k + 1]));
                         }
                     }
                     val = null;
