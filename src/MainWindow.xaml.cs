@@ -1346,7 +1346,7 @@ namespace BeldeRio
                 MainWin.Children.Clear();
                 MainWin.Background = System.Windows.Media.Brushes.Silver;
                 //获取 界面坐标系
-                System.Windows.Point tempWin = MainWin.TransformToAncestor(System.Windows.Application.Current.MainWindow as MainWindow).Transform(new System.Windows.Point(0, 0));
+                System.Windows.Point mainWinPos = MainWin.TransformToAncestor(System.Windows.Application.Current.MainWindow as MainWindow).Transform(new System.Windows.Point(0, 0));
                 if (tempWave != null || tempPara != null)
                 {
                     tempPara.Close();
@@ -1357,16 +1357,16 @@ namespace BeldeRio
                 tempWave.TempGrid.Children.Add(wavePage);
                 WaveHelper.axisTimer.Start();
                 tempWave.Owner = this;
-                tempWave.Left = tempWin.X;
-                tempWave.Top = tempWin.Y + 22;
+                tempWave.Left = mainWinPos.X;
+                tempWave.Top = mainWinPos.Y + 22;
                 tempWave.Icon = Common.BitmapToBitmapImage(BeldeRio.Properties.Resources.oscillograph);
                 tempWave.Show();
                 tempPara = new TempWin();
                 tempPara.TempGrid.Children.Clear();
                 tempPara.TempGrid.Children.Add(ParaPage);
                 tempPara.Owner = this;
-                tempPara.Left = tempWin.X + 7;
-                tempPara.Top = tempWin.Y + 22 + 29;
+                tempPara.Left = mainWinPos.X + 7;
+                tempPara.Top = mainWinPos.Y + 22 + 29;
                 tempPara.Icon = Common.BitmapToBitmapImage(BeldeRio.Properties.Resources.paraedit);
                 tempPara.Show();
             }
