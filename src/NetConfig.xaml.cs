@@ -185,8 +185,8 @@ namespace BeldeRio
                     DirectoryInfo temp = Directory.GetParent(Path.GetDirectoryName(dlg.FileName));
                     configData.configPath = temp.FullName;
 
-                    string configPath = dlg.FileName;
-                    NetConfigFile.ReadConfigData(configPath, configData);
+                    string configFile = dlg.FileName;
+                    NetConfigFile.ReadConfigData(configFile, configData);
 
                     uiRefresh();
                     isReset = true;
