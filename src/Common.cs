@@ -78,16 +78,16 @@ namespace BeldeRio
         /// </summary>
         public static double Round(object val)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            return Math.Round(tt, 3);
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            return Math.Round(parsed, 3);
         }
 
         public static double Round(object val, int count)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            return Math.Round(tt, count);
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            return Math.Round(parsed, count);
         }
 
         /// <summary>
@@ -95,15 +95,15 @@ namespace BeldeRio
         /// </summary>
         public static double Round(double val)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            if (tt >= 10)
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            if (parsed >= 10)
             {
-                return Math.Round(tt, 2); 
+                return Math.Round(parsed, 2); 
             }
             else
             {
-                return Math.Round(tt, 3);
+                return Math.Round(parsed, 3);
             }
         }
         #endregion
