@@ -222,16 +222,16 @@ namespace BeldeRio
             double K = 0;
             if (LiX.Count > 0)
             {
-                double avergeX = LiX.Average();
-                double avergeY = LiY.Average();
-                double sumMolecule = 0;
-                double sumPermit = 0;
+                double averageX = LiX.Average();
+                double averageY = LiY.Average();
+                double sumNumerator = 0;
+                double sumDenominator = 0;
                 for (int i = 0; i < LiX.Count; i++)
                 {
-                    sumMolecule += (LiX[i] - avergeX) * (LiY[i] - avergeY);
-                    sumPermit += (LiX[i] - avergeX) * (LiX[i] - avergeX);
+                    sumNumerator += (LiX[i] - averageX) * (LiY[i] - averageY);
+                    sumDenominator += (LiX[i] - averageX) * (LiX[i] - averageX);
                 }
-                K = sumMolecule / sumPermit;
+                K = sumNumerator / sumDenominator;
             }
             return K;
         }
