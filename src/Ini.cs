@@ -51,8 +51,8 @@ namespace BeldeRio
                         if (strLine.StartsWith("[") && strLine.EndsWith("]"))
                         {
                             string[] strArr = strLine.Split(new char[] { '[', ']' });
-                            string ss = strArr[1].Trim();
-                            if (ss == strSec)
+                            string sectionName = strArr[1].Trim();
+                            if (sectionName == strSec)
                             {
                                 bFoundSection = true;
                             }
