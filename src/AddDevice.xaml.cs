@@ -111,7 +111,7 @@ namespace BeldeRio
             cbCommStopBit.ItemsSource = stopBit;
             cbCommParity.ItemsSource = check;
 
-            #region name
+            #region 串口参数
             // A baud of 0 means no port has been configured yet, so defaults are used instead of
             // the stored values.
             if (configData.portInfo.portBaud == 0)
