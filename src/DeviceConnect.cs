@@ -151,7 +151,6 @@ namespace BeldeRio
 
         private void getPortTab()
         {
-            portCfg = null;
             portCfg = new List<PortPara>();
 
             string[] listPort = System.IO.Ports.SerialPort.GetPortNames();

@@ -484,7 +484,6 @@ namespace BeldeRio
                         return;
                     }
                     DisconnectAll();
-                    curConfigData = null;
                     curConfigData = new NetConfigData();
                     curConfigData.configName = Path.GetFileNameWithoutExtension(ofd.FileName);
                     // configPath is set to the parent of the folder that contains the file. This

@@ -139,7 +139,6 @@ namespace BeldeRio
                 // addDevice relies on deviceNum matching the list, so both are reset together
                 // before reloading.
                 configData.deviceNum = 0;
-                configData.deviceID = null;
                 configData.deviceID = new List<NetConfigData.DeviceID>();
 
                 // Devices go through addDevice rather than Add, so the list comes back sorted by
