@@ -34,7 +34,7 @@ namespace BeldeRio
         /// <summary>
         /// Index 1 (2 stop bits) is the default chosen in InitWin.
         /// </summary>
-        List<int> sotpBit = new List<int> { 1, 2 };
+        List<int> stopBit = new List<int> { 1, 2 };
         /// <summary>
         /// Only the first letter of each entry is stored ("N", "O", "E"), and InitWin maps it back,
         /// so every entry must start with a different letter.
@@ -82,7 +82,7 @@ namespace BeldeRio
         {
             DirectoryInfo dir = new DirectoryInfo(MainWindow.StartupPath + "\\db");
             
-            if (configData.deviceType == 0)
+            if (configData.deviceType == SERVO_TYPE.SERVO)
             { 
                 cbDeviceModel.Items.Clear();
                 
@@ -94,7 +94,7 @@ namespace BeldeRio
                     cbDeviceModel.Items.Add(item);
                 }
             }
-            else if (configData.deviceType == 1)
+            else if (configData.deviceType == SERVO_TYPE.INVERTER)
             {
                 cbDeviceModel.Items.Clear();
                 
@@ -108,19 +108,19 @@ namespace BeldeRio
 
             cbCommBaud.ItemsSource = baudrate;
             cbCommDataBit.ItemsSource = dataBit;
-            cbCommStopBit.ItemsSource = sotpBit;
+            cbCommStopBit.ItemsSource = stopBit;
             cbCommParity.ItemsSource = check;
 
-            #region name
+            #region 串口参数
             // A baud of 0 means no port has been configured yet, so defaults are used instead of
             // the stored values.
             if (configData.portInfo.portBaud == 0)
             {
-                if (configData.deviceType == 0)
+                if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     cbCommBaud.SelectedIndex = 6;
                 }
-                else if (configData.deviceType == 1)
+                else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     cbCommBaud.SelectedIndex = 2;
                 }
@@ -323,10 +323,10 @@ namespace BeldeRio
                 }
                 else
                 {
-                    int ac = Common.ToInt(this.tbStartAddress.Text);
+                    int startAddr = Common.ToInt(this.tbStartAddress.Text);
                     for (int i = 0; i < configData.deviceNum; i++)
                     {
-                        if (ac == configData.deviceID[i].deviceAddress)
+                        if (startAddr == configData.deviceID[i].deviceAddress)
                         {
                             MessageBox.Show(this.tbStartAddress.Text + "：" + inputErr5, "Error");
                             return false;
@@ -355,13 +355,13 @@ namespace BeldeRio
                         }
                         else
                         {
-                            int ac = Common.ToInt(this.tbStartAddress.Text);
-                            int ec = Common.ToInt(this.tbEndAddress.Text);
+                            int startAddr = Common.ToInt(this.tbStartAddress.Text);
+                            int endAddr = Common.ToInt(this.tbEndAddress.Text);
                             for (int i = 0; i < configData.deviceNum; i++)
                             {
                                 // Inclusive on both ends: with address 5 in use, the range 3–7 is
                                 // rejected and 5 is named.
-                                if (configData.deviceID[i].deviceAddress >= ac && configData.deviceID[i].deviceAddress <= ec)
+                                if (configData.deviceID[i].deviceAddress >= startAddr && configData.deviceID[i].deviceAddress <= endAddr)
                                 {
                                     MessageBox.Show(configData.deviceID[i].deviceAddress.ToString() + "：" + inputErr5, "Error");
                                     return false;
@@ -466,28 +466,28 @@ namespace BeldeRio
 
                 //拷贝设备数据库
                 string srcDb = ""; //原始设备库路径
-                string srcDevice = "";    //目标设备地址库完整路径
+                string destDb = "";    //目标设备地址库完整路径
                 string srcChannel = ""; //原始通道库路径
-                string srcChannel1 = "";//目标通道库完整路径
-                if (configData.deviceType == 0)
+                string destChannel = "";//目标通道库完整路径
+                if (configData.deviceType == SERVO_TYPE.SERVO)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - S.mdb");  //原始路径
-                    srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - S.mdb"); //设备库拷贝地址
+                    destDb = (deviceDir + "\\" + deviceID.deviceModel + " - S.mdb"); //设备库拷贝地址
                 }
-                else if (configData.deviceType == 1)
+                else if (configData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     srcDb = (MainWindow.StartupPath + "\\db\\" + deviceID.deviceModel + " - I.mdb");  //原始路径
-                    srcDevice = (deviceDir + "\\" + deviceID.deviceModel + " - I.mdb"); //设备库拷贝地址
+                    destDb = (deviceDir + "\\" + deviceID.deviceModel + " - I.mdb"); //设备库拷贝地址
                 }
                 // The channel database comes from the config folder and is named
                 // "<model>-Channel.mdb", with no spaces around the dash.
                 srcChannel = (MainWindow.StartupPath + "\\config\\" + deviceID.deviceModel + "-Channel.mdb");
-                srcChannel1 = (deviceDir + "\\" + deviceID.deviceModel + "-Channel.mdb");
+                destChannel = (deviceDir + "\\" + deviceID.deviceModel + "-Channel.mdb");
 
                 FileInfo fileInfo = new FileInfo(srcDb);
                 FileInfo fileInfo1 = new FileInfo(srcChannel);
-                fileInfo.CopyTo(srcDevice, true);
-                fileInfo1.CopyTo(srcChannel1, true);
+                fileInfo.CopyTo(destDb, true);
+                fileInfo1.CopyTo(destChannel, true);
 
             }
             catch (Exception ex)

@@ -78,16 +78,16 @@ namespace BeldeRio
         /// </summary>
         public static double Round(object val)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            return Math.Round(tt, 3);
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            return Math.Round(parsed, 3);
         }
 
         public static double Round(object val, int count)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            return Math.Round(tt, count);
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            return Math.Round(parsed, count);
         }
 
         /// <summary>
@@ -95,15 +95,15 @@ namespace BeldeRio
         /// </summary>
         public static double Round(double val)
         {
-            double tt = 0;
-            double.TryParse(val.ToString(), out tt);
-            if (tt >= 10)
+            double parsed = 0;
+            double.TryParse(val.ToString(), out parsed);
+            if (parsed >= 10)
             {
-                return Math.Round(tt, 2); 
+                return Math.Round(parsed, 2); 
             }
             else
             {
-                return Math.Round(tt, 3);
+                return Math.Round(parsed, 3);
             }
         }
         #endregion
@@ -222,16 +222,16 @@ namespace BeldeRio
             double K = 0;
             if (LiX.Count > 0)
             {
-                double avergeX = LiX.Average();
-                double avergeY = LiY.Average();
-                double sumMolecule = 0;
-                double sumPermit = 0;
+                double averageX = LiX.Average();
+                double averageY = LiY.Average();
+                double sumNumerator = 0;
+                double sumDenominator = 0;
                 for (int i = 0; i < LiX.Count; i++)
                 {
-                    sumMolecule += (LiX[i] - avergeX) * (LiY[i] - avergeY);
-                    sumPermit += (LiX[i] - avergeX) * (LiX[i] - avergeX);
+                    sumNumerator += (LiX[i] - averageX) * (LiY[i] - averageY);
+                    sumDenominator += (LiX[i] - averageX) * (LiX[i] - averageX);
                 }
-                K = sumMolecule / sumPermit;
+                K = sumNumerator / sumDenominator;
             }
             return K;
         }
@@ -246,8 +246,7 @@ namespace BeldeRio
             double sum = 0;
             foreach (var item in Li)
             {
-                double a = (double)item;
-                sum += a * a;
+                sum += item * item;
             }
             return Math.Sqrt(sum / Li.Count);
         }

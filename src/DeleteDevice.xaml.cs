@@ -105,21 +105,21 @@ namespace BeldeRio
         /// <summary>
         /// 删除文件夹
         /// </summary>
-        private bool deleteDir(string file)
+        private bool deleteDir(string dirPath)
         {
             try
             {
-                if (Directory.Exists(file))
+                if (Directory.Exists(dirPath))
                 {
                     //去除文件夹和子文件的只读属性
                     //去除文件夹的只读属性
-                    DirectoryInfo fileInfo = new DirectoryInfo(file);
+                    DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
                     // The AND of Normal and Directory is 0, so the attribute value is computed from
                     // that zero mask.
-                    fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
-                    File.SetAttributes(file, FileAttributes.Normal);
+                    dirInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
+                    File.SetAttributes(dirPath, FileAttributes.Normal);
 
-                    foreach (string f in Directory.GetFileSystemEntries(file))
+                    foreach (string f in Directory.GetFileSystemEntries(dirPath))
                     {
                         // Read-only attributes are cleared before each delete, because File.Delete
                         // fails on read-only files. Entries that are not files are treated as
@@ -137,7 +137,7 @@ namespace BeldeRio
                     }
                     // Directory.Delete without recursion needs the folder to be empty, which the
                     // loop above ensures.
-                    Directory.Delete(file);
+                    Directory.Delete(dirPath);
                 }
                 // A folder that does not exist counts as success.
                 return true;
@@ -154,12 +154,12 @@ namespace BeldeRio
         /// <summary>
         /// 删除设备
         /// </summary>
-        private void deleteDevice(DeviceTab deviceID)
+        private void deleteDevice(DeviceTab device)
         {
             // The folder path is configPath\configName\model-address.
-            string fileName = configData.configPath + "\\" + configData.configName + "\\" + deviceID.model + "-" + deviceID.address;
+            string deviceDir = configData.configPath + "\\" + configData.configName + "\\" + device.model + "-" + device.address;
             //删除本地的配置文件, 再删除配置文件中的设备
-            if (deleteDir(fileName) && NetConfigData.deleteDevice(deviceID.address, configData))
+            if (deleteDir(deviceDir) && NetConfigData.deleteDevice(device.address, configData))
             {
                 return;
             }

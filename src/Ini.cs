@@ -51,8 +51,8 @@ namespace BeldeRio
                         if (strLine.StartsWith("[") && strLine.EndsWith("]"))
                         {
                             string[] strArr = strLine.Split(new char[] { '[', ']' });
-                            string ss = strArr[1].Trim();
-                            if (ss == strSec)
+                            string sectionName = strArr[1].Trim();
+                            if (sectionName == strSec)
                             {
                                 bFoundSection = true;
                             }
@@ -74,7 +74,6 @@ namespace BeldeRio
 
                         if (strArr.Length >= 2 && strArr[0].Trim().ToUpper().Equals(strValue))
                         {
-                            strValue = "";
                             strValue = strArr[1].Trim();
                             return strValue;
                         }

@@ -61,11 +61,11 @@ namespace BeldeRio
                 e.Cancel = true;
                 return;
             }
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 MainWindow.CurMachineType = MachineTypeOpt.SERVO;
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 MainWindow.CurMachineType = MachineTypeOpt.INVERTER;
             }
@@ -185,8 +185,8 @@ namespace BeldeRio
                     DirectoryInfo temp = Directory.GetParent(Path.GetDirectoryName(dlg.FileName));
                     configData.configPath = temp.FullName;
 
-                    string configPath = dlg.FileName;
-                    NetConfigFile.ReadConfigData(configPath, configData);
+                    string configFile = dlg.FileName;
+                    NetConfigFile.ReadConfigData(configFile, configData);
 
                     uiRefresh();
                     isReset = true;
@@ -269,11 +269,11 @@ namespace BeldeRio
             try
             {
                 MainWindow.curConfigData = configData;
-                if (MainWindow.curConfigData.deviceType == 0)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 {
                     MainWindow.CurMachineType = MachineTypeOpt.SERVO;
                 }
-                else if (MainWindow.curConfigData.deviceType == 1)
+                else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     MainWindow.CurMachineType = MachineTypeOpt.INVERTER;
                 }

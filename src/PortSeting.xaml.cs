@@ -17,7 +17,7 @@ namespace BeldeRio
         public static List<int> bandrate;
         public static int baudrate;
         private List<int> dataBit = new List<int> { 8, 7, 6, 5 };
-        private List<int> sotpBit = new List<int> { 1, 2 };
+        private List<int> stopBit = new List<int> { 1, 2 };
         private List<string> check = new List<string> { "NONE", "ODD", "EVEN" };
         private string className = MethodBase.GetCurrentMethod().DeclaringType.Name;
         public PortSeting()
@@ -41,13 +41,13 @@ namespace BeldeRio
             Ini.Write(className + "." + COM_DataCom.Name, COM_DataCom.SelectedIndex.ToString());
             Ini.Write(className + "." + COM_StopCom.Name, COM_StopCom.SelectedIndex.ToString());
             Ini.Write(className + "." + COM_CheckCom.Name, COM_CheckCom.SelectedIndex.ToString());
-            byte num = 0;
+            byte address = 0;
             // An address that is not a whole number from 0 to 255 is saved as 1.
-            if (!byte.TryParse(MODBUS_AddrValue.Text, out num))
+            if (!byte.TryParse(MODBUS_AddrValue.Text, out address))
             {
-                num = 1;
+                address = 1;
             }
-            Ini.Write(className + "." + MODBUS_AddrValue.Name, num.ToString());
+            Ini.Write(className + "." + MODBUS_AddrValue.Name, address.ToString());
             // The chosen baud is kept in a static field, so it is still readable after the window
             // is gone.
             baudrate = Common.ToInt(COM_BandrateCom.Text);
@@ -81,7 +81,7 @@ namespace BeldeRio
         {
             COM_BandrateCom.ItemsSource = bandrate;
             COM_DataCom.ItemsSource = dataBit;
-            COM_StopCom.ItemsSource = sotpBit;
+            COM_StopCom.ItemsSource = stopBit;
             COM_CheckCom.ItemsSource = check;
             COM_BandrateCom.SelectedIndex = 0;
             COM_DataCom.SelectedIndex = 0;
@@ -113,10 +113,10 @@ namespace BeldeRio
         }
         private void COM_Button_Click(object sender, RoutedEventArgs e)
         {
-            byte num = 0;
+            byte address = 0;
             // The Modbus address must parse as a byte (0 to 255). Otherwise the box is cleared and
             // nothing opens.
-            if (!byte.TryParse(MODBUS_AddrValue.Text, out num))
+            if (!byte.TryParse(MODBUS_AddrValue.Text, out address))
             {
                 MODBUS_AddrValue.Text = "";
                 System.Windows.MessageBox.Show(MsgTip.InputValid);
@@ -130,9 +130,8 @@ namespace BeldeRio
             // not there.
             DeviceConnect.ListPort.Remove(portpara.port);
             DeviceConnect.ListPort.Insert(0, portpara.port);
-            string text;
             // Only "2" gives two stop bits. Any other text gives one.
-            if ((text = COM_StopCom.Text) != null && text == "2")
+            if (COM_StopCom.Text == "2")
             {
                 portpara.stopBit = StopBits.Two;
             }
