@@ -11,8 +11,9 @@ namespace BeldeRio {
     /// </summary>
     public partial class WaveJogRun : Window {
         /// <summary>
-        /// The servo drive's JOG register and its values. The first commit holds none of them; 0x1404
-        /// is the drive's test-run mode register (0 stops it, as in InertiaIdentify and GainAdjustPage).
+        /// The servo drive's JOG register and its values. Only the register and the stop value are
+        /// used elsewhere in this program: 0x1404 is the drive's test-run mode register, and 0 stops
+        /// it (as in InertiaIdentify and GainAdjustPage).
         /// The forward and reverse values are placeholders: check them against the drive's register table.
         /// </summary>
         private const ushort SERVO_JOG_REG = 0x1404;        // 驱动器寄存器: 伺服试运行模式

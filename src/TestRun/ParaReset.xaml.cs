@@ -12,7 +12,8 @@ namespace BeldeRio.TestRun
     {
         /// <summary>
         /// The drives' restore-factory-parameters registers and the values that start the restore.
-        /// None of them is in the first commit: check them against each drive's register table.
+        /// None of them is among the registers this program uses elsewhere: check them against each
+        /// drive's register table.
         /// </summary>
         private const ushort SERVO_PARA_RESET_REG = 0x0C02;      // 伺服驱动器寄存器: 恢复出厂参数
         private const ushort SERVO_PARA_RESET_VALUE = 0x0001;

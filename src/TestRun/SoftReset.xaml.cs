@@ -12,8 +12,9 @@ namespace BeldeRio.TestRun
     {
         /// <summary>
         /// The servo drive's software-reset register and the value that starts the reset. Neither is
-        /// in the first commit (the drive's command registers there are 0x0C01 fault reset and 0x0C07
-        /// emergency stop, both written with 1): check them against the drive's register table.
+        /// among the registers this program uses elsewhere (its other servo command registers are
+        /// 0x0C01 fault reset and 0x0C07 emergency stop, both written with 1): check them against the
+        /// drive's register table.
         /// </summary>
         private const ushort SOFT_RESET_REG = 0x0C00;      // 驱动器寄存器: 软件复位
         private const ushort SOFT_RESET_VALUE = 0x0001;
