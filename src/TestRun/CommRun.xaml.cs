@@ -146,11 +146,11 @@ namespace BeldeRio.TestRun
             // Builds the database path as config path\config name\model-address\model, followed by
             // a suffix that depends on the device type.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + str + "\\" + curDeviceModel;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -254,12 +254,12 @@ namespace BeldeRio.TestRun
                     int addr = 0;
                     // The Modbus address is the group number in the high byte and the index in the
                     // low byte. For example F01.06 gives (1<<8)|6 = 0x0106.
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         //远程设备参数号：F01.00
                         addr = (int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(4, 2)));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         //手持设备参数号：F01.000--F14.000
                         addr = (int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 |

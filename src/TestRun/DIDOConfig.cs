@@ -133,11 +133,11 @@ namespace BeldeRio.TestRun
                 // "X-3：online" gives ...\X-3\X plus " - S.mdb" when deviceType is 0, or " - I.mdb"
                 // when it is 1. Any other type gets no suffix.
                 ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + curDevice + "\\" + device;
-                if (MainWindow.curConfigData.deviceType == 0)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 {
                     ParaManageDB.DBRoute += " - S.mdb";
                 }
-                else if (MainWindow.curConfigData.deviceType == 1)
+                else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     ParaManageDB.DBRoute += " - I.mdb";
                 }
@@ -272,14 +272,14 @@ namespace BeldeRio.TestRun
                     DataRow r = rows[0];
 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The NUM string is cut into two-digit decimal groups: the first group is
                         // the high byte and the second the low byte. For deviceType 1 the groups
                         // are at index 1 and 4, so "P12-34" gives (12 << 8) | 34 = 3106.
                         addr = (int.Parse(r["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(r["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For deviceType 0 the second group starts at index 3, with no separator,
                         // so "P1234" gives (12 << 8) | 34 = 3106. The digits are parsed as

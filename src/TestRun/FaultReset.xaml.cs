@@ -134,7 +134,7 @@ namespace BeldeRio.TestRun
         }
         private void btFaultReset_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (MainWindow.curConfigData.deviceType == 0)//电机
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//电机
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 // Motors (deviceType 0) are reset by writing 1 to register 0x0C01.
@@ -146,7 +146,7 @@ namespace BeldeRio.TestRun
                     btFaultReset_Click(null, null);
                 }
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//变频器
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 // Frequency inverters (deviceType 1) are reset by writing 9 to register 0x1E00.

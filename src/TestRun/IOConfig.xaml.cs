@@ -170,12 +170,12 @@ namespace BeldeRio.TestRun
             // This builds the database path configPath\configName\M-3\M plus " - S.mdb" or " -
             // I.mdb", depending on deviceType. Other types get no extension.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceName + "\\" + deviceType;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S";
                 ParaManageDB.DBRoute += ".mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 // 逆变数据库
                 ParaManageDB.DBRoute += " - I";
@@ -505,14 +505,14 @@ namespace BeldeRio.TestRun
                 {
                     DataRow dr = drs[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The address is built from the parameter number, with the group in the
                         // high byte and the index in the low byte. For example, "F08.01" gives
                         // Substring(1,2) = "08" and Substring(4,2) = "01", so 8 << 8 | 1 = 0x0801.
                         addr = Int32.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8 | Int32.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For this device type the index is read from position 3, with no
                         // separator character. For example, "F0801" gives 0x0801 as well.

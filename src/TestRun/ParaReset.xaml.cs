@@ -95,7 +95,7 @@ namespace BeldeRio.TestRun
                 MessageBox.Show(MsgTip.NonFactoryReset);
                 return;
             }
-            if (MainWindow.curConfigData.deviceType == 0)//电机
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//电机
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 string ret = ModbusCommand.write(NULLResult, SERVO_PARA_RESET_REG, SERVO_PARA_RESET_VALUE);
@@ -104,7 +104,7 @@ namespace BeldeRio.TestRun
                     btParaReset_Click(null, null);
                 }
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//变频器
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 string ret = ModbusCommand.write(NULLResult, INVERTER_PARA_RESET_REG, INVERTER_PARA_RESET_VALUE);
