@@ -121,9 +121,9 @@ namespace BeldeRio {
             string tmp2 = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             string tmp = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + tmp2 + "\\" + tmp;
-            if (MainWindow.curConfigData.deviceType == 0) {
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) {
                 ParaManageDB.DBRoute += " - S.mdb";
-            } else if (MainWindow.curConfigData.deviceType == 1) {
+            } else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
             // SelectedIndex matches the deviceID index because the list is built from deviceID in
@@ -205,12 +205,12 @@ namespace BeldeRio {
                     // missing-parameter message only in that case, and P stays null.
                     var d = dr[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1) {
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) {
                         // The register address is the group number in the high byte and the index
                         // in the low byte: "F01.15" gives 1 << 8 | 15 = 271. Type 1 numbers have
                         // the index at characters 4-5, past the separator.
                         addr = int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(4, 2));
-                    } else if (MainWindow.curConfigData.deviceType == 0) {
+                    } else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) {
                         // Type 0 numbers take the index from characters 3-4, with no separator.
                         addr = int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(3, 2));
                     }

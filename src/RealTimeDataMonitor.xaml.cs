@@ -208,11 +208,11 @@ namespace BeldeRio
                 + connect + "\\" + device;
             // deviceType picks the file suffix: 0 gives " - S.mdb" and 1 gives " - I.mdb". Any
             // other value leaves the path without an extension.
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -403,11 +403,11 @@ namespace BeldeRio
             string device = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
                 + connect + "\\" + device;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -572,11 +572,11 @@ namespace BeldeRio
             string device = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
                 + connect + "\\" + device;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -855,7 +855,7 @@ namespace BeldeRio
                 {
                     DataRow row = rows[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // For deviceType 1, characters 1-2 of NUM form the high byte and
                         // characters 4-5 form the low byte, skipping a separator. For example,
@@ -863,7 +863,7 @@ namespace BeldeRio
                         addr = (int.Parse(row["NUM"].ToString().Substring(1, 2)) << 8) |
                             int.Parse(row["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For deviceType 0, NUM has no separator, so the low byte is taken from
                         // characters 3-4.

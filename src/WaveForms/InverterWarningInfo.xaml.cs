@@ -152,11 +152,11 @@ namespace BeldeRio.WaveForms
             // The database file is chosen per device: deviceType 0 appends " - S.mdb", deviceType
             // 1 appends " - I.mdb", and any other type leaves the path without an extension.
             BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strSerial + "\\" + strAddress; //讀取文件的設備參數信息；
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 BeldeRio.ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 BeldeRio.ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -231,7 +231,7 @@ namespace BeldeRio.WaveForms
                     // message, writes a log line and returns null.
                     DataRow dr = rows[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The address is the group number times 256 plus the index. For example,
                         // "F26.00" gives 26 * 256 + 0 = 6656. The numbers looked up here are
@@ -239,7 +239,7 @@ namespace BeldeRio.WaveForms
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
                                     int.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
                                     int.Parse(dr["NUM"].ToString().Substring(4, 2));
