@@ -399,7 +399,7 @@ namespace BeldeRio.TestRun
                     // 0x13 0x88 give 5000.
                     tb_commFreqSet.Dispatcher.Invoke(new Action(() =>
                     {
-                        tb_commFreqSet.Text = ((UInt16)((UInt16)buffer[0] << 8 | (UInt16)buffer[1])).ToString();
+                        tb_commFreqSet.Text = ((UInt16)(buffer[0] << 8 | buffer[1])).ToString();
                     }));
                 }
                 if (getCommand.Count == 0)
@@ -493,10 +493,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void run_Click(object sender, RoutedEventArgs e)
         {
-            run.Background = (Brush)Brushes.Red;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            run.Background = Brushes.Red;
+            stop.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             // The commands go to register 0x1e00: 5 for run, 6 for stop, 7 for reverse and 8 for
             // forward. The colour shows the last button pressed, not a confirmed drive state.
@@ -513,10 +513,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void stop_Click(object sender, RoutedEventArgs e)
         {
-            stop.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            stop.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0006);
             if (ret == "Wait")
@@ -529,10 +529,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void reverseRun_Click(object sender, RoutedEventArgs e)
         {
-            reverseRun.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            reverseRun.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            stop.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0007);
             if (ret == "Wait")
@@ -545,10 +545,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void forwardRun_Click(object sender, RoutedEventArgs e)
         {
-            forwardRun.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
+            forwardRun.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            stop.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0008);
             if (ret == "Wait")
@@ -590,7 +590,7 @@ namespace BeldeRio.TestRun
             }
             // This uses the same write queue as parameter setting, so it replaces any writes still
             // pending.
-            sendCommand.Add(new sendCmd() { addr = (ushort)0x1e01, value = temp });/*地址：0x1e01*/
+            sendCommand.Add(new sendCmd() { addr = 0x1e01, value = temp });/*地址：0x1e01*/
             Timer.Start();
         }
     }

@@ -92,7 +92,7 @@ namespace BeldeRio.TestRun
                 // that is not found in the list goes through getVlaue's own result.
                 command.Add(new sendCmd { addr = (ushort)optDIPin.funPara.addr, value = (ushort)selectItem.getVlaue(optDIPin.funSelect, funcation.Text)});
                 command.Add(new sendCmd { addr = (ushort)optDIPin.logicPara.addr, value = (ushort)selectItem.getVlaue(optDIPin.logicSelect, logic.Text)});
-                command.Add(new sendCmd { addr = (ushort)optDIPin.timePara.addr, value = (ushort)val });
+                command.Add(new sendCmd { addr = (ushort)optDIPin.timePara.addr, value = val });
 
                 return true;
             }

@@ -150,7 +150,7 @@ namespace BeldeRio.TestRun
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 // Frequency inverters (deviceType 1) are reset by writing 9 to register 0x1E00.
-                string ret = ModbusCommand.write(NULLResult, (ushort)0x1E00, (ushort)0x0009);
+                string ret = ModbusCommand.write(NULLResult, 0x1E00, 0x0009);
                 if (ret == "Wait")
                 {
                     btFaultReset_Click(null, null);

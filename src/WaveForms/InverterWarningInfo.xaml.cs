@@ -310,7 +310,7 @@ namespace BeldeRio.WaveForms
             {
                 sendCmd cmd = sendCommand[0];
                 ModbusCommand.addr = (byte)curDeviceAddress;
-                string ret = write(setingResult, (ushort)cmd.addr, (ushort)cmd.value);
+                string ret = write(setingResult, cmd.addr, cmd.value);
                 if (ret == "Wait")
                 {
                     Timer.Start();
