@@ -325,8 +325,8 @@ namespace BeldeRio.WaveForms
                     number = last2fPara.number,
                     name = last2fPara.name,
                     waring = BeldeRio.ParameterManage.selectItem.enumVal(warningList, ((buffer[2] << 8) | buffer[3])),
-                    time = ((buffer[34] << 8) | buffer[35]).ToString().ToString(),
-                    speed = ((buffer[24] << 8) | buffer[25]).ToString().ToString(),
+                    time = ((buffer[34] << 8) | buffer[35]).ToString(),
+                    speed = ((buffer[24] << 8) | buffer[25]).ToString(),
                     current = ((buffer[26] << 8) | buffer[27]).ToString(),
                     voltage = ((buffer[28] << 8) | buffer[29]).ToString(),
                     temp = ((buffer[30] << 8) | buffer[31]).ToString(),
@@ -407,8 +407,7 @@ namespace BeldeRio.WaveForms
             }
             else if (buffer.Length == 2)
             {
-                byte[] buf = new byte[2];
-                buf = buffer;
+                byte[] buf = buffer;
                 // This runs through the dispatcher so the text box is updated on its owner thread
                 // whatever thread raises the callback.
                 this.tbCurFaultDetail.Dispatcher.Invoke(new Action(() =>
