@@ -34,7 +34,7 @@ namespace BeldeRio.TestRun
             this.Timer.Tick += new EventHandler(this.tick);
             this.Timer.Stop();
             this.OnSetLanguage();
-            this.GET = new ItemGet(get.Invoke);
+            this.GET = new ItemGet(get);
             this.cbCurDevice.DropDownOpened += new EventHandler(this.cbCurDevice_DropDownOpened);
             this.cbCurDevice_DropDownOpened(null, null);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.DIDOConfig_Closing);

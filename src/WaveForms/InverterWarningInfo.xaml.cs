@@ -48,7 +48,7 @@ namespace BeldeRio.WaveForms
             Timer.Stop();
             OnSetLanguage();
             Closing += Warning_Closing;
-            GET = get.Invoke;
+            GET = get;
             cbCurDevice.DropDownOpened += new EventHandler(cbCurDevice_DropDownOpened);
             cbCurDevice_DropDownOpened(null, null);
         }
