@@ -40,8 +40,8 @@ namespace BeldeRio {
             Timer.Tick += tick;
             Timer.Stop();
             this.MouseUp += MouseUp_Click;
-            this.MouseLeave += WaveJogRun_MouseLeave;
-            this.Closed += WaveJogRun_Closed;
+            this.MouseLeave += InverterJOGRun_MouseLeave;
+            this.Closed += InverterJOGRun_Closed;
             OnSetLanguage();
             GET = new ItemGet(get);
             cbCurDevice.DropDownOpened += cbCurDevice_DropDownOpened;
@@ -63,7 +63,7 @@ namespace BeldeRio {
 
         private void InverterJOGRun_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             this.MouseUp -= MouseUp_Click;
-            this.MouseLeave -= WaveJogRun_MouseLeave;
+            this.MouseLeave -= InverterJOGRun_MouseLeave;
             (Application.Current.MainWindow as MainWindow).Focus();
             // Clearing the dialog reference in MainWindow lets a later request open a new jog
             // window.
@@ -373,12 +373,12 @@ namespace BeldeRio {
             }
             return true;
         }
-        private void WaveJogRun_Closed(object sender, EventArgs e) {
+        private void InverterJOGRun_Closed(object sender, EventArgs e) {
             this.MouseUp -= MouseUp_Click;
-            this.MouseLeave -= WaveJogRun_MouseLeave;
+            this.MouseLeave -= InverterJOGRun_MouseLeave;
         }
 
-        private void WaveJogRun_MouseLeave(object sender, MouseEventArgs e) {
+        private void InverterJOGRun_MouseLeave(object sender, MouseEventArgs e) {
             // Leaving the window sends the same stop write as a mouse release, so the motor does
             // not keep jogging when the button is released outside the window.
             MouseUp_Click(null, null);

@@ -44,9 +44,9 @@ namespace BeldeRio.TestRun
             load();
             OnSetLanguage();
 
-            Closing += new System.ComponentModel.CancelEventHandler(DISeting_Closing);
+            Closing += new System.ComponentModel.CancelEventHandler(DOSeting_Closing);
         }
-        private void DISeting_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void DOSeting_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             (System.Windows.Application.Current.MainWindow as MainWindow).Focus();
         }

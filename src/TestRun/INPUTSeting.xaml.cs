@@ -60,9 +60,9 @@ namespace BeldeRio.TestRun
             load();
             OnSetLanguage();
 
-            Closing += new System.ComponentModel.CancelEventHandler(DISeting_Closing);
+            Closing += new System.ComponentModel.CancelEventHandler(INPUTSeting_Closing);
         }
-        private void DISeting_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void INPUTSeting_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             (System.Windows.Application.Current.MainWindow as MainWindow).Focus();
         }

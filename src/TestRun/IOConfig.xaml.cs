@@ -64,7 +64,7 @@ namespace BeldeRio.TestRun
 
             cbCurDevice_DropDownOpened(null, null);
 
-            this.Closing += new System.ComponentModel.CancelEventHandler(DIDOConfig_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(IOConfig_Closing);
         }
 
         public void OnSetLanguage()
@@ -83,7 +83,7 @@ namespace BeldeRio.TestRun
         }
 
         #region Event被动反应（back）
-        private void DIDOConfig_Closing(object sender, CancelEventArgs e)
+        private void IOConfig_Closing(object sender, CancelEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).Focus();
             // The fields are cleared after close. A reply still arriving through getResult or

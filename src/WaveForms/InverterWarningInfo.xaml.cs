@@ -47,12 +47,12 @@ namespace BeldeRio.WaveForms
             Timer.Tick += tick;
             Timer.Stop();
             OnSetLanguage();
-            Closing += Warning_Closing;
+            Closing += InverterWarningInfo_Closing;
             GET = get;
             cbCurDevice.DropDownOpened += new EventHandler(cbCurDevice_DropDownOpened);
             cbCurDevice_DropDownOpened(null, null);
         }
-        private void Warning_Closing(object sender, CancelEventArgs e)
+        private void InverterWarningInfo_Closing(object sender, CancelEventArgs e)
         {
             (Application.Current.MainWindow as MainWindow).Focus();
             getCommand.Clear();
@@ -287,8 +287,8 @@ namespace BeldeRio.WaveForms
                 Timer.Start();
                 return;
             }
-            // The null checks are needed because Warning_Closing sets these lists to null while a
-            // tick may still fire.
+            // The null checks are needed because InverterWarningInfo_Closing sets these lists to
+            // null while a tick may still fire.
             if (getCommand != null && getCommand.Count > 0)
             {
                 GetCmd cmd = getCommand[0];
