@@ -79,25 +79,25 @@ namespace BeldeRio {
             // The handler is unhooked while the list is rebuilt, so that clearing and re-adding
             // items does not reload the parameters for each change.
             cbCurDevice.SelectionChanged -= cbCurDevice_SelectionChanged;
-            string tmp = "";
-            string tmp2 = "";
+            string device = "";
+            string selected = "";
             if (cbCurDevice.SelectedItem != null) {
-                tmp2 = cbCurDevice.SelectedItem.ToString();//获得当前选中的下拉框里的字符串
+                selected = cbCurDevice.SelectedItem.ToString();//获得当前选中的下拉框里的字符串
             }
             cbCurDevice.Items.Clear();
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++) {
-                tmp = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                 if (MainWindow.curConfigData.deviceID[i].deviceIsConnect) {//连接
-                    tmp += online;
-                    cbCurDevice.Items.Add(tmp);
+                    device += online;
+                    cbCurDevice.Items.Add(device);
                 } else {
-                    tmp += offline;
-                    cbCurDevice.Items.Add(tmp);
+                    device += offline;
+                    cbCurDevice.Items.Add(device);
                 }
                 // The previous selection is kept when the same drive ("model-address：") is still
                 // listed, whatever its online or offline suffix.
-                if (tmp2.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1))) {
-                    cbCurDevice.SelectedItem = tmp;
+                if (selected.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1))) {
+                    cbCurDevice.SelectedItem = device;
                 }
             }
             if (cbCurDevice.SelectedItem == null) {

@@ -77,32 +77,32 @@ namespace BeldeRio.TestRun
                 // and restoring the selection do not each trigger a database reload and a Modbus
                 // read.
                 this.cbCurDevice.SelectionChanged -= new SelectionChangedEventHandler(this.cbCurDevice_SelectionChanged);
-                string str = "";
-                string str2 = "";
+                string device = "";
+                string selected = "";
                 if (this.cbCurDevice.SelectedItem != null)
                 {
-                    str2 = this.cbCurDevice.SelectedItem.ToString();
+                    selected = this.cbCurDevice.SelectedItem.ToString();
                 }
                 this.cbCurDevice.Items.Clear();
                 for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
                 {
-                    str = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                    device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                     if (MainWindow.curConfigData.deviceID[i].deviceIsConnect)
                     {
-                        str += online;
-                        this.cbCurDevice.Items.Add(str);
+                        device += online;
+                        this.cbCurDevice.Items.Add(device);
                     }
                     else
                     {
-                        str += offline;
-                        this.cbCurDevice.Items.Add(str);
+                        device += offline;
+                        this.cbCurDevice.Items.Add(device);
                     }
                     // The old selection is restored when its "model-address：" part matches, even
                     // if the device's connection state changed. Otherwise the selection falls
                     // back to index 0.
-                    if (str2.StartsWith(str.Substring(0, str.LastIndexOf("：") + 1)))
+                    if (selected.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1)))
                     {
-                        this.cbCurDevice.SelectedItem = str;
+                        this.cbCurDevice.SelectedItem = device;
                     }
                 }
                 if (this.cbCurDevice.SelectedItem == null)

@@ -75,7 +75,7 @@ namespace BeldeRio.TestRun
             // Detached while rebuilding the list so that Clear and re-selection do not overwrite
             // the stored device in the middle of the rebuild.
             cbCurDevice.SelectionChanged -= changed;
-            string star = "";
+            string device = "";
             string selectItem = "";
             if (cbCurDevice.SelectedItem != null)
             {
@@ -86,23 +86,23 @@ namespace BeldeRio.TestRun
             // deviceID[index] in SelectionChanged.
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
             {
-                star = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                 if (MainWindow.curConfigData.deviceID[i].deviceIsConnect)
                 {
-                    star += online;
-                    cbCurDevice.Items.Add(star);
+                    device += online;
+                    cbCurDevice.Items.Add(device);
                 }
                 else
                 {
-                    star += offline;
-                    cbCurDevice.Items.Add(star);
+                    device += offline;
+                    cbCurDevice.Items.Add(device);
                 }
                 // The previous choice is restored when its "model-address：" part matches, even if
                 // its online or offline suffix has changed; otherwise the selection falls back to
                 // index 0.
-                if (selectItem.StartsWith(star.Substring(0, star.LastIndexOf("：") + 1)))
+                if (selectItem.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1)))
                 {
-                    cbCurDevice.SelectedItem = star;
+                    cbCurDevice.SelectedItem = device;
                 }
             }
             if (cbCurDevice.SelectedItem == null)

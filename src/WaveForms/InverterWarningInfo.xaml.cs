@@ -96,10 +96,10 @@ namespace BeldeRio.WaveForms
             cbCurDevice.SelectionChanged -= new SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
 
             string deviceName = "";
-            string msg = "";
+            string selected = "";
             if (this.cbCurDevice.SelectedItem != null)
             {
-                msg = this.cbCurDevice.SelectedItem.ToString();
+                selected = this.cbCurDevice.SelectedItem.ToString();
             }
             this.cbCurDevice.Items.Clear();
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
@@ -117,7 +117,7 @@ namespace BeldeRio.WaveForms
                 }
                 // The previous selection is restored when the same device ("model-address：") is
                 // still listed, whatever its online status.
-                if (msg.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
+                if (selected.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
                 {
                     this.cbCurDevice.SelectedItem = deviceName;
                 }
