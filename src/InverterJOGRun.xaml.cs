@@ -115,12 +115,12 @@ namespace BeldeRio {
             if (cbCurDevice.SelectedItem == null) {
                 return;
             }
-            // Items look like "model-address：status". tmp2 keeps "model-address" and tmp keeps
-            // "model". For example, "X-3：online" gives the file path ...\X-3\X - I.mdb when
-            // deviceType is 1.
-            string tmp2 = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string tmp = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + tmp2 + "\\" + tmp;
+            // Items look like "model-address：status". deviceFolder keeps "model-address" and
+            // deviceModel keeps "model". For example, "X-3：online" gives the file path
+            // ...\X-3\X - I.mdb when deviceType is 1.
+            string deviceFolder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + deviceModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) {
                 ParaManageDB.DBRoute += " - S.mdb";
             } else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) {

@@ -138,14 +138,13 @@ namespace BeldeRio.TestRun
         void cbCurDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cbCurDevice.SelectedItem == null) return;
-            string str;
             // Takes the text before the last full-width colon, so for example "ABC-3：online" gives
             // "ABC-3".
-            str = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceFolder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             curDeviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // Builds the database path as config path\config name\model-address\model, followed by
             // a suffix that depends on the device type.
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + str + "\\" + curDeviceModel;
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + curDeviceModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";

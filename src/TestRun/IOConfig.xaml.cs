@@ -164,12 +164,12 @@ namespace BeldeRio.TestRun
                 return;
             }
             // For an item such as "M-3：" followed by the status, deviceName becomes "M-3" (cut at
-            // the last "：") and deviceType becomes "M" (cut at the last "-").
+            // the last "：") and deviceModel becomes "M" (cut at the last "-").
             string deviceName = cbCurDevice.SelectedItem.ToString().Substring(0,cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string deviceType = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // This builds the database path configPath\configName\M-3\M plus " - S.mdb" or " -
             // I.mdb", depending on deviceType. Other types get no extension.
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceName + "\\" + deviceType;
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceName + "\\" + deviceModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S";

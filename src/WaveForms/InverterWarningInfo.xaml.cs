@@ -142,16 +142,14 @@ namespace BeldeRio.WaveForms
             {
                 return;
             }
-            string strSerial = "";
-            string strAddress = "";
-            // Item text is "model-address：status" with a full-width colon. strSerial is the text
-            // before that colon, and strAddress is the text before the last '-'.
-            strSerial = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            strAddress = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            // Item text is "model-address：status" with a full-width colon. deviceFolder is the text
+            // before that colon, and deviceModel is the text before the last '-'.
+            string deviceFolder = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
 
             // The database file is chosen per device: deviceType 0 appends " - S.mdb", deviceType
             // 1 appends " - I.mdb", and any other type leaves the path without an extension.
-            BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strSerial + "\\" + strAddress; //讀取文件的設備參數信息；
+            BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + deviceModel; //讀取文件的設備參數信息；
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 BeldeRio.ParaManageDB.DBRoute += " - S.mdb";

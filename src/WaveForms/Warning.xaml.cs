@@ -145,12 +145,12 @@ namespace BeldeRio.WaveForms
             //当前选择设备
             string devAddress = cbCurDevice.SelectedItem.ToString()
                       .Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string devMode = cbCurDevice.SelectedItem.ToString()
+            string devModel = cbCurDevice.SelectedItem.ToString()
                 .Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // The database path is built per config and device, and the suffix is chosen by device
             // type, servo "S" or inverter "I".
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                        + devAddress + "\\" + devMode;
+                        + devAddress + "\\" + devModel;
             if (MainWindow.curConfigData.deviceType == (int)SelectDevice.ServoAmpDevice) ParaManageDB.DBRoute += " - S.mdb";
             else if (MainWindow.curConfigData.deviceType == (int)SelectDevice.InvertDevice) ParaManageDB.DBRoute += " - I.mdb";
 
