@@ -198,14 +198,14 @@ namespace BeldeRio
             {
                 return;
             }
-            // connect is "model-address", the folder for this device. device is the model alone,
-            // taken up to the last "-". For example, "X-3：status" gives "X-3" and "X".
-            string connect = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("-"));
+            // deviceFolder is "model-address", the folder for this device. deviceModel is the model
+            // alone, taken up to the last "-". For example, "X-3：status" gives "X-3" and "X".
+            string deviceFolder = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("-"));
             // ParaManageDB.DBRoute is static and shared by all three panels. It must be set right
             // before this panel's load, which reads from it.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
+                + deviceFolder + "\\" + deviceModel;
             // deviceType picks the file suffix: 0 gives " - S.mdb" and 1 gives " - I.mdb". Any
             // other value leaves the path without an extension.
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
@@ -399,10 +399,10 @@ namespace BeldeRio
             {
                 return;
             }
-            string connect = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceFolder = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
+                + deviceFolder + "\\" + deviceModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
@@ -568,10 +568,10 @@ namespace BeldeRio
             {
                 return;
             }
-            string connect = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceFolder = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
+                + deviceFolder + "\\" + deviceModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
