@@ -629,12 +629,12 @@ namespace BeldeRio.TestRun
             if (INPUTAttr != null)
             {
                 // 双击设定输入功能
-                Window INPUTSeting = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
+                Window window = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
 
                 try
                 {
-                    INPUTSeting.Owner = this;
-                    INPUTSeting.Show();
+                    window.Owner = this;
+                    window.Show();
                 }
                 catch (Exception ex)
                 {
@@ -654,12 +654,12 @@ namespace BeldeRio.TestRun
             if (OUTPUTAttr != null)
             {
                 // 双击设定输出功能
-                Window INPUTSeting = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
+                Window window = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
 
                 try
                 {
-                    INPUTSeting.Owner = this;
-                    INPUTSeting.Show();
+                    window.Owner = this;
+                    window.Show();
                 }
                 catch (Exception ex)
                 {
