@@ -143,14 +143,14 @@ namespace BeldeRio.WaveForms
         {
             if (cbCurDevice.SelectedItem == null) return;
             //当前选择设备
-            string devAddress = cbCurDevice.SelectedItem.ToString()
+            string deviceFolder = cbCurDevice.SelectedItem.ToString()
                       .Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string devModel = cbCurDevice.SelectedItem.ToString()
+            string deviceModel = cbCurDevice.SelectedItem.ToString()
                 .Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // The database path is built per config and device, and the suffix is chosen by device
             // type, servo "S" or inverter "I".
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                        + devAddress + "\\" + devModel;
+                        + deviceFolder + "\\" + deviceModel;
             if (MainWindow.curConfigData.deviceType == (int)SelectDevice.ServoAmpDevice) ParaManageDB.DBRoute += " - S.mdb";
             else if (MainWindow.curConfigData.deviceType == (int)SelectDevice.InvertDevice) ParaManageDB.DBRoute += " - I.mdb";
 
