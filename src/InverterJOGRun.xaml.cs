@@ -40,8 +40,8 @@ namespace BeldeRio {
             Timer.Tick += tick;
             Timer.Stop();
             this.MouseUp += MouseUp_Click;
-            this.MouseLeave += WaveJogRun_MouseLeave;
-            this.Closed += WaveJogRun_Closed;
+            this.MouseLeave += InverterJOGRun_MouseLeave;
+            this.Closed += InverterJOGRun_Closed;
             OnSetLanguage();
             GET = new ItemGet(get);
             cbCurDevice.DropDownOpened += cbCurDevice_DropDownOpened;
@@ -63,7 +63,7 @@ namespace BeldeRio {
 
         private void InverterJOGRun_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             this.MouseUp -= MouseUp_Click;
-            this.MouseLeave -= WaveJogRun_MouseLeave;
+            this.MouseLeave -= InverterJOGRun_MouseLeave;
             (Application.Current.MainWindow as MainWindow).Focus();
             // Clearing the dialog reference in MainWindow lets a later request open a new jog
             // window.
@@ -79,25 +79,25 @@ namespace BeldeRio {
             // The handler is unhooked while the list is rebuilt, so that clearing and re-adding
             // items does not reload the parameters for each change.
             cbCurDevice.SelectionChanged -= cbCurDevice_SelectionChanged;
-            string tmp = "";
-            string tmp2 = "";
+            string device = "";
+            string selected = "";
             if (cbCurDevice.SelectedItem != null) {
-                tmp2 = cbCurDevice.SelectedItem.ToString();//获得当前选中的下拉框里的字符串
+                selected = cbCurDevice.SelectedItem.ToString();//获得当前选中的下拉框里的字符串
             }
             cbCurDevice.Items.Clear();
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++) {
-                tmp = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                 if (MainWindow.curConfigData.deviceID[i].deviceIsConnect) {//连接
-                    tmp += online;
-                    cbCurDevice.Items.Add(tmp);
+                    device += online;
+                    cbCurDevice.Items.Add(device);
                 } else {
-                    tmp += offline;
-                    cbCurDevice.Items.Add(tmp);
+                    device += offline;
+                    cbCurDevice.Items.Add(device);
                 }
                 // The previous selection is kept when the same drive ("model-address：") is still
                 // listed, whatever its online or offline suffix.
-                if (tmp2.StartsWith(tmp.Substring(0, tmp.LastIndexOf("：") + 1))) {
-                    cbCurDevice.SelectedItem = tmp;
+                if (selected.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1))) {
+                    cbCurDevice.SelectedItem = device;
                 }
             }
             if (cbCurDevice.SelectedItem == null) {
@@ -115,15 +115,15 @@ namespace BeldeRio {
             if (cbCurDevice.SelectedItem == null) {
                 return;
             }
-            // Items look like "model-address：status". tmp2 keeps "model-address" and tmp keeps
-            // "model". For example, "X-3：online" gives the file path ...\X-3\X - I.mdb when
-            // deviceType is 1.
-            string tmp2 = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string tmp = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + tmp2 + "\\" + tmp;
-            if (MainWindow.curConfigData.deviceType == 0) {
+            // Items look like "model-address：status". deviceFolder keeps "model-address" and
+            // deviceModel keeps "model". For example, "X-3：online" gives the file path
+            // ...\X-3\X - I.mdb when deviceType is 1.
+            string deviceFolder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + deviceModel;
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) {
                 ParaManageDB.DBRoute += " - S.mdb";
-            } else if (MainWindow.curConfigData.deviceType == 1) {
+            } else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
             // SelectedIndex matches the deviceID index because the list is built from deviceID in
@@ -205,12 +205,12 @@ namespace BeldeRio {
                     // missing-parameter message only in that case, and P stays null.
                     var d = dr[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1) {
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) {
                         // The register address is the group number in the high byte and the index
                         // in the low byte: "F01.15" gives 1 << 8 | 15 = 271. Type 1 numbers have
                         // the index at characters 4-5, past the separator.
                         addr = int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(4, 2));
-                    } else if (MainWindow.curConfigData.deviceType == 0) {
+                    } else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) {
                         // Type 0 numbers take the index from characters 3-4, with no separator.
                         addr = int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(3, 2));
                     }
@@ -373,12 +373,12 @@ namespace BeldeRio {
             }
             return true;
         }
-        private void WaveJogRun_Closed(object sender, EventArgs e) {
+        private void InverterJOGRun_Closed(object sender, EventArgs e) {
             this.MouseUp -= MouseUp_Click;
-            this.MouseLeave -= WaveJogRun_MouseLeave;
+            this.MouseLeave -= InverterJOGRun_MouseLeave;
         }
 
-        private void WaveJogRun_MouseLeave(object sender, MouseEventArgs e) {
+        private void InverterJOGRun_MouseLeave(object sender, MouseEventArgs e) {
             // Leaving the window sends the same stop write as a mouse release, so the motor does
             // not keep jogging when the button is released outside the window.
             MouseUp_Click(null, null);

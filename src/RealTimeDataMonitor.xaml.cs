@@ -198,21 +198,21 @@ namespace BeldeRio
             {
                 return;
             }
-            // connect is "model-address", the folder for this device. device is the model alone,
-            // taken up to the last "-". For example, "X-3：status" gives "X-3" and "X".
-            string connect = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("-"));
+            // deviceFolder is "model-address", the folder for this device. deviceModel is the model
+            // alone, taken up to the last "-". For example, "X-3：status" gives "X-3" and "X".
+            string deviceFolder = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice1.SelectedItem.ToString().Substring(0, cbCurDevice1.SelectedItem.ToString().LastIndexOf("-"));
             // ParaManageDB.DBRoute is static and shared by all three panels. It must be set right
             // before this panel's load, which reads from it.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
+                + deviceFolder + "\\" + deviceModel;
             // deviceType picks the file suffix: 0 gives " - S.mdb" and 1 gives " - I.mdb". Any
             // other value leaves the path without an extension.
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -399,15 +399,15 @@ namespace BeldeRio
             {
                 return;
             }
-            string connect = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceFolder = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice2.SelectedItem.ToString().Substring(0, cbCurDevice2.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
-            if (MainWindow.curConfigData.deviceType == 0)
+                + deviceFolder + "\\" + deviceModel;
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -568,15 +568,15 @@ namespace BeldeRio
             {
                 return;
             }
-            string connect = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("："));
-            string device = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceFolder = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = cbCurDevice3.SelectedItem.ToString().Substring(0, cbCurDevice3.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\"
-                + connect + "\\" + device;
-            if (MainWindow.curConfigData.deviceType == 0)
+                + deviceFolder + "\\" + deviceModel;
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute = ParaManageDB.DBRoute + " - I.mdb";
             }
@@ -855,7 +855,7 @@ namespace BeldeRio
                 {
                     DataRow row = rows[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // For deviceType 1, characters 1-2 of NUM form the high byte and
                         // characters 4-5 form the low byte, skipping a separator. For example,
@@ -863,7 +863,7 @@ namespace BeldeRio
                         addr = (int.Parse(row["NUM"].ToString().Substring(1, 2)) << 8) |
                             int.Parse(row["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For deviceType 0, NUM has no separator, so the low byte is taken from
                         // characters 3-4.

@@ -138,19 +138,18 @@ namespace BeldeRio.TestRun
         void cbCurDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cbCurDevice.SelectedItem == null) return;
-            string str;
             // Takes the text before the last full-width colon, so for example "ABC-3：online" gives
             // "ABC-3".
-            str = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceFolder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             curDeviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // Builds the database path as config path\config name\model-address\model, followed by
             // a suffix that depends on the device type.
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + str + "\\" + curDeviceModel;
-            if (MainWindow.curConfigData.deviceType == 0)
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + curDeviceModel;
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -254,12 +253,12 @@ namespace BeldeRio.TestRun
                     int addr = 0;
                     // The Modbus address is the group number in the high byte and the index in the
                     // low byte. For example F01.06 gives (1<<8)|6 = 0x0106.
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         //远程设备参数号：F01.00
                         addr = (int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 | int.Parse(d["NUM"].ToString().Substring(4, 2)));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         //手持设备参数号：F01.000--F14.000
                         addr = (int.Parse(d["NUM"].ToString().Substring(1, 2)) << 8 |
@@ -399,7 +398,7 @@ namespace BeldeRio.TestRun
                     // 0x13 0x88 give 5000.
                     tb_commFreqSet.Dispatcher.Invoke(new Action(() =>
                     {
-                        tb_commFreqSet.Text = ((UInt16)((UInt16)buffer[0] << 8 | (UInt16)buffer[1])).ToString();
+                        tb_commFreqSet.Text = ((UInt16)(buffer[0] << 8 | buffer[1])).ToString();
                     }));
                 }
                 if (getCommand.Count == 0)
@@ -493,10 +492,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void run_Click(object sender, RoutedEventArgs e)
         {
-            run.Background = (Brush)Brushes.Red;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            run.Background = Brushes.Red;
+            stop.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             // The commands go to register 0x1e00: 5 for run, 6 for stop, 7 for reverse and 8 for
             // forward. The colour shows the last button pressed, not a confirmed drive state.
@@ -513,10 +512,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void stop_Click(object sender, RoutedEventArgs e)
         {
-            stop.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            stop.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0006);
             if (ret == "Wait")
@@ -529,10 +528,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void reverseRun_Click(object sender, RoutedEventArgs e)
         {
-            reverseRun.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            forwardRun.Background = (Brush)Brushes.GreenYellow;
+            reverseRun.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            stop.Background = Brushes.GreenYellow;
+            forwardRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0007);
             if (ret == "Wait")
@@ -545,10 +544,10 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void forwardRun_Click(object sender, RoutedEventArgs e)
         {
-            forwardRun.Background = (Brush)Brushes.Red;
-            run.Background = (Brush)Brushes.GreenYellow;
-            stop.Background = (Brush)Brushes.GreenYellow;
-            reverseRun.Background = (Brush)Brushes.GreenYellow;
+            forwardRun.Background = Brushes.Red;
+            run.Background = Brushes.GreenYellow;
+            stop.Background = Brushes.GreenYellow;
+            reverseRun.Background = Brushes.GreenYellow;
             ModbusCommand.addr = (byte)curDeviceAddress;
             string ret = ModbusCommand.write(NULLResult, 0x1e00, 0x0008);
             if (ret == "Wait")
@@ -590,7 +589,7 @@ namespace BeldeRio.TestRun
             }
             // This uses the same write queue as parameter setting, so it replaces any writes still
             // pending.
-            sendCommand.Add(new sendCmd() { addr = (ushort)0x1e01, value = temp });/*地址：0x1e01*/
+            sendCommand.Add(new sendCmd() { addr = 0x1e01, value = temp });/*地址：0x1e01*/
             Timer.Start();
         }
     }

@@ -34,7 +34,7 @@ namespace BeldeRio.TestRun
             this.Timer.Tick += new EventHandler(this.tick);
             this.Timer.Stop();
             this.OnSetLanguage();
-            this.GET = new ItemGet(get.Invoke);
+            this.GET = new ItemGet(get);
             this.cbCurDevice.DropDownOpened += new EventHandler(this.cbCurDevice_DropDownOpened);
             this.cbCurDevice_DropDownOpened(null, null);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.DIDOConfig_Closing);
@@ -77,32 +77,32 @@ namespace BeldeRio.TestRun
                 // and restoring the selection do not each trigger a database reload and a Modbus
                 // read.
                 this.cbCurDevice.SelectionChanged -= new SelectionChangedEventHandler(this.cbCurDevice_SelectionChanged);
-                string str = "";
-                string str2 = "";
+                string device = "";
+                string selected = "";
                 if (this.cbCurDevice.SelectedItem != null)
                 {
-                    str2 = this.cbCurDevice.SelectedItem.ToString();
+                    selected = this.cbCurDevice.SelectedItem.ToString();
                 }
                 this.cbCurDevice.Items.Clear();
                 for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
                 {
-                    str = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                    device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                     if (MainWindow.curConfigData.deviceID[i].deviceIsConnect)
                     {
-                        str += online;
-                        this.cbCurDevice.Items.Add(str);
+                        device += online;
+                        this.cbCurDevice.Items.Add(device);
                     }
                     else
                     {
-                        str += offline;
-                        this.cbCurDevice.Items.Add(str);
+                        device += offline;
+                        this.cbCurDevice.Items.Add(device);
                     }
                     // The old selection is restored when its "model-address：" part matches, even
                     // if the device's connection state changed. Otherwise the selection falls
                     // back to index 0.
-                    if (str2.StartsWith(str.Substring(0, str.LastIndexOf("：") + 1)))
+                    if (selected.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1)))
                     {
-                        this.cbCurDevice.SelectedItem = str;
+                        this.cbCurDevice.SelectedItem = device;
                     }
                 }
                 if (this.cbCurDevice.SelectedItem == null)
@@ -133,11 +133,11 @@ namespace BeldeRio.TestRun
                 // "X-3：online" gives ...\X-3\X plus " - S.mdb" when deviceType is 0, or " - I.mdb"
                 // when it is 1. Any other type gets no suffix.
                 ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + curDevice + "\\" + device;
-                if (MainWindow.curConfigData.deviceType == 0)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 {
                     ParaManageDB.DBRoute += " - S.mdb";
                 }
-                else if (MainWindow.curConfigData.deviceType == 1)
+                else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     ParaManageDB.DBRoute += " - I.mdb";
                 }
@@ -272,14 +272,14 @@ namespace BeldeRio.TestRun
                     DataRow r = rows[0];
 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The NUM string is cut into two-digit decimal groups: the first group is
                         // the high byte and the second the low byte. For deviceType 1 the groups
                         // are at index 1 and 4, so "P12-34" gives (12 << 8) | 34 = 3106.
                         addr = (int.Parse(r["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(r["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For deviceType 0 the second group starts at index 3, with no separator,
                         // so "P1234" gives (12 << 8) | 34 = 3106. The digits are parsed as

@@ -75,7 +75,7 @@ namespace BeldeRio.TestRun
             // Detached while rebuilding the list so that Clear and re-selection do not overwrite
             // the stored device in the middle of the rebuild.
             cbCurDevice.SelectionChanged -= changed;
-            string star = "";
+            string device = "";
             string selectItem = "";
             if (cbCurDevice.SelectedItem != null)
             {
@@ -86,23 +86,23 @@ namespace BeldeRio.TestRun
             // deviceID[index] in SelectionChanged.
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
             {
-                star = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
+                device = MainWindow.curConfigData.deviceID[i].deviceModel + "-" + MainWindow.curConfigData.deviceID[i].deviceAddress.ToString() + "：";
                 if (MainWindow.curConfigData.deviceID[i].deviceIsConnect)
                 {
-                    star += online;
-                    cbCurDevice.Items.Add(star);
+                    device += online;
+                    cbCurDevice.Items.Add(device);
                 }
                 else
                 {
-                    star += offline;
-                    cbCurDevice.Items.Add(star);
+                    device += offline;
+                    cbCurDevice.Items.Add(device);
                 }
                 // The previous choice is restored when its "model-address：" part matches, even if
                 // its online or offline suffix has changed; otherwise the selection falls back to
                 // index 0.
-                if (selectItem.StartsWith(star.Substring(0, star.LastIndexOf("：") + 1)))
+                if (selectItem.StartsWith(device.Substring(0, device.LastIndexOf("：") + 1)))
                 {
-                    cbCurDevice.SelectedItem = star;
+                    cbCurDevice.SelectedItem = device;
                 }
             }
             if (cbCurDevice.SelectedItem == null)
@@ -134,7 +134,7 @@ namespace BeldeRio.TestRun
         }
         private void btFaultReset_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (MainWindow.curConfigData.deviceType == 0)//电机
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//电机
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 // Motors (deviceType 0) are reset by writing 1 to register 0x0C01.
@@ -146,11 +146,11 @@ namespace BeldeRio.TestRun
                     btFaultReset_Click(null, null);
                 }
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//变频器
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 // Frequency inverters (deviceType 1) are reset by writing 9 to register 0x1E00.
-                string ret = ModbusCommand.write(NULLResult, (ushort)0x1E00, (ushort)0x0009);
+                string ret = ModbusCommand.write(NULLResult, 0x1E00, 0x0009);
                 if (ret == "Wait")
                 {
                     btFaultReset_Click(null, null);

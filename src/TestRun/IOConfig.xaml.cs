@@ -64,7 +64,7 @@ namespace BeldeRio.TestRun
 
             cbCurDevice_DropDownOpened(null, null);
 
-            this.Closing += new System.ComponentModel.CancelEventHandler(DIDOConfig_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(IOConfig_Closing);
         }
 
         public void OnSetLanguage()
@@ -83,7 +83,7 @@ namespace BeldeRio.TestRun
         }
 
         #region Event被动反应（back）
-        private void DIDOConfig_Closing(object sender, CancelEventArgs e)
+        private void IOConfig_Closing(object sender, CancelEventArgs e)
         {
             ((MainWindow)Application.Current.MainWindow).Focus();
             // The fields are cleared after close. A reply still arriving through getResult or
@@ -164,18 +164,18 @@ namespace BeldeRio.TestRun
                 return;
             }
             // For an item such as "M-3：" followed by the status, deviceName becomes "M-3" (cut at
-            // the last "：") and deviceType becomes "M" (cut at the last "-").
+            // the last "：") and deviceModel becomes "M" (cut at the last "-").
             string deviceName = cbCurDevice.SelectedItem.ToString().Substring(0,cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            string deviceType = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            string deviceModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // This builds the database path configPath\configName\M-3\M plus " - S.mdb" or " -
             // I.mdb", depending on deviceType. Other types get no extension.
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceName + "\\" + deviceType;
-            if (MainWindow.curConfigData.deviceType == 0)
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceName + "\\" + deviceModel;
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S";
                 ParaManageDB.DBRoute += ".mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 // 逆变数据库
                 ParaManageDB.DBRoute += " - I";
@@ -505,14 +505,14 @@ namespace BeldeRio.TestRun
                 {
                     DataRow dr = drs[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The address is built from the parameter number, with the group in the
                         // high byte and the index in the low byte. For example, "F08.01" gives
                         // Substring(1,2) = "08" and Substring(4,2) = "01", so 8 << 8 | 1 = 0x0801.
                         addr = Int32.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8 | Int32.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // For this device type the index is read from position 3, with no
                         // separator character. For example, "F0801" gives 0x0801 as well.
@@ -629,12 +629,12 @@ namespace BeldeRio.TestRun
             if (INPUTAttr != null)
             {
                 // 双击设定输入功能
-                Window INPUTSeting = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
+                Window window = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
 
                 try
                 {
-                    INPUTSeting.Owner = this;
-                    INPUTSeting.Show();
+                    window.Owner = this;
+                    window.Show();
                 }
                 catch (Exception ex)
                 {
@@ -654,12 +654,12 @@ namespace BeldeRio.TestRun
             if (OUTPUTAttr != null)
             {
                 // 双击设定输出功能
-                Window INPUTSeting = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
+                Window window = new INPUTSeting(ref INPUTAttr, ref OUTPUTAttr,ref para,ref Logic);
 
                 try
                 {
-                    INPUTSeting.Owner = this;
-                    INPUTSeting.Show();
+                    window.Owner = this;
+                    window.Show();
                 }
                 catch (Exception ex)
                 {

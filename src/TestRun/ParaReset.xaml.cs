@@ -12,7 +12,8 @@ namespace BeldeRio.TestRun
     {
         /// <summary>
         /// The drives' restore-factory-parameters registers and the values that start the restore.
-        /// None of them is in the first commit: check them against each drive's register table.
+        /// None of them is among the registers this program uses elsewhere: check them against each
+        /// drive's register table.
         /// </summary>
         private const ushort SERVO_PARA_RESET_REG = 0x0C02;      // 伺服驱动器寄存器: 恢复出厂参数
         private const ushort SERVO_PARA_RESET_VALUE = 0x0001;
@@ -94,7 +95,7 @@ namespace BeldeRio.TestRun
                 MessageBox.Show(MsgTip.NonFactoryReset);
                 return;
             }
-            if (MainWindow.curConfigData.deviceType == 0)//电机
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//电机
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 string ret = ModbusCommand.write(NULLResult, SERVO_PARA_RESET_REG, SERVO_PARA_RESET_VALUE);
@@ -103,7 +104,7 @@ namespace BeldeRio.TestRun
                     btParaReset_Click(null, null);
                 }
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//变频器
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ModbusCommand.addr = (byte)curDeviceAddress;
                 string ret = ModbusCommand.write(NULLResult, INVERTER_PARA_RESET_REG, INVERTER_PARA_RESET_VALUE);

@@ -47,12 +47,12 @@ namespace BeldeRio.WaveForms
             Timer.Tick += tick;
             Timer.Stop();
             OnSetLanguage();
-            Closing += Warning_Closing;
-            GET = get.Invoke;
+            Closing += InverterWarningInfo_Closing;
+            GET = get;
             cbCurDevice.DropDownOpened += new EventHandler(cbCurDevice_DropDownOpened);
             cbCurDevice_DropDownOpened(null, null);
         }
-        private void Warning_Closing(object sender, CancelEventArgs e)
+        private void InverterWarningInfo_Closing(object sender, CancelEventArgs e)
         {
             (Application.Current.MainWindow as MainWindow).Focus();
             getCommand.Clear();
@@ -96,10 +96,10 @@ namespace BeldeRio.WaveForms
             cbCurDevice.SelectionChanged -= new SelectionChangedEventHandler(cbCurDevice_SelectionChanged);
 
             string deviceName = "";
-            string msg = "";
+            string selected = "";
             if (this.cbCurDevice.SelectedItem != null)
             {
-                msg = this.cbCurDevice.SelectedItem.ToString();
+                selected = this.cbCurDevice.SelectedItem.ToString();
             }
             this.cbCurDevice.Items.Clear();
             for (int i = 0; i < MainWindow.curConfigData.deviceNum; i++)
@@ -117,7 +117,7 @@ namespace BeldeRio.WaveForms
                 }
                 // The previous selection is restored when the same device ("model-address：") is
                 // still listed, whatever its online status.
-                if (msg.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
+                if (selected.StartsWith(deviceName.Substring(0, deviceName.LastIndexOf("：") + 1)))
                 {
                     this.cbCurDevice.SelectedItem = deviceName;
                 }
@@ -142,21 +142,19 @@ namespace BeldeRio.WaveForms
             {
                 return;
             }
-            string strSerial = "";
-            string strAddress = "";
-            // Item text is "model-address：status" with a full-width colon. strSerial is the text
-            // before that colon, and strAddress is the text before the last '-'.
-            strSerial = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
-            strAddress = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
+            // Item text is "model-address：status" with a full-width colon. deviceFolder is the text
+            // before that colon, and deviceModel is the text before the last '-'.
+            string deviceFolder = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string deviceModel = this.cbCurDevice.SelectedItem.ToString().Substring(0, this.cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
 
             // The database file is chosen per device: deviceType 0 appends " - S.mdb", deviceType
             // 1 appends " - I.mdb", and any other type leaves the path without an extension.
-            BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strSerial + "\\" + strAddress; //讀取文件的設備參數信息；
-            if (MainWindow.curConfigData.deviceType == 0)
+            BeldeRio.ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + deviceFolder + "\\" + deviceModel; //讀取文件的設備參數信息；
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 BeldeRio.ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 BeldeRio.ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -231,7 +229,7 @@ namespace BeldeRio.WaveForms
                     // message, writes a log line and returns null.
                     DataRow dr = rows[0];
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The address is the group number times 256 plus the index. For example,
                         // "F26.00" gives 26 * 256 + 0 = 6656. The numbers looked up here are
@@ -239,7 +237,7 @@ namespace BeldeRio.WaveForms
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
                                     int.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         addr = int.Parse(dr["NUM"].ToString().Substring(1, 2)) * 256 +
                                     int.Parse(dr["NUM"].ToString().Substring(4, 2));
@@ -287,8 +285,8 @@ namespace BeldeRio.WaveForms
                 Timer.Start();
                 return;
             }
-            // The null checks are needed because Warning_Closing sets these lists to null while a
-            // tick may still fire.
+            // The null checks are needed because InverterWarningInfo_Closing sets these lists to
+            // null while a tick may still fire.
             if (getCommand != null && getCommand.Count > 0)
             {
                 GetCmd cmd = getCommand[0];
@@ -310,7 +308,7 @@ namespace BeldeRio.WaveForms
             {
                 sendCmd cmd = sendCommand[0];
                 ModbusCommand.addr = (byte)curDeviceAddress;
-                string ret = write(setingResult, (ushort)cmd.addr, (ushort)cmd.value);
+                string ret = write(setingResult, cmd.addr, cmd.value);
                 if (ret == "Wait")
                 {
                     Timer.Start();
