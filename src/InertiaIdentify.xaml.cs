@@ -194,11 +194,11 @@ namespace BeldeRio
             string curModelName = cbCurDevice.SelectedItem.ToString().Substring(0,
                 cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + @"\" + MainWindow.curConfigData.configName + @"\" + curDeviceNum + @"\" + curModelName;
-            if (MainWindow.curConfigData.deviceType == 0)//伺服
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//伺服
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//电机
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//电机
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -362,7 +362,7 @@ namespace BeldeRio
 
                     // 通讯地址的生成 DSP索引及DRAM地址 按DRAM地址组合 DRAM数据宽度为16位 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)//电机
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//电机
                     {
                         // The register is the high byte from NUM characters 1-2 and the low byte
                         // from 4-5 for motors, or from 3-4 for servos. Servo "P0102" gives 1<<8|2
@@ -370,7 +370,7 @@ namespace BeldeRio
                         addr = (int.Parse((row["NUM"].ToString()).Substring(1, 2)) << 8 |
                         int.Parse((row["NUM"].ToString()).Substring(4, 2)));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)//伺服
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//伺服
                     {
                         addr = (int.Parse((row["NUM"].ToString()).Substring(1, 2)) << 8 |
                         int.Parse((row["NUM"].ToString()).Substring(3, 2)));

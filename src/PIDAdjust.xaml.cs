@@ -150,11 +150,11 @@ namespace BeldeRio
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + strinfo + "\\" + curdevice;
             // deviceType picks the database file suffix. Any other type leaves DBRoute with no
             // extension.
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -348,14 +348,14 @@ namespace BeldeRio
                     // missing-entry message.
                     DataRow row1 = df[0];
                     int address = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         // The two digit groups in NUM are parsed as decimal and packed as high and
                         // low bytes. For example, "12" and "34" give (12 << 8) | 34 = 3106. Type 1
                         // takes the low group one character later than type 0.
                         address = (int.Parse(row1["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(row1["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         address = (int.Parse(row1["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(row1["NUM"].ToString().Substring(3, 2));
                     }

@@ -74,7 +74,7 @@ namespace BeldeRio
 		public void Update()
 		{
 			// deviceType 1 hides the H0H1 read button.
-			if (MainWindow.curConfigData.deviceType == 1)
+			if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 			{
 				btnGetF0F1.Visibility = Visibility.Hidden;
 			}
@@ -171,11 +171,11 @@ namespace BeldeRio
             // The database file sits in a folder named after the full entry text and is named
             // after the model, e.g. "M1-3" gives "...\M1-3\M1 - S.mdb".
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + curPath + "\\" + curDeviceID;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -228,14 +228,14 @@ namespace BeldeRio
 				{
 					DataRow dr = rows[0];
 					int addr = 0;
-					if (MainWindow.curConfigData.deviceType == 1)
+					if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 					{
 						// Address is the two digits at positions 1-2 shifted into the high byte,
 						// OR the two digits at positions 4-5. For example 01 and 05 give (1 << 8)
 						// | 5 = 261.
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(4, 2)));
 					}
-					else if (MainWindow.curConfigData.deviceType == 0)
+					else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 					{
 						// Here the low byte comes from positions 3-4 instead, so NUM has one
 						// character fewer between the two fields.
@@ -478,13 +478,13 @@ namespace BeldeRio
 				foreach (DataRow dr in rows)
 				{
 					int addr = 0;
-					if (MainWindow.curConfigData.deviceType == 1)
+					if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 					{
 						// Same address rule as in Get_ParaItem. It must stay identical so grid
 						// rows and single lookups address the same register.
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(4, 2)));
 					}
-					else if (MainWindow.curConfigData.deviceType == 0)
+					else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 					{
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(3, 2)));
 					}
@@ -570,11 +570,11 @@ namespace BeldeRio
 		public void OpenDbSelect()
 		{
 			OpenFileDialog fileDialog = new OpenFileDialog();
-			if (MainWindow.curConfigData.deviceType == 0)
+			if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 			{
 				fileDialog.Filter = "DB Files(*.mdb)|* - S.mdb";
 			}
-			else if (MainWindow.curConfigData.deviceType == 1)
+			else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 			{
 				fileDialog.Filter = "DB Files(*.mdb)|* - I.mdb";
 			}

@@ -162,8 +162,8 @@ namespace BeldeRio
             string isConnect = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             string devModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + isConnect + "\\" + devModel;
-            if (MainWindow.curConfigData.deviceType == 0) ParaManageDB.DBRoute += " - S.mdb";
-            else if (MainWindow.curConfigData.deviceType == 1) ParaManageDB.DBRoute += " - I.mdb";
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) ParaManageDB.DBRoute += " - S.mdb";
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) ParaManageDB.DBRoute += " - I.mdb";
             // The list is built in deviceID order, so the combo index is also the deviceID index.
             curDeviceAddress = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceAddress;
             curDeviceModel = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceModel;
@@ -341,11 +341,11 @@ namespace BeldeRio
                     // byte first. For type 0, "F0801" gives (8 << 8) | 1 = 0x0801 = 2049. The type
                     // 1 layout reads the second field from characters 4–5, so it skips character
                     // 3.
-                    if (MainWindow.curConfigData.deviceType == 1)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     {
                         addr = ((Int32.Parse(dr["NUM"].ToString().Substring(1, 2))) << 8) | (Int32.Parse(dr["NUM"].ToString().Substring(4, 2)));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         addr = ((Int32.Parse(dr["NUM"].ToString().Substring(1, 2))) << 8) | (Int32.Parse(dr["NUM"].ToString().Substring(3, 2)));
                     }

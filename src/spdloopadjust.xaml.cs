@@ -143,9 +143,9 @@ namespace BeldeRio
             // For example, a "-S.mdb" database is used for type 0 and "-I.mdb" for type 1. Any
             // other type leaves the path without an extension.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + address + "\\" + model;
-            if (MainWindow.curConfigData.deviceType == 0)   //设备类型：0 - 光纤，1-电气
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)   //设备类型：0 - 光纤，1-电气
                 ParaManageDB.DBRoute += " - S.mdb";
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 ParaManageDB.DBRoute += " - I.mdb";
 
             curDeviceAddress = MainWindow.curConfigData.deviceID[cbCurDevice.SelectedIndex].deviceAddress;
@@ -314,14 +314,14 @@ namespace BeldeRio
                     int addr = 0;
                     //数据库：私有差 - 齐，Hex为对应原厂软件显示的16进制，从0x1000向上累加
                     //数据库：电气 - 齐，Hex为对应原厂软件显示的16进制，从0x1000向上累加
-                    if (MainWindow.curConfigData.deviceType == 1){
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER){
                         // The register address is the group number in the high byte and the index
                         // in the low byte, both parsed as decimal. For example, "F15.00" gives (15
                         // << 8) | 0 = 3840 (0x0F00). Type 1 skips the separator at position 3, and
                         // type 0 reads the index at positions 3 and 4.
                         addr = (Int32.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | Int32.Parse(dr["NUM"].ToString().Substring(4, 2));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0){
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO){
                         addr = (Int32.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | Int32.Parse(dr["NUM"].ToString().Substring(3, 2));
                     }
 

@@ -121,7 +121,7 @@ namespace BeldeRio.ParameterManage
 
                 // SELECTS_2 is read only for deviceType 1. For any other device funRowsCalib_2
                 // stays null, and the per-digit layout never appears.
-                if (MainWindow.curConfigData.deviceType == 1)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     funDBCalibra_2 = ParaManageDB.GetTabData("SELECTS_2");
                     funRowsCalib_2 = funDBCalibra_2.Select(fun);
