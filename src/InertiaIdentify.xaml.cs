@@ -198,7 +198,7 @@ namespace BeldeRio
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//电机
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -362,11 +362,11 @@ namespace BeldeRio
 
                     // 通讯地址的生成 DSP索引及DRAM地址 按DRAM地址组合 DRAM数据宽度为16位 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//电机
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
                     {
                         // The register is the high byte from NUM characters 1-2 and the low byte
-                        // from 4-5 for motors, or from 3-4 for servos. Servo "P0102" gives 1<<8|2
-                        // = 0x0102.
+                        // from 4-5 for inverters, or from 3-4 for servos. Servo "P0102" gives
+                        // 1<<8|2 = 0x0102.
                         addr = (int.Parse((row["NUM"].ToString()).Substring(1, 2)) << 8 |
                         int.Parse((row["NUM"].ToString()).Substring(4, 2)));
                     }

@@ -143,7 +143,7 @@ namespace BeldeRio
             // For example, a "-S.mdb" database is used for type 0 and "-I.mdb" for type 1. Any
             // other type leaves the path without an extension.
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + address + "\\" + model;
-            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)   //设备类型：0 - 光纤，1-电气
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 ParaManageDB.DBRoute += " - S.mdb";
             else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 ParaManageDB.DBRoute += " - I.mdb";
