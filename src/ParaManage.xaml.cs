@@ -33,7 +33,7 @@ namespace BeldeRio
 		/// <summary>
 		/// 参数表等
 		/// </summary>
-		private DataTable ParaTab;
+		private DataTable paraTable;
 		
         /// <summary>
         /// 离线
@@ -220,7 +220,7 @@ namespace BeldeRio
 			string strFilter = "NUM = '" + fun + "'";
 			// DataTable.Select returns an empty array, not null, when nothing matches. A miss
 			// therefore throws at rows[0] and is handled in the catch, which returns null.
-			rows = ParaTab.Select(strFilter);
+			rows = paraTable.Select(strFilter);
 
 			if(rows != null)
 			{
@@ -309,20 +309,20 @@ namespace BeldeRio
 			{
 				DataTable group = ParaManageDB.GetTabData("GROUPS");
 				group.DefaultView.Sort = "GroupNo";
-				if (ParaTab != null)
+				if (paraTable != null)
 				{
-					ParaTab.Clear();
-					ParaTab = null;
+					paraTable.Clear();
+					paraTable = null;
 				}
 
-				ParaTab = ParaManageDB.GetTabData("Parameter");
-				ParaTab.DefaultView.Sort = "NUM";
+				paraTable = ParaManageDB.GetTabData("Parameter");
+				paraTable.DefaultView.Sort = "NUM";
 				
 
 				// The table has no CurValue column of its own. Every row is set to "0" because the
 				// long.Parse calls on CurValue fail on an empty value.
-				ParaTab.Columns.Add("CurValue");
-				foreach(DataRow dr in ParaTab.Rows)
+				paraTable.Columns.Add("CurValue");
+				foreach(DataRow dr in paraTable.Rows)
 				{
 				    dr["CurValue"] = "0";
 				}
@@ -385,7 +385,7 @@ namespace BeldeRio
 		{
 			foreach (ParaTab tab in paraTree)
 			{
-				foreach (DataRow dr in ParaTab.Rows)
+				foreach (DataRow dr in paraTable.Rows)
 				{
 					if (tab.number == dr["NUM"].ToString())
 					{
@@ -430,7 +430,7 @@ namespace BeldeRio
 			try
 			{
 				DataRow[] rows = null;
-			    ParaTab.DefaultView.Sort = "NUM";
+			    paraTable.DefaultView.Sort = "NUM";
 				if (str != null)
 				{
 					// "F**" lists the custom selection: table rows whose NUM appears in CUSTOMS,
@@ -441,7 +441,7 @@ namespace BeldeRio
 						DataTable custom = ParaManageDB.GetTabData("CUSTOMS");
 						foreach (DataRow crow in custom.Rows)
 						{
-							foreach (DataRow prow in ParaTab.Rows)
+							foreach (DataRow prow in paraTable.Rows)
 							{
 								if (prow["NUM"].ToString() == crow["NUM"].ToString())
 								{
@@ -455,12 +455,12 @@ namespace BeldeRio
 					else
 					{
 						string strFilter = "GroupNO = '" + str + "'";
-						rows = ParaTab.Select(strFilter);
+						rows = paraTable.Select(strFilter);
 					}
 				}
 				else
 				{
-					rows = ParaTab.Select();
+					rows = paraTable.Select();
 				}
 
 				if (paraTree != null)

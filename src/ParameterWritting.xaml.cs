@@ -102,7 +102,7 @@ namespace BeldeRio
             //清空数据
             savedParaTab.Clear();
             DataRow[] dataRows = null;
-            ParaTab = ParaManageDB.GetTabData("Parameter");
+            paraTable = ParaManageDB.GetTabData("Parameter");
             string NumFilter = "";
             if (saveItem == null)
             {             
@@ -119,7 +119,7 @@ namespace BeldeRio
             string strfilter ="Num in (" + NumFilter + ")";
             // Rows come back in table order, not file order, and numbers absent from the database
             // yield no row.
-            dataRows = ParaTab.Select(strfilter);
+            dataRows = paraTable.Select(strfilter);
             if (dataRows != null)
             {
                 if (savedParaTab != null)
@@ -333,7 +333,7 @@ namespace BeldeRio
         }
         private ObservableCollection < FileSavedItem > saveItem;
         private ObservableCollection < ParaTab > savedParaTab;
-        private DataTable ParaTab;
+        private DataTable paraTable;
     }
 
     /// <summary>
