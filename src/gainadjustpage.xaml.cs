@@ -159,9 +159,9 @@ namespace BeldeRio
         private void cbCurDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cbCurDevice.SelectedItem == null) return;
-            string isConnect = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string devFolder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             string devModel = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + isConnect + "\\" + devModel;
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + devFolder + "\\" + devModel;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO) ParaManageDB.DBRoute += " - S.mdb";
             else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER) ParaManageDB.DBRoute += " - I.mdb";
             // The list is built in deviceID order, so the combo index is also the deviceID index.

@@ -138,11 +138,11 @@ namespace BeldeRio
                 return;
             // The text before "：" is "model-address", which names the device folder. The text
             // before the last "-" is the model, which names the database file.
-            string address = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
+            string folder = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("："));
             string model = cbCurDevice.SelectedItem.ToString().Substring(0, cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             // For example, a "-S.mdb" database is used for type 0 and "-I.mdb" for type 1. Any
             // other type leaves the path without an extension.
-            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + address + "\\" + model;
+            ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + folder + "\\" + model;
             if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                 ParaManageDB.DBRoute += " - S.mdb";
             else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
