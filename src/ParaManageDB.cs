@@ -35,8 +35,7 @@ namespace BeldeRio
         public static bool add(string tabName, string item, string[] valStr)
         {
             File.SetAttributes(DBRoute, FileAttributes.Normal);
-            bool flag = DatabaseOpt.InsertItem(DBRoute, tabName, item, valStr);
-            return flag;
+            return DatabaseOpt.InsertItem(DBRoute, tabName, item, valStr);
         }
     }
 }

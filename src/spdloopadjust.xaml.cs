@@ -198,11 +198,8 @@ namespace BeldeRio
 
         private void paraLoad(ItemGet get)
         {
-            DataTable dt = new DataTable();
-            DataTable pdt = new DataTable();
-
-            dt = ParaManageDB.GetTabData("SpdLoopAdjust");
-            pdt = ParaManageDB.GetTabData("Parameter");
+            DataTable dt = ParaManageDB.GetTabData("SpdLoopAdjust");
+            DataTable pdt = ParaManageDB.GetTabData("Parameter");
             // The rows are sorted by ID because the code below binds controls by position, not by
             // parameter number.
             dt.DefaultView.Sort = "ID";
