@@ -687,7 +687,7 @@ namespace BeldeRio
                 {
                     // The register is read big-endian, high byte first, and scaled by 0.01. Bytes
                     // 0x00 0xEB give 235, shown as "2.35".
-                    InertialValue.Content = ((double)((buffer[0] << 8) | buffer[1]) * 0.01).ToString();
+                    InertialValue.Content = (((buffer[0] << 8) | buffer[1]) * 0.01).ToString();
                 }, null);
             }
         }
