@@ -135,7 +135,7 @@ namespace BeldeRio
                     string groupno = row["GroupNO"].ToString();
 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == (int)MachineTypeOpt.INVERTER)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     { 
                         // For an inverter number the group is characters 1-2 and the index
                         // characters 4-5, so a separator sits at 3; the group goes in the high
@@ -143,7 +143,7 @@ namespace BeldeRio
                         addr = ((int.Parse(row["NUM"].ToString().Substring(1, 2)) << 8) |
                             int.Parse(row["NUM"].ToString().Substring(4, 2)));
                     }
-                    else if(MainWindow.curConfigData.deviceType == (int)MachineTypeOpt.SERVO)
+                    else if(MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // Servo numbers have no separator, so the index is read from characters
                         // 3-4; "P0123" gives (1 << 8) | 23 = 279. Any other device type leaves
