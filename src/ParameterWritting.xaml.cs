@@ -211,14 +211,14 @@ namespace BeldeRio
                 try
                 {
                     FileStream fs = new FileStream(dlg.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    StreamReader sw = new StreamReader(fs);
+                    StreamReader sr = new StreamReader(fs);
                     textPath.Text = dlg.FileName;
                     if (saveItem != null)
                     {
                         saveItem.Clear();
                     }
 
-                    while ((temp = sw.ReadLine()) != null)
+                    while ((temp = sr.ReadLine()) != null)
                     {
                         string[] strLine = temp.Split(',');
                         // A two-field line holds the device model; a mismatch stops loading before
