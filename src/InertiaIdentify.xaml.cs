@@ -194,11 +194,11 @@ namespace BeldeRio
             string curModelName = cbCurDevice.SelectedItem.ToString().Substring(0,
                 cbCurDevice.SelectedItem.ToString().LastIndexOf("-"));
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + @"\" + MainWindow.curConfigData.configName + @"\" + curDeviceNum + @"\" + curModelName;
-            if (MainWindow.curConfigData.deviceType == 0)//伺服
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//伺服
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//电机
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -362,15 +362,15 @@ namespace BeldeRio
 
                     // 通讯地址的生成 DSP索引及DRAM地址 按DRAM地址组合 DRAM数据宽度为16位 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == 1)//电机
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//变频器
                     {
                         // The register is the high byte from NUM characters 1-2 and the low byte
-                        // from 4-5 for motors, or from 3-4 for servos. Servo "P0102" gives 1<<8|2
-                        // = 0x0102.
+                        // from 4-5 for inverters, or from 3-4 for servos. Servo "P0102" gives
+                        // 1<<8|2 = 0x0102.
                         addr = (int.Parse((row["NUM"].ToString()).Substring(1, 2)) << 8 |
                         int.Parse((row["NUM"].ToString()).Substring(4, 2)));
                     }
-                    else if (MainWindow.curConfigData.deviceType == 0)//伺服
+                    else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//伺服
                     {
                         addr = (int.Parse((row["NUM"].ToString()).Substring(1, 2)) << 8 |
                         int.Parse((row["NUM"].ToString()).Substring(3, 2)));
@@ -687,7 +687,7 @@ namespace BeldeRio
                 {
                     // The register is read big-endian, high byte first, and scaled by 0.01. Bytes
                     // 0x00 0xEB give 235, shown as "2.35".
-                    InertialValue.Content = ((double)((buffer[0] << 8) | buffer[1]) * 0.01).ToString();
+                    InertialValue.Content = (((buffer[0] << 8) | buffer[1]) * 0.01).ToString();
                 }, null);
             }
         }

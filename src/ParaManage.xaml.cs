@@ -33,7 +33,7 @@ namespace BeldeRio
 		/// <summary>
 		/// 参数表等
 		/// </summary>
-		private DataTable ParaTab;
+		private DataTable paraTable;
 		
         /// <summary>
         /// 离线
@@ -74,7 +74,7 @@ namespace BeldeRio
 		public void Update()
 		{
 			// deviceType 1 hides the H0H1 read button.
-			if (MainWindow.curConfigData.deviceType == 1)
+			if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 			{
 				btnGetF0F1.Visibility = Visibility.Hidden;
 			}
@@ -171,11 +171,11 @@ namespace BeldeRio
             // The database file sits in a folder named after the full entry text and is named
             // after the model, e.g. "M1-3" gives "...\M1-3\M1 - S.mdb".
             ParaManageDB.DBRoute = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + curPath + "\\" + curDeviceID;
-            if (MainWindow.curConfigData.deviceType == 0)
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
             {
                 ParaManageDB.DBRoute += " - S.mdb";
             }
-            else if (MainWindow.curConfigData.deviceType == 1)
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
             {
                 ParaManageDB.DBRoute += " - I.mdb";
             }
@@ -220,7 +220,7 @@ namespace BeldeRio
 			string strFilter = "NUM = '" + fun + "'";
 			// DataTable.Select returns an empty array, not null, when nothing matches. A miss
 			// therefore throws at rows[0] and is handled in the catch, which returns null.
-			rows = ParaTab.Select(strFilter);
+			rows = paraTable.Select(strFilter);
 
 			if(rows != null)
 			{
@@ -228,14 +228,14 @@ namespace BeldeRio
 				{
 					DataRow dr = rows[0];
 					int addr = 0;
-					if (MainWindow.curConfigData.deviceType == 1)
+					if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 					{
 						// Address is the two digits at positions 1-2 shifted into the high byte,
 						// OR the two digits at positions 4-5. For example 01 and 05 give (1 << 8)
 						// | 5 = 261.
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(4, 2)));
 					}
-					else if (MainWindow.curConfigData.deviceType == 0)
+					else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 					{
 						// Here the low byte comes from positions 3-4 instead, so NUM has one
 						// character fewer between the two fields.
@@ -309,20 +309,20 @@ namespace BeldeRio
 			{
 				DataTable group = ParaManageDB.GetTabData("GROUPS");
 				group.DefaultView.Sort = "GroupNo";
-				if (ParaTab != null)
+				if (paraTable != null)
 				{
-					ParaTab.Clear();
-					ParaTab = null;
+					paraTable.Clear();
+					paraTable = null;
 				}
 
-				ParaTab = ParaManageDB.GetTabData("Parameter");
-				ParaTab.DefaultView.Sort = "NUM";
+				paraTable = ParaManageDB.GetTabData("Parameter");
+				paraTable.DefaultView.Sort = "NUM";
 				
 
 				// The table has no CurValue column of its own. Every row is set to "0" because the
 				// long.Parse calls on CurValue fail on an empty value.
-				ParaTab.Columns.Add("CurValue");
-				foreach(DataRow dr in ParaTab.Rows)
+				paraTable.Columns.Add("CurValue");
+				foreach(DataRow dr in paraTable.Rows)
 				{
 				    dr["CurValue"] = "0";
 				}
@@ -385,7 +385,7 @@ namespace BeldeRio
 		{
 			foreach (ParaTab tab in paraTree)
 			{
-				foreach (DataRow dr in ParaTab.Rows)
+				foreach (DataRow dr in paraTable.Rows)
 				{
 					if (tab.number == dr["NUM"].ToString())
 					{
@@ -430,7 +430,7 @@ namespace BeldeRio
 			try
 			{
 				DataRow[] rows = null;
-			    ParaTab.DefaultView.Sort = "NUM";
+			    paraTable.DefaultView.Sort = "NUM";
 				if (str != null)
 				{
 					// "F**" lists the custom selection: table rows whose NUM appears in CUSTOMS,
@@ -441,7 +441,7 @@ namespace BeldeRio
 						DataTable custom = ParaManageDB.GetTabData("CUSTOMS");
 						foreach (DataRow crow in custom.Rows)
 						{
-							foreach (DataRow prow in ParaTab.Rows)
+							foreach (DataRow prow in paraTable.Rows)
 							{
 								if (prow["NUM"].ToString() == crow["NUM"].ToString())
 								{
@@ -455,12 +455,12 @@ namespace BeldeRio
 					else
 					{
 						string strFilter = "GroupNO = '" + str + "'";
-						rows = ParaTab.Select(strFilter);
+						rows = paraTable.Select(strFilter);
 					}
 				}
 				else
 				{
-					rows = ParaTab.Select();
+					rows = paraTable.Select();
 				}
 
 				if (paraTree != null)
@@ -478,13 +478,13 @@ namespace BeldeRio
 				foreach (DataRow dr in rows)
 				{
 					int addr = 0;
-					if (MainWindow.curConfigData.deviceType == 1)
+					if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 					{
 						// Same address rule as in Get_ParaItem. It must stay identical so grid
 						// rows and single lookups address the same register.
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(4, 2)));
 					}
-					else if (MainWindow.curConfigData.deviceType == 0)
+					else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 					{
 						addr = ((int.Parse(dr["NUM"].ToString().Substring(1, 2)) << 8) | int.Parse(dr["NUM"].ToString().Substring(3, 2)));
 					}
@@ -570,11 +570,11 @@ namespace BeldeRio
 		public void OpenDbSelect()
 		{
 			OpenFileDialog fileDialog = new OpenFileDialog();
-			if (MainWindow.curConfigData.deviceType == 0)
+			if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
 			{
 				fileDialog.Filter = "DB Files(*.mdb)|* - S.mdb";
 			}
-			else if (MainWindow.curConfigData.deviceType == 1)
+			else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
 			{
 				fileDialog.Filter = "DB Files(*.mdb)|* - I.mdb";
 			}

@@ -102,7 +102,7 @@ namespace BeldeRio
             //清空数据
             savedParaTab.Clear();
             DataRow[] dataRows = null;
-            ParaTab = ParaManageDB.GetTabData("Parameter");
+            paraTable = ParaManageDB.GetTabData("Parameter");
             string NumFilter = "";
             if (saveItem == null)
             {             
@@ -119,7 +119,7 @@ namespace BeldeRio
             string strfilter ="Num in (" + NumFilter + ")";
             // Rows come back in table order, not file order, and numbers absent from the database
             // yield no row.
-            dataRows = ParaTab.Select(strfilter);
+            dataRows = paraTable.Select(strfilter);
             if (dataRows != null)
             {
                 if (savedParaTab != null)
@@ -135,7 +135,7 @@ namespace BeldeRio
                     string groupno = row["GroupNO"].ToString();
 
                     int addr = 0;
-                    if (MainWindow.curConfigData.deviceType == (int)MachineTypeOpt.INVERTER)
+                    if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                     { 
                         // For an inverter number the group is characters 1-2 and the index
                         // characters 4-5, so a separator sits at 3; the group goes in the high
@@ -143,7 +143,7 @@ namespace BeldeRio
                         addr = ((int.Parse(row["NUM"].ToString().Substring(1, 2)) << 8) |
                             int.Parse(row["NUM"].ToString().Substring(4, 2)));
                     }
-                    else if(MainWindow.curConfigData.deviceType == (int)MachineTypeOpt.SERVO)
+                    else if(MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)
                     {
                         // Servo numbers have no separator, so the index is read from characters
                         // 3-4; "P0123" gives (1 << 8) | 23 = 279. Any other device type leaves
@@ -211,14 +211,14 @@ namespace BeldeRio
                 try
                 {
                     FileStream fs = new FileStream(dlg.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    StreamReader sw = new StreamReader(fs);
+                    StreamReader sr = new StreamReader(fs);
                     textPath.Text = dlg.FileName;
                     if (saveItem != null)
                     {
                         saveItem.Clear();
                     }
 
-                    while ((temp = sw.ReadLine()) != null)
+                    while ((temp = sr.ReadLine()) != null)
                     {
                         string[] strLine = temp.Split(',');
                         // A two-field line holds the device model; a mismatch stops loading before
@@ -333,7 +333,7 @@ namespace BeldeRio
         }
         private ObservableCollection < FileSavedItem > saveItem;
         private ObservableCollection < ParaTab > savedParaTab;
-        private DataTable ParaTab;
+        private DataTable paraTable;
     }
 
     /// <summary>
