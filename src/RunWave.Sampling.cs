@@ -120,7 +120,7 @@ namespace BeldeRio
 
                 // The "num" column has a prefix that is 4 characters long for device type 1 and 3
                 // characters long otherwise; only the digits after it are parsed.
-                if (MainWindow.curConfigData.deviceType == 1)
+                if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
                     tj_para.number = Convert.ToInt32(dr["num"].ToString().Substring(4));
                 }

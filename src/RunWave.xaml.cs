@@ -53,11 +53,11 @@ namespace BeldeRio
         {
             InitializeComponent();
             // The sample time depends on the device type. Other types keep the existing value.
-            if (MainWindow.curConfigData.deviceType == 0)//风见鸡
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//风见鸡
             {
                 SampleTime = 0.125;
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//完整版
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//完整版
             {
                 SampleTime = 0.5;
             }
@@ -164,11 +164,11 @@ namespace BeldeRio
             //设置通道
             UpdateWaveChannel();
 
-            if (MainWindow.curConfigData.deviceType == 0)//风见鸡
+            if (MainWindow.curConfigData.deviceType == SERVO_TYPE.SERVO)//风见鸡
             {
                 SampleTime = 0.125;
             }
-            else if (MainWindow.curConfigData.deviceType == 1)//完整版
+            else if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)//完整版
             {
                 SampleTime = 0.5;
             }
