@@ -569,7 +569,7 @@ namespace BeldeRio
                 // Condition 3 needs both triggers to fire. Once a trigger has fired it is not
                 // re-evaluated, so A and B may fire on different blocks, and the later of the two
                 // indexes is used.
-                case 3:
+                case (int)TriggerCondSelect.comb_ClearEqualEdge:
                     {
                         if (!trSelect.triggerA.Triggered)
                         {
@@ -611,7 +611,7 @@ namespace BeldeRio
                     }
                 // Condition 4 fires when either trigger fires, and the earlier index of those that
                 // fired is used.
-                case 4:
+                case (int)TriggerCondSelect.comb_ClearAll:
                     {
                         if (!trSelect.triggerA.Triggered)
                         {
