@@ -332,9 +332,9 @@ namespace BeldeRio
                 byte Wave_Fre = 0;
                 // byte.TryParse rejects anything outside 0 to 255 or non-numeric, so the check
                 // against 0xff can never fire after a successful parse.
-                bool IsHex = byte.TryParse(tbFreq.Text.Trim(), out Wave_Fre);
+                bool IsParsed = byte.TryParse(tbFreq.Text.Trim(), out Wave_Fre);
                 byte Fre_MinValue = WaveData.ferpMinValue(ch1, ch2, ch3, ch4);
-                if (Wave_Fre < Fre_MinValue || Wave_Fre > 0xff || IsHex == false)
+                if (Wave_Fre < Fre_MinValue || Wave_Fre > 0xff || IsParsed == false)
                 {
                     // On a rejected divisor the box is reset to the minimum and the capture stays
                     // stopped. StartSample has already cleared the buffers by this point.
