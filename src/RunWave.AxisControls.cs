@@ -189,33 +189,33 @@ namespace BeldeRio
                 if (e == null)//初始化
                 {
                     double iniY = 0;
-                    string iniPath = "";
+                    string iniValue = "";
                     string sPATH_Project = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + MainWindow.curConfigData.configName + ".encpj";
 
                     if (obj == cmbCellY1)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY1.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY1.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY2)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY2.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY2.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY3)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY3.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY3.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY4)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY4.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY4.Name, sPATH_Project);
                     }
 
                     // With no stored value, the span defaults to 10.
-                    iniPath = iniPath == "" ? "10" : iniPath;
+                    iniValue = iniValue == "" ? "10" : iniValue;
 
-                    if (double.TryParse(iniPath, out iniY))
+                    if (double.TryParse(iniValue, out iniY))
                     {
                         List<double> cell = Common.GetNumList(iniY, iniY);
                         obj.ItemsSource = cell;
