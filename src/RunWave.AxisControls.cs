@@ -72,8 +72,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY1 - mmv.minY1) * 2)
                                 {
                                     axisY1.VisibleRange.SetMinMax(mmv.avgY1 - num / 2, mmv.avgY1 + num / 2);
-                                    double aa = Convert.ToDouble(axisY1.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY1.VisibleRange.Min);
                                     cmbCellY1.Text = num.ToString();
                                     break;
                                 }
@@ -100,8 +98,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY2 - mmv.minY2) * 2)
                                 {
                                     axisY2.VisibleRange.SetMinMax(mmv.avgY2 - num / 2, mmv.avgY2 + num / 2);
-                                    double aa = Convert.ToDouble(axisY2.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY2.VisibleRange.Min);
                                     cmbCellY2.Text = num.ToString();
                                     break;
                                 }
@@ -128,8 +124,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY3 - mmv.minY3) * 2)
                                 {
                                     axisY3.VisibleRange.SetMinMax(mmv.avgY3 - num / 2, mmv.avgY3 + num / 2);
-                                    double aa = Convert.ToDouble(axisY3.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY3.VisibleRange.Min);
                                     cmbCellY3.Text = num.ToString();
                                     break;
                                 }
@@ -156,8 +150,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY4 - mmv.minY4) * 2)
                                 {
                                     axisY4.VisibleRange.SetMinMax(mmv.avgY4 - num / 2, mmv.avgY4 + num / 2);
-                                    double aa = Convert.ToDouble(axisY4.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY4.VisibleRange.Min);
                                     cmbCellY4.Text = num.ToString();
                                     break;
                                 }
