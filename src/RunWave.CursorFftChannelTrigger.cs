@@ -201,23 +201,17 @@ namespace BeldeRio
                         // Y2 running -100 to 100 reads 100 - 200*0.25 = 50. A zero-height Y1 range
                         // gives a division by zero here.
                         SliceGrid.cursorY2.a = ys2Max - ys2Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys2Diff2 = Convert.ToDouble(axisY2.VisibleRange.Diff);
-                        double ys2Max2 = Convert.ToDouble(axisY2.VisibleRange.Max);
-                        SliceGrid.cursorY2.b = ys2Max2 - ys2Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY2.b = ys2Max - ys2Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         double ys3Diff = Convert.ToDouble(axisY3.VisibleRange.Diff);
                         double ys3Max = Convert.ToDouble(axisY3.VisibleRange.Max);
                         SliceGrid.cursorY3.a = ys3Max - ys3Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys3Diff2 = Convert.ToDouble(axisY3.VisibleRange.Diff);
-                        double ys3Max2 = Convert.ToDouble(axisY3.VisibleRange.Max);
-                        SliceGrid.cursorY3.b = ys3Max2 - ys3Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY3.b = ys3Max - ys3Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         double ys4Diff = Convert.ToDouble(axisY4.VisibleRange.Diff);
                         double ys4Max = Convert.ToDouble(axisY4.VisibleRange.Max);
                         SliceGrid.cursorY4.a = ys4Max - ys4Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys4Diff2 = Convert.ToDouble(axisY4.VisibleRange.Diff);
-                        double ys4Max2 = Convert.ToDouble(axisY4.VisibleRange.Max);
-                        SliceGrid.cursorY4.b = ys4Max2 - ys4Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY4.b = ys4Max - ys4Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         // Rounding comes after all the mapping above, so the conversions use the
                         // raw slice positions and the rounding error is not carried into the other
