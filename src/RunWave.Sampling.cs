@@ -83,9 +83,6 @@ namespace BeldeRio
                 // is 15000. A divisor of zero gives an infinite ratio and the int cast does not
                 // yield a usable size.
                 WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
                 // Every series gets the same capacity so the four traces scroll in step and drop
                 // their oldest points together.
                 WaveHelper.series1.FifoCapacity = WaveHelper.FifoSize;
@@ -189,9 +186,6 @@ namespace BeldeRio
                     WaveHelper.wiX = WaveHelper.TimeTick * 2;
                 }
 
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
-                WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
                 WaveHelper.FifoSize = (int)Math.Floor(WaveHelper.wiX / WaveHelper.TimeTick);
 
                 WaveHelper.series1.FifoCapacity = WaveHelper.FifoSize;
