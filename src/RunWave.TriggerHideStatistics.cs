@@ -47,12 +47,12 @@ namespace BeldeRio
                                 {
                                     // Same pre-trigger warning ratio as the edge searches.
                                     // Example: trLevel 5 with preTrVal 20 warns above 4.
-                                    if ((double)val > (1.0 - trSelect.preTrVal / 100.0) * trigger.trLevel)
+                                    if (val > (1.0 - trSelect.preTrVal / 100.0) * trigger.trLevel)
                                     {
                                         if (trCondSelect != (int)TriggerCondSelect.comb_ClearEqualEdge && trCondSelect != (int)TriggerCondSelect.comb_ClearAll)
                                             trSelect.tooltiped = true;
                                     }
-                                    if ((double)val > trigger.trLevel)
+                                    if (val > trigger.trLevel)
                                     {
                                         trigger.Triggered = true;
                                         lblTrTip.Content = MsgTip.Channel + trigger.indexTrObject + " " + MsgTip.Enter
@@ -76,12 +76,12 @@ namespace BeldeRio
                                     // threshold (1 - preTrVal/100)·trLevel lies below the level
                                     // itself, so the warning only fires after the level has been
                                     // crossed.
-                                    if ((double)val < (1.0 - trSelect.preTrVal / 100.0) * trigger.trLevel)
+                                    if (val < (1.0 - trSelect.preTrVal / 100.0) * trigger.trLevel)
                                     {
                                         if (trCondSelect != (int)TriggerCondSelect.comb_ClearEqualEdge && trCondSelect != (int)TriggerCondSelect.comb_ClearAll)
                                             trSelect.tooltiped = true;
                                     }
-                                    if ((double)val < trigger.trLevel)
+                                    if (val < trigger.trLevel)
                                     {
                                         trigger.Triggered = true;
                                         lblTrTip.Content = MsgTip.Channel + trigger.indexTrObject + " " + MsgTip.Enter
