@@ -156,11 +156,11 @@ namespace BeldeRio
                     // The working lists are rebuilt from the saved copies of the live series,
                     // because loading a comparison file cleared and refilled them with the file's
                     // points.
-                    WaveHelper.listX = ((IDataSeries<double, double>)WaveHelper.series1Copy).XValues.ToList();//reset tmplist to series
-                    WaveHelper.listY1 = ((IDataSeries<double, double>)WaveHelper.series1Copy).YValues.ToList();
-                    WaveHelper.listY2 = ((IDataSeries<double, double>)WaveHelper.series2Copy).YValues.ToList();
-                    WaveHelper.listY3 = ((IDataSeries<double, double>)WaveHelper.series3Copy).YValues.ToList();
-                    WaveHelper.listY4 = ((IDataSeries<double, double>)WaveHelper.series4Copy).YValues.ToList();
+                    WaveHelper.listX = WaveHelper.series1Copy.XValues.ToList();//reset tmplist to series
+                    WaveHelper.listY1 = WaveHelper.series1Copy.YValues.ToList();
+                    WaveHelper.listY2 = WaveHelper.series2Copy.YValues.ToList();
+                    WaveHelper.listY3 = WaveHelper.series3Copy.YValues.ToList();
+                    WaveHelper.listY4 = WaveHelper.series4Copy.YValues.ToList();
                 }
             }
             catch (Exception ex)
