@@ -42,10 +42,10 @@ namespace BeldeRio
                 MinMaxVisible mmv = GetMinMaxVisible(Convert.ToDouble(axisX.VisibleRange.Min), Convert.ToDouble(axisX.VisibleRange.Max));
                 // The midpoint of each trace's visible min and max. Example: min 2 and max 6 give
                 // avg 4.
-                mmv.avgY1 = mmv.minY1 + Convert.ToDouble((mmv.maxY1 - mmv.minY1)) / 2;
-                mmv.avgY2 = mmv.minY2 + Convert.ToDouble((mmv.maxY2 - mmv.minY2)) / 2;
-                mmv.avgY3 = mmv.minY3 + Convert.ToDouble((mmv.maxY3 - mmv.minY3)) / 2;
-                mmv.avgY4 = mmv.minY4 + Convert.ToDouble((mmv.maxY4 - mmv.minY4)) / 2;
+                mmv.avgY1 = mmv.minY1 + (mmv.maxY1 - mmv.minY1) / 2;
+                mmv.avgY2 = mmv.minY2 + (mmv.maxY2 - mmv.minY2) / 2;
+                mmv.avgY3 = mmv.minY3 + (mmv.maxY3 - mmv.minY3) / 2;
+                mmv.avgY4 = mmv.minY4 + (mmv.maxY4 - mmv.minY4) / 2;
 
                 if (btn == autoAdjust1)//{mmv.minY1,mmv.maxY1}最小
                 {
