@@ -327,7 +327,7 @@ namespace BeldeRio
                 // byte.TryParse rejects anything outside 0 to 255 or non-numeric, so the check
                 // against 0xff can never fire after a successful parse.
                 bool IsParsed = byte.TryParse(tbFreq.Text.Trim(), out Wave_Fre);
-                byte Fre_MinValue = WaveData.ferpMinValue(ch1, ch2, ch3, ch4);
+                byte Fre_MinValue = WaveData.freqMinValue(ch1, ch2, ch3, ch4);
                 if (Wave_Fre < Fre_MinValue || Wave_Fre > 0xff || IsParsed == false)
                 {
                     // On a rejected divisor the box is reset to the minimum and the capture stays
@@ -387,7 +387,7 @@ namespace BeldeRio
                 CH_Select ch4 = getCh_Select(dtSet, cmbPara4, Hide4.IsChecked == false && Hide4.IsChecked != null);
 
                 byte Wave_Fre = 0;
-                byte Fre_MinValue = WaveData.ferpMinValue(ch1, ch2, ch3, ch4);
+                byte Fre_MinValue = WaveData.freqMinValue(ch1, ch2, ch3, ch4);
                 if (!byte.TryParse(tbFreq.Text.Trim(), out Wave_Fre) || Wave_Fre < Fre_MinValue)
                 {
                     // As in continuous capture, the box is reset to the minimum and the capture stays

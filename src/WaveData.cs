@@ -104,7 +104,7 @@ namespace BeldeRio.Communication
         /// byte at the port's baud rate), each poll carrying as many whole samples as fit in one
         /// read; the drive must not sample faster than that.
         /// </summary>
-        public byte ferpMinValue(CH_Select ch1, CH_Select ch2, CH_Select ch3, CH_Select ch4)
+        public byte freqMinValue(CH_Select ch1, CH_Select ch2, CH_Select ch3, CH_Select ch4)
         {
             int w = width(ch1) + width(ch2) + width(ch3) + width(ch4);
             if (w == 0)
