@@ -131,32 +131,32 @@ namespace BeldeRio
                             Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
                         // The two sample arrays are indexed 0 to 3, one per channel in axis order
                         // Y1 to Y4, so the channel count here must stay in step with GetYValue.
-                        double[] dsArr = GetYValue(Convert.ToDouble(WaveHelper.slice1.X1.ToString()));
-                        double[] desArr = GetYValue(Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
+                        double[] valuesAtA = GetYValue(Convert.ToDouble(WaveHelper.slice1.X1.ToString()));
+                        double[] valuesAtB = GetYValue(Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
 
-                        SliceGrid.cursorY1.a = Common.Round(dsArr[0]);
-                        SliceGrid.cursorY1.b = Common.Round(desArr[0]);
+                        SliceGrid.cursorY1.a = Common.Round(valuesAtA[0]);
+                        SliceGrid.cursorY1.b = Common.Round(valuesAtB[0]);
                         SliceGrid.cursorY1.b_a = Common.Round(SliceGrid.cursorY1.b - SliceGrid.cursorY1.a);
                         SliceGrid.cursorY1.rms = Common.Round(minmax.rmsY1);
                         SliceGrid.cursorY1.max = Common.Round(minmax.maxY1);
                         SliceGrid.cursorY1.min = Common.Round(minmax.minY1);
 
-                        SliceGrid.cursorY2.a = Common.Round(dsArr[1]);
-                        SliceGrid.cursorY2.b = Common.Round(desArr[1]);
+                        SliceGrid.cursorY2.a = Common.Round(valuesAtA[1]);
+                        SliceGrid.cursorY2.b = Common.Round(valuesAtB[1]);
                         SliceGrid.cursorY2.b_a = Common.Round(SliceGrid.cursorY2.b - SliceGrid.cursorY2.a);
                         SliceGrid.cursorY2.rms = Common.Round(minmax.rmsY2);
                         SliceGrid.cursorY2.max = Common.Round(minmax.maxY2);
                         SliceGrid.cursorY2.min = Common.Round(minmax.minY2);
 
-                        SliceGrid.cursorY3.a = Common.Round(dsArr[2]);
-                        SliceGrid.cursorY3.b = Common.Round(desArr[2]);
+                        SliceGrid.cursorY3.a = Common.Round(valuesAtA[2]);
+                        SliceGrid.cursorY3.b = Common.Round(valuesAtB[2]);
                         SliceGrid.cursorY3.b_a = Common.Round(SliceGrid.cursorY3.b - SliceGrid.cursorY3.a);
                         SliceGrid.cursorY3.rms = Common.Round(minmax.rmsY3);
                         SliceGrid.cursorY3.max = Common.Round(minmax.maxY3);
                         SliceGrid.cursorY3.min = Common.Round(minmax.minY3);
 
-                        SliceGrid.cursorY4.a = Common.Round(dsArr[3]);
-                        SliceGrid.cursorY4.b = Common.Round(desArr[3]);
+                        SliceGrid.cursorY4.a = Common.Round(valuesAtA[3]);
+                        SliceGrid.cursorY4.b = Common.Round(valuesAtB[3]);
                         SliceGrid.cursorY4.b_a = Common.Round(SliceGrid.cursorY4.b - SliceGrid.cursorY4.a);
                         SliceGrid.cursorY4.rms = Common.Round(minmax.rmsY4);
                         SliceGrid.cursorY4.max = Common.Round(minmax.maxY4);
