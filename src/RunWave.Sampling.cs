@@ -103,41 +103,41 @@ namespace BeldeRio
         /// </summary>
         private CH_Select getCh_Select(DataTable dtSet, ComboBox cmbPara, bool waveIsHide)
         {
-            CH_Select tj_para = new CH_Select();
+            CH_Select channel = new CH_Select();
 
             try
             {
-                tj_para.name = cmbPara.Text;
+                channel.name = cmbPara.Text;
                 // Indexing [0] throws when no row matches. The catch then leaves the descriptor
                 // partly filled, and it is still returned and used to set the axis title.
                 DataRow dr = dtSet.Select(Common.Name_Lang + "='" + cmbPara.Text.Replace("'", "''") + "'")[0];
-                tj_para.sign = dr["sign"].ToString();
-                tj_para.coefficient = Convert.ToDouble(dr["coefficient"].ToString());
-                tj_para.scale = Convert.ToInt32(dr["scale"].ToString());
+                channel.sign = dr["sign"].ToString();
+                channel.coefficient = Convert.ToDouble(dr["coefficient"].ToString());
+                channel.scale = Convert.ToInt32(dr["scale"].ToString());
 
                 // The "num" column has a prefix that is 4 characters long for device type 1 and 3
                 // characters long otherwise; only the digits after it are parsed.
                 if (MainWindow.curConfigData.deviceType == SERVO_TYPE.INVERTER)
                 {
-                    tj_para.number = Convert.ToInt32(dr["num"].ToString().Substring(4));
+                    channel.number = Convert.ToInt32(dr["num"].ToString().Substring(4));
                 }
                 else
                 {
-                    tj_para.number = Convert.ToInt32(dr["num"].ToString().Substring(3));
+                    channel.number = Convert.ToInt32(dr["num"].ToString().Substring(3));
                 }
 
-                tj_para.min = Convert.ToInt64(dr["min"].ToString());
-                tj_para.max = Convert.ToInt64(dr["max"].ToString());
-                tj_para.size = Convert.ToInt32(dr["width"].ToString());
+                channel.min = Convert.ToInt64(dr["min"].ToString());
+                channel.max = Convert.ToInt64(dr["max"].ToString());
+                channel.size = Convert.ToInt32(dr["width"].ToString());
 
-                tj_para.unit = dr["unit"].ToString();
+                channel.unit = dr["unit"].ToString();
 
-                tj_para.user = waveIsHide;
+                channel.user = waveIsHide;
 
                 // Numbers from 900 upward are moved down by 800, so 905 becomes 105.
-                if (tj_para.number >= 900) //设备自身关键参数
+                if (channel.number >= 900) //设备自身关键参数
                 {
-                    tj_para.number -= 800;
+                    channel.number -= 800;
                 }
             }
             catch (Exception ex)
@@ -148,22 +148,22 @@ namespace BeldeRio
             // Only one of these branches matches, because each combo box is a separate instance.
             if (cmbPara == cmbPara1)
             {
-                axisY1.AxisTitle = cmbPara1.Text + "   (" + tj_para.unit + ")";
+                axisY1.AxisTitle = cmbPara1.Text + "   (" + channel.unit + ")";
             }
             if (cmbPara == cmbPara2)
             {
-                axisY2.AxisTitle = cmbPara2.Text + "   (" + tj_para.unit + ")";
+                axisY2.AxisTitle = cmbPara2.Text + "   (" + channel.unit + ")";
             }
             if (cmbPara == cmbPara3)
             {
-                axisY3.AxisTitle = cmbPara3.Text + "   (" + tj_para.unit + ")";
+                axisY3.AxisTitle = cmbPara3.Text + "   (" + channel.unit + ")";
             }
             if (cmbPara == cmbPara4)
             {
-                axisY4.AxisTitle = cmbPara4.Text + "   (" + tj_para.unit + ")";
+                axisY4.AxisTitle = cmbPara4.Text + "   (" + channel.unit + ")";
             }
 
-            return tj_para;
+            return channel;
         }
 
         /// <summary>
@@ -569,10 +569,10 @@ namespace BeldeRio
         {
             try
             {
-                CH_Select tj_para1 = getCh_Select(dtSet, cmbPara1, Hide1.IsChecked == false && Hide1.IsChecked != null);
-                CH_Select tj_para2 = getCh_Select(dtSet, cmbPara2, Hide2.IsChecked == false && Hide2.IsChecked != null);
-                CH_Select tj_para3 = getCh_Select(dtSet, cmbPara3, Hide3.IsChecked == false && Hide3.IsChecked != null);
-                CH_Select tj_para4 = getCh_Select(dtSet, cmbPara4, Hide4.IsChecked == false && Hide4.IsChecked != null);
+                CH_Select ch1 = getCh_Select(dtSet, cmbPara1, Hide1.IsChecked == false && Hide1.IsChecked != null);
+                CH_Select ch2 = getCh_Select(dtSet, cmbPara2, Hide2.IsChecked == false && Hide2.IsChecked != null);
+                CH_Select ch3 = getCh_Select(dtSet, cmbPara3, Hide3.IsChecked == false && Hide3.IsChecked != null);
+                CH_Select ch4 = getCh_Select(dtSet, cmbPara4, Hide4.IsChecked == false && Hide4.IsChecked != null);
 
 
                 string filename = "";
