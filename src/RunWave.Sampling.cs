@@ -101,7 +101,7 @@ namespace BeldeRio
         /// is matched against the language-specific name column, and single quotes are doubled so
         /// the filter expression stays valid.
         /// </summary>
-        private CH_Select getCh_Select(DataTable dtSet, ComboBox cmbPara, bool waveIsHide)
+        private CH_Select getCh_Select(DataTable dtSet, ComboBox cmbPara, bool waveIsShown)
         {
             CH_Select channel = new CH_Select();
 
@@ -132,7 +132,7 @@ namespace BeldeRio
 
                 channel.unit = dr["unit"].ToString();
 
-                channel.user = waveIsHide;
+                channel.user = waveIsShown;
 
                 // Numbers from 900 upward are moved down by 800, so 905 becomes 105.
                 if (channel.number >= 900) //设备自身关键参数
