@@ -456,12 +456,12 @@ namespace BeldeRio
 
                 double DevX = WaveHelper.freq;
                 int weishu = Common.len(WaveHelper.freq);
-                double cc = WaveHelper.freq;
+                double step = WaveHelper.freq;
                 // Steps through multiples of freq. A value is kept only if it is divisible both by
-                // 10^(len(a)-2) and by DevX. The step cc becomes the first kept value. When len(a)
+                // 10^(len(a)-2) and by DevX. The step becomes the first kept value. When len(a)
                 // changes, DevX is scaled by 10^(len(a)-2), so larger ranges offer coarser
                 // choices. A freq of 0 or below gives no step, and no multiples are offered.
-                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX && cc > 0; a += cc)
+                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX && step > 0; a += step)
                 {
                     if (a % (Math.Pow(10, Common.len(a) - 2)) == 0 && (a % DevX) == 0)//數位範圍
                     {
@@ -469,12 +469,12 @@ namespace BeldeRio
 
                         if (WaveHelper.cmbListX.Count == 1)
                         {
-                            cc = a;
+                            step = a;
                         }
 
                         if (weishu != Common.len(a))
                         {
-                            DevX = cc * Math.Pow(10, Common.len(a) - 2);
+                            DevX = step * Math.Pow(10, Common.len(a) - 2);
                             weishu = Common.len(a);
                         }
                     }
