@@ -40,7 +40,7 @@ namespace BeldeRio
         {
             // With no X data the rows are never built, so sliceParas stays null.
             if (WaveHelper.listX.Count <= 0) return;
-            var seriescolor = WaveHelper.verticalSliceModifier.SeriesData.SeriesInfo;
+            var seriesInfo = WaveHelper.verticalSliceModifier.SeriesData.SeriesInfo;
 
             // The time cursor starts at slice1's X1. The Y rows get only axis titles here.
             SliceGrid.cursorTime = new WaveCursorPara()
