@@ -438,7 +438,7 @@ namespace BeldeRio
                     // The query is ordered on NUM through the DefaultView and then copied back, so
                     // that combo box positions match row order and saved indexes point to the same
                     // channels each time.
-                    dtSet = DatabaseOpt.GetDataTable("Provider = Microsoft.Jet.OLEDB.4.0;  Data Source =  " + filePath, "select * from Channel");
+                    dtSet = DatabaseOpt.GetDataTable(DatabaseOpt.DBStr + filePath, "select * from Channel");
                     dtSet.DefaultView.Sort = "NUM";//排序
                     dtSet = dtSet.DefaultView.ToTable();//转换
 
