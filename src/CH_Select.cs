@@ -17,7 +17,7 @@ namespace BeldeRio
         public long max { get; set; }
         public long min { get; set; }
         public int size { get; set; }
-        public bool user { get; set; }
+        public bool used { get; set; }
         public string unit { get; set; }
     }
 }

@@ -132,7 +132,7 @@ namespace BeldeRio
 
                 channel.unit = dr["unit"].ToString();
 
-                channel.user = waveIsShown;
+                channel.used = waveIsShown;
 
                 // Numbers from 900 upward are moved down by 800, so 905 becomes 105.
                 if (channel.number >= 900) //设备自身关键参数

@@ -214,7 +214,7 @@ namespace BeldeRio.Communication
         /// </summary>
         private static int width(CH_Select ch)
         {
-            if (ch == null || !ch.user)
+            if (ch == null || !ch.used)
             {
                 return 0;
             }
