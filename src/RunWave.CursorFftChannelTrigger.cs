@@ -131,32 +131,32 @@ namespace BeldeRio
                             Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
                         // The two sample arrays are indexed 0 to 3, one per channel in axis order
                         // Y1 to Y4, so the channel count here must stay in step with GetYValue.
-                        double[] dsArr = GetYValue(Convert.ToDouble(WaveHelper.slice1.X1.ToString()));
-                        double[] desArr = GetYValue(Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
+                        double[] valuesAtA = GetYValue(Convert.ToDouble(WaveHelper.slice1.X1.ToString()));
+                        double[] valuesAtB = GetYValue(Convert.ToDouble(WaveHelper.slice2.X1.ToString()));
 
-                        SliceGrid.cursorY1.a = Common.Round(dsArr[0]);
-                        SliceGrid.cursorY1.b = Common.Round(desArr[0]);
+                        SliceGrid.cursorY1.a = Common.Round(valuesAtA[0]);
+                        SliceGrid.cursorY1.b = Common.Round(valuesAtB[0]);
                         SliceGrid.cursorY1.b_a = Common.Round(SliceGrid.cursorY1.b - SliceGrid.cursorY1.a);
                         SliceGrid.cursorY1.rms = Common.Round(minmax.rmsY1);
                         SliceGrid.cursorY1.max = Common.Round(minmax.maxY1);
                         SliceGrid.cursorY1.min = Common.Round(minmax.minY1);
 
-                        SliceGrid.cursorY2.a = Common.Round(dsArr[1]);
-                        SliceGrid.cursorY2.b = Common.Round(desArr[1]);
+                        SliceGrid.cursorY2.a = Common.Round(valuesAtA[1]);
+                        SliceGrid.cursorY2.b = Common.Round(valuesAtB[1]);
                         SliceGrid.cursorY2.b_a = Common.Round(SliceGrid.cursorY2.b - SliceGrid.cursorY2.a);
                         SliceGrid.cursorY2.rms = Common.Round(minmax.rmsY2);
                         SliceGrid.cursorY2.max = Common.Round(minmax.maxY2);
                         SliceGrid.cursorY2.min = Common.Round(minmax.minY2);
 
-                        SliceGrid.cursorY3.a = Common.Round(dsArr[2]);
-                        SliceGrid.cursorY3.b = Common.Round(desArr[2]);
+                        SliceGrid.cursorY3.a = Common.Round(valuesAtA[2]);
+                        SliceGrid.cursorY3.b = Common.Round(valuesAtB[2]);
                         SliceGrid.cursorY3.b_a = Common.Round(SliceGrid.cursorY3.b - SliceGrid.cursorY3.a);
                         SliceGrid.cursorY3.rms = Common.Round(minmax.rmsY3);
                         SliceGrid.cursorY3.max = Common.Round(minmax.maxY3);
                         SliceGrid.cursorY3.min = Common.Round(minmax.minY3);
 
-                        SliceGrid.cursorY4.a = Common.Round(dsArr[3]);
-                        SliceGrid.cursorY4.b = Common.Round(desArr[3]);
+                        SliceGrid.cursorY4.a = Common.Round(valuesAtA[3]);
+                        SliceGrid.cursorY4.b = Common.Round(valuesAtB[3]);
                         SliceGrid.cursorY4.b_a = Common.Round(SliceGrid.cursorY4.b - SliceGrid.cursorY4.a);
                         SliceGrid.cursorY4.rms = Common.Round(minmax.rmsY4);
                         SliceGrid.cursorY4.max = Common.Round(minmax.maxY4);
@@ -201,23 +201,17 @@ namespace BeldeRio
                         // Y2 running -100 to 100 reads 100 - 200*0.25 = 50. A zero-height Y1 range
                         // gives a division by zero here.
                         SliceGrid.cursorY2.a = ys2Max - ys2Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys2Diff2 = Convert.ToDouble(axisY2.VisibleRange.Diff);
-                        double ys2Max2 = Convert.ToDouble(axisY2.VisibleRange.Max);
-                        SliceGrid.cursorY2.b = ys2Max2 - ys2Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY2.b = ys2Max - ys2Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         double ys3Diff = Convert.ToDouble(axisY3.VisibleRange.Diff);
                         double ys3Max = Convert.ToDouble(axisY3.VisibleRange.Max);
                         SliceGrid.cursorY3.a = ys3Max - ys3Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys3Diff2 = Convert.ToDouble(axisY3.VisibleRange.Diff);
-                        double ys3Max2 = Convert.ToDouble(axisY3.VisibleRange.Max);
-                        SliceGrid.cursorY3.b = ys3Max2 - ys3Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY3.b = ys3Max - ys3Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         double ys4Diff = Convert.ToDouble(axisY4.VisibleRange.Diff);
                         double ys4Max = Convert.ToDouble(axisY4.VisibleRange.Max);
                         SliceGrid.cursorY4.a = ys4Max - ys4Diff * (ys1Max - SliceGrid.cursorY1.a) / ys1Diff;
-                        double ys4Diff2 = Convert.ToDouble(axisY4.VisibleRange.Diff);
-                        double ys4Max2 = Convert.ToDouble(axisY4.VisibleRange.Max);
-                        SliceGrid.cursorY4.b = ys4Max2 - ys4Diff2 * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
+                        SliceGrid.cursorY4.b = ys4Max - ys4Diff * (ys1Max - SliceGrid.cursorY1.b) / ys1Diff;
 
                         // Rounding comes after all the mapping above, so the conversions use the
                         // raw slice positions and the rounding error is not carried into the other
@@ -444,7 +438,7 @@ namespace BeldeRio
                     // The query is ordered on NUM through the DefaultView and then copied back, so
                     // that combo box positions match row order and saved indexes point to the same
                     // channels each time.
-                    dtSet = DatabaseOpt.GetDataTable("Provider = Microsoft.Jet.OLEDB.4.0;  Data Source =  " + filePath, "select * from Channel");
+                    dtSet = DatabaseOpt.GetDataTable(DatabaseOpt.DBStr + filePath, "select * from Channel");
                     dtSet.DefaultView.Sort = "NUM";//排序
                     dtSet = dtSet.DefaultView.ToTable();//转换
 
@@ -569,7 +563,7 @@ namespace BeldeRio
                 // Condition 3 needs both triggers to fire. Once a trigger has fired it is not
                 // re-evaluated, so A and B may fire on different blocks, and the later of the two
                 // indexes is used.
-                case 3:
+                case (int)TriggerCondSelect.comb_ClearEqualEdge:
                     {
                         if (!trSelect.triggerA.Triggered)
                         {
@@ -611,7 +605,7 @@ namespace BeldeRio
                     }
                 // Condition 4 fires when either trigger fires, and the earlier index of those that
                 // fired is used.
-                case 4:
+                case (int)TriggerCondSelect.comb_ClearAll:
                     {
                         if (!trSelect.triggerA.Triggered)
                         {

@@ -42,10 +42,10 @@ namespace BeldeRio
                 MinMaxVisible mmv = GetMinMaxVisible(Convert.ToDouble(axisX.VisibleRange.Min), Convert.ToDouble(axisX.VisibleRange.Max));
                 // The midpoint of each trace's visible min and max. Example: min 2 and max 6 give
                 // avg 4.
-                mmv.avgY1 = mmv.minY1 + Convert.ToDouble((mmv.maxY1 - mmv.minY1)) / 2;
-                mmv.avgY2 = mmv.minY2 + Convert.ToDouble((mmv.maxY2 - mmv.minY2)) / 2;
-                mmv.avgY3 = mmv.minY3 + Convert.ToDouble((mmv.maxY3 - mmv.minY3)) / 2;
-                mmv.avgY4 = mmv.minY4 + Convert.ToDouble((mmv.maxY4 - mmv.minY4)) / 2;
+                mmv.avgY1 = mmv.minY1 + (mmv.maxY1 - mmv.minY1) / 2;
+                mmv.avgY2 = mmv.minY2 + (mmv.maxY2 - mmv.minY2) / 2;
+                mmv.avgY3 = mmv.minY3 + (mmv.maxY3 - mmv.minY3) / 2;
+                mmv.avgY4 = mmv.minY4 + (mmv.maxY4 - mmv.minY4) / 2;
 
                 if (btn == autoAdjust1)//{mmv.minY1,mmv.maxY1}最小
                 {
@@ -72,8 +72,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY1 - mmv.minY1) * 2)
                                 {
                                     axisY1.VisibleRange.SetMinMax(mmv.avgY1 - num / 2, mmv.avgY1 + num / 2);
-                                    double aa = Convert.ToDouble(axisY1.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY1.VisibleRange.Min);
                                     cmbCellY1.Text = num.ToString();
                                     break;
                                 }
@@ -100,8 +98,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY2 - mmv.minY2) * 2)
                                 {
                                     axisY2.VisibleRange.SetMinMax(mmv.avgY2 - num / 2, mmv.avgY2 + num / 2);
-                                    double aa = Convert.ToDouble(axisY2.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY2.VisibleRange.Min);
                                     cmbCellY2.Text = num.ToString();
                                     break;
                                 }
@@ -128,8 +124,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY3 - mmv.minY3) * 2)
                                 {
                                     axisY3.VisibleRange.SetMinMax(mmv.avgY3 - num / 2, mmv.avgY3 + num / 2);
-                                    double aa = Convert.ToDouble(axisY3.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY3.VisibleRange.Min);
                                     cmbCellY3.Text = num.ToString();
                                     break;
                                 }
@@ -156,8 +150,6 @@ namespace BeldeRio
                                 if (num > (mmv.maxY4 - mmv.minY4) * 2)
                                 {
                                     axisY4.VisibleRange.SetMinMax(mmv.avgY4 - num / 2, mmv.avgY4 + num / 2);
-                                    double aa = Convert.ToDouble(axisY4.VisibleRange.Max);
-                                    double bb = Convert.ToDouble(axisY4.VisibleRange.Min);
                                     cmbCellY4.Text = num.ToString();
                                     break;
                                 }
@@ -189,33 +181,33 @@ namespace BeldeRio
                 if (e == null)//初始化
                 {
                     double iniY = 0;
-                    string iniPath = "";
+                    string iniValue = "";
                     string sPATH_Project = MainWindow.curConfigData.configPath + "\\" + MainWindow.curConfigData.configName + "\\" + MainWindow.curConfigData.configName + ".encpj";
 
                     if (obj == cmbCellY1)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY1.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY1.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY2)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY2.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY2.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY3)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY3.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY3.Name, sPATH_Project);
                     }
 
                     if (obj == cmbCellY4)
                     {
-                        iniPath = Ini.IniReadValue(className + "." + cmbCellY4.Name, sPATH_Project);
+                        iniValue = Ini.IniReadValue(className + "." + cmbCellY4.Name, sPATH_Project);
                     }
 
                     // With no stored value, the span defaults to 10.
-                    iniPath = iniPath == "" ? "10" : iniPath;
+                    iniValue = iniValue == "" ? "10" : iniValue;
 
-                    if (double.TryParse(iniPath, out iniY))
+                    if (double.TryParse(iniValue, out iniY))
                     {
                         List<double> cell = Common.GetNumList(iniY, iniY);
                         obj.ItemsSource = cell;
@@ -464,12 +456,12 @@ namespace BeldeRio
 
                 double DevX = WaveHelper.freq;
                 int weishu = Common.len(WaveHelper.freq);
-                double cc = WaveHelper.freq;
+                double step = WaveHelper.freq;
                 // Steps through multiples of freq. A value is kept only if it is divisible both by
-                // 10^(len(a)-2) and by DevX. The step cc becomes the first kept value. When len(a)
+                // 10^(len(a)-2) and by DevX. The step becomes the first kept value. When len(a)
                 // changes, DevX is scaled by 10^(len(a)-2), so larger ranges offer coarser
                 // choices. A freq of 0 or below gives no step, and no multiples are offered.
-                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX && cc > 0; a += cc)
+                for (double a = WaveHelper.freq * Math.Ceiling(Math.Pow(10, (Common.len(WaveHelper.freq) - 1))); a <= lastX && step > 0; a += step)
                 {
                     if (a % (Math.Pow(10, Common.len(a) - 2)) == 0 && (a % DevX) == 0)//數位範圍
                     {
@@ -477,12 +469,12 @@ namespace BeldeRio
 
                         if (WaveHelper.cmbListX.Count == 1)
                         {
-                            cc = a;
+                            step = a;
                         }
 
                         if (weishu != Common.len(a))
                         {
-                            DevX = cc * Math.Pow(10, Common.len(a) - 2);
+                            DevX = step * Math.Pow(10, Common.len(a) - 2);
                             weishu = Common.len(a);
                         }
                     }
