@@ -435,7 +435,7 @@ namespace BeldeRio
                         {
                             if (null != item.select)
                             {
-                                val = (ushort)ParameterManage.selectItem.getVlaue(item.selectItem, item.select.Text);
+                                val = (ushort)ParameterManage.selectItem.getValue(item.selectItem, item.select.Text);
                             }
                             else
                             {

@@ -424,7 +424,7 @@ namespace BeldeRio
                     {
                         if (item.select != null)
                         {
-                            val = (ushort)selectItem.getVlaue(item.selectItem, item.select.Text);
+                            val = (ushort)selectItem.getValue(item.selectItem, item.select.Text);
                         }
                         else
                         {

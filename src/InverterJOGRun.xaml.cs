@@ -347,7 +347,7 @@ namespace BeldeRio {
                         // silently. The same bit disables their inputs in load.
                         if ((i.item.auth & 2) == 2) {
                             if (i.select != null) {
-                                vl = (ushort)selectItem.getVlaue(i.selectItem, i.select.Text);
+                                vl = (ushort)selectItem.getValue(i.selectItem, i.select.Text);
                             } else if (!ushort.TryParse(i.input.Text, out vl)) {
                                 this.sendcommand.Clear();
                                 MessageBox.Show(i.item.name + "：" + MsgTip.ErrorInput);

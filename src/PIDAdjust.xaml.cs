@@ -666,7 +666,7 @@ namespace BeldeRio
                             {
                                 // A combo's text is mapped back to its enum value and then
                                 // truncated to 16 bits.
-                                ParaVal = (ushort)(selectItem.getVlaue(cur.selectItem, cur.select.Text));
+                                ParaVal = (ushort)(selectItem.getValue(cur.selectItem, cur.select.Text));
                             }
                             else if (ushort.TryParse(cur.input.Text, out ParaVal) == false)
                             {

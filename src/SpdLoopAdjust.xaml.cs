@@ -472,7 +472,7 @@ namespace BeldeRio
                         item.writeFlag = false;
                         if ((item.item.auth & 0x2) == 0x2) {
                             if (item.select != null) {
-                                val = (ushort)selectItem.getVlaue(item.selectItem, item.select.Text);
+                                val = (ushort)selectItem.getValue(item.selectItem, item.select.Text);
                             } else if (!UInt16.TryParse(item.input.Text, out val)) {
                                 sendCommand.Clear();
                                 MessageBox.Show(item.item.name + "：" + MsgTip.ErrorParaInput);

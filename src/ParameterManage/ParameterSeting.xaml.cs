@@ -807,7 +807,7 @@ namespace BeldeRio.ParameterManage
         /// The first item whose name matches gives the result. An unknown name returns 0, which
         /// cannot be told apart from a real choice whose value is 0.
         /// </summary>
-        public static int getVlaue(List<selectItem> item, string str)
+        public static int getValue(List<selectItem> item, string str)
         {
             foreach (selectItem Item in item)
             {

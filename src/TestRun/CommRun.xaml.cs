@@ -454,7 +454,7 @@ namespace BeldeRio.TestRun
                             UInt16 temp;
                             if (item.select != null)
                             {
-                                temp = (UInt16)selectItem.getVlaue(item.selectItem, item.select.Text);
+                                temp = (UInt16)selectItem.getValue(item.selectItem, item.select.Text);
                             }
                             else if (!UInt16.TryParse(item.input.Text, out temp))
                             {

@@ -89,9 +89,9 @@ namespace BeldeRio.TestRun
                 }
 
                 // The writes go out in this order: function, logic, filter time. An option name
-                // that is not found in the list goes through getVlaue's own result.
-                command.Add(new sendCmd { addr = (ushort)optDIPin.funPara.addr, value = (ushort)selectItem.getVlaue(optDIPin.funSelect, funcation.Text)});
-                command.Add(new sendCmd { addr = (ushort)optDIPin.logicPara.addr, value = (ushort)selectItem.getVlaue(optDIPin.logicSelect, logic.Text)});
+                // that is not found in the list goes through getValue's own result.
+                command.Add(new sendCmd { addr = (ushort)optDIPin.funPara.addr, value = (ushort)selectItem.getValue(optDIPin.funSelect, funcation.Text)});
+                command.Add(new sendCmd { addr = (ushort)optDIPin.logicPara.addr, value = (ushort)selectItem.getValue(optDIPin.logicSelect, logic.Text)});
                 command.Add(new sendCmd { addr = (ushort)optDIPin.timePara.addr, value = val });
 
                 return true;

@@ -91,8 +91,8 @@ namespace BeldeRio.TestRun
         /// </summary>
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            command.Add(new sendCmd() { addr = (ushort)optDOPin.funPara.addr, value = (ushort)selectItem.getVlaue(optDOPin.funSelect, funcation.Text) });
-            command.Add(new sendCmd() { addr = (ushort)optDOPin.logicPara.addr, value = (ushort)selectItem.getVlaue(optDOPin.logicSelect, logic.Text) });
+            command.Add(new sendCmd() { addr = (ushort)optDOPin.funPara.addr, value = (ushort)selectItem.getValue(optDOPin.funSelect, funcation.Text) });
+            command.Add(new sendCmd() { addr = (ushort)optDOPin.logicPara.addr, value = (ushort)selectItem.getValue(optDOPin.logicSelect, logic.Text) });
             Timer.Start();
         }
 

@@ -239,8 +239,8 @@ namespace BeldeRio.TestRun
                     }
                     // The write order is function, logic bit, on-delay, off-delay. If the logic
                     // text matches neither choice, no logic write is queued.
-                    command.Add(new sendCmd() { addr = (ushort)optDIPin.funPara.addr, value = (ushort)selectItem.getVlaue(optDIPin.funSelect, funcation.Text) });
-                    logicVal = selectItem.getVlaue(list, logic.Text);
+                    command.Add(new sendCmd() { addr = (ushort)optDIPin.funPara.addr, value = (ushort)selectItem.getValue(optDIPin.funSelect, funcation.Text) });
+                    logicVal = selectItem.getValue(list, logic.Text);
                     if (logicVal == 0)//低电平
                     {
                         // Here logicSelect holds the pin's bit mask as a decimal string. Clearing
@@ -283,8 +283,8 @@ namespace BeldeRio.TestRun
                         offtime.Text = optDOPin.offtime.ToString();
                         return false;
                     }
-                    command.Add(new sendCmd() { addr = (ushort)optDOPin.funPara.addr, value = (ushort)selectItem.getVlaue(optDOPin.funSelect, funcation.Text) });
-                    logicValue = selectItem.getVlaue(list, logic.Text);
+                    command.Add(new sendCmd() { addr = (ushort)optDOPin.funPara.addr, value = (ushort)selectItem.getValue(optDOPin.funSelect, funcation.Text) });
+                    logicValue = selectItem.getValue(list, logic.Text);
                     if (logicValue == 0)//低电平
                     {
                         command.Add(new sendCmd() { addr = (ushort)inputLogicPara.addr, value = (ushort)(inputLogic & (~int.Parse(optDOPin.logicSelect))) });
