@@ -11,7 +11,7 @@ namespace BeldeRio.Communication
     /// time from this class's own timer, through ModbusCommand. Replies arrive on the serial
     /// thread and are decoded into Ch_Data, which SyncData hands to the page.
     ///
-    /// Protocol assumed (the drive's scope registers are not in the source):
+    /// Protocol assumed (check the registers below against the drive's register table):
     /// - write each channel's CH_Select.number to its selection register, 0 for a channel not in
     ///   use, then the divisor; write the mode to the control register to start or stop;
     /// - a read from WAVE_DATA_ADDR returns the number of new whole samples in its first register,
